@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+internal class FaceElementTempData
+{
+    public List<int> vertexFanList = new List<int>();
+}

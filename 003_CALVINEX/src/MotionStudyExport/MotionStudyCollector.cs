@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using App.MotionExport;
+using log4net;
+using CALVINEX.Export.Lib;
+using CALVINEX.GltfExport;
+using SolidWorks.Interop.sldworks;
+using SolidWorks.Interop.swconst;
+using SolidWorks.Interop.swmotionstudy;
+
+namespace MotionStudyExport
+{
+    internal class MotionStudyCollector
+    {
+        private static readonly ILog log;
+
+        private readonly List<MotionExporter> motionExporters;
+
+        public MotionStudyCollector()
+        {
+            motionExporters = new List<MotionExporter>();
+        }
+
+        public List<MotionExporter> CollectedItems()
+        {
+            return motionExporters;
+        }
+
+        public void ExportNodes(GltfNodes e)
+        {
+            foreach (var item in motionExporters)
+            {
+                item.ExportNodes(e);
+            }
+        }
+
+        /// <summary>
+        /// Returns false when the manager, a study, activation or loading fails, and true
+        /// otherwise, including for a non-assembly document or one with no studies.
+        /// </summary>
+        public bool TryCollectComponents(IModelDoc2 e, Options o)
+        {
+            if (e.GetType() != (int)swDocumentTypes_e.swDocASSEMBLY)
+            {
+                log.Error("No ASM opened");
+                return true;
+            }
+            MotionStudyManager motionStudyManager = e.Extension.GetMotionStudyManager() as MotionStudyManager;
+            if (motionStudyManager == null)
+            {
+                log.Error("No motion manager");
+                return false;
+            }
+            if (motionStudyManager.GetMotionStudyCount() == 0)
+            {
+                log.Warn("No motion studies found");
+                return true;
+            }
+            string[] array = (string[])motionStudyManager.GetMotionStudyNames();
+            try
+            {
+                foreach (string text in array)
+                {
+                    MotionStudy motionStudy = motionStudyManager.GetMotionStudy(text);
+                    if (motionStudy == null)
+                    {
+                        log.Error($"The Motion Analysis {text} is null");
+                        return false;
+                    }
+                    // An inactive study is activated first, and if that fails all remaining
+                    // studies are abandoned.
+                    if (!motionStudy.IsActive() && !motionStudy.Activate())
+                    {
+                        log.Error($"The Motion Analysis {text} could not be activated");
+                        return false;
+                    }
+                    log.Info("Calculating the motion analysis");
+                    motionStudy.Calculate();
+                    // Polls until the study stops playing, so LoadMotion reads the results of the
+                    // finished calculation.
+                    while (motionStudy.IsPlaying())
+                    {
+                    }
+                    log.Info("The motion analysis is calculated");
+                    AssemblyDoc assemblyDoc = e as AssemblyDoc;
+                    // Passing false lists components at every level, not only top-level ones.
+                    object[] array2 = (object[])assemblyDoc.GetComponents(false);
+                    List<Component2> list = new List<Component2>();
+                    for (int i = 0; i < array2.Length; i++)
+                    {
+                        Component2 component = (Component2)array2[i];
+                        log.Info($"Found component {component.Name2}");
+                        list.Add(component);
+                    }
+                    log.Info($"The motion analysis {text} has frequency {motionStudy.GetDuration()}");
+                    // Studies with zero or negative duration get no exporter, and the loop moves
+                    // on to the next study.
+                    if (motionStudy.GetDuration() <= 0.0)
+                    {
+                        continue;
+                    }
+                    log.Info("Reading the motion data");
+                    MotionExporter item = new MotionExporter();
+                    if (!item.LoadMotion(motionStudy, list, o))
+                    {
+                        log.Error("Reading the motion data failed");
+                        return false;
+                    }
+                    // A study with no sample times ends collection with true, so later studies are
+                    // not read and this one is not added.
+                    if (item.sampleTimes.Count == 0)
+                    {
+                        log.Error("Found a motion animation with no links. This is an error");
+                        return true;
+                    }
+                    motionExporters.Add(item);
+                }
+                return true;
+            }
+            finally
+            {
+                // Runs on every exit, including the early returns, and releases only the study
+                // named Default.
+                motionStudyManager.ReleaseMotionStudy("Default");
+            }
+        }
+    }
+}

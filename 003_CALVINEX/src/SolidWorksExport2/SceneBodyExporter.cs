@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using System.Drawing.Imaging;
+using System.Numerics;
+using System.Reflection;
+using SolidWorks.Interop.sldworks;
+using CALVINEX.Export.Lib;
+using CALVINEX.GltfExport;
+using static CALVINEX.Export.Lib.PrjMath;
+using log4net;
+using MR.MeshUtil;
+using CameraPoseExport;
+using Matrix4x4f = MR.MeshUtil.Matrix4x4f;
+
+namespace SolidWorksExport2
+{
+    internal class SceneBodyExporter
+    {
+        static readonly ILog _logger = LogManager.GetLogger(Const.Log4NetRepositoryName, MethodBase.GetCurrentMethod()?.DeclaringType);
+
+        #region Data
+
+        /// <summary>
+        /// One entry per captured view: the current camera first, then each saved camera in index
+        /// order; GetCameras emits them in this order.
+        /// </summary>
+        private readonly List<CameraExporter> _camerasDatas = new List<CameraExporter>();
+
+        public bool GetData(ISldWorks app, IModelDoc2 modelDoc, TessellationOptions tessellationOptions)
+        {
+            _logger.Info("");
+
+            var view = (ModelView)modelDoc.GetFirstModelView();
+
+            // The view is saved before any camera is applied, because assigning view.Camera
+            // changes it; the values are written back at the end.
+            MathTransform viewTransform = view.Orientation3;
+            MathVector viewTranslation = view.Translation3;
+            double newScale = view.Scale2;
+
+
+            var document = modelDoc.Extension;
+
+            var camerasNum = document.GetCameraCount();
+
+            var camera = document.GetCamera() as Camera;
+            view.Camera = camera;
+
+            var shadedScene = new CameraExporter();
+            // On failure the method returns at once, so the view is not restored and the list
+            // keeps the entries added so far.
+            if (!shadedScene.GetData(app, camera, tessellationOptions.Tolerance))
+                return false;
+
+            // The current view gets an empty name, unlike the saved cameras.
+            shadedScene.Name = "";
+            _camerasDatas.Add(shadedScene);
+           
+
+
+
+            //добавляем камеры    
+            for (var i = 0; i < camerasNum; i++)
+            {
+                camera = document.GetCamera(i) as Camera;
+                view.Camera = camera;
+
+                var glData = new CameraExporter();
+
+                if (!glData.GetData(app, camera, tessellationOptions.Tolerance))
+                    return false;
+
+                _camerasDatas.Add(glData);
+            }
+         
+
+            // The camera is cleared before scale, orientation and translation are written back.
+            view.Camera = null;                         // restore transformation and scale
+            view.Scale2 = newScale;
+            view.Orientation3 = viewTransform;
+            view.Translation3 = viewTranslation;
+
+            // Redraw so the restored view is shown.
+            modelDoc.GraphicsRedraw2();
+
+            return true;
+        }
+
+        #endregion Data
+
+        #region Export
+
+        /// <summary>
+        /// Fills cameras
+        /// </summary>
+        /// <param name="glftScene"></param>
+        /// <param name="cameras"></param>
+        /// <returns></returns>
+        public bool GetCameras(GltfScene glftScene, out GltfCameras cameras)
+        {
+            cameras = new GltfCameras();
+
+            foreach (var data in _camerasDatas)
+            {
+                var gltfCamera = cameras.Add(data.Name);
+                gltfCamera.SetPerpectiveCameraParams(data.AspectRatio, data.YFov, data.ZFar, data.ZNear);
+
+                // Each camera gets its own scene node; its pose comes from the node's translation
+                // and rotation.
+                var gltfNode = glftScene.Add("", data.Name);
+                gltfNode.camera = gltfCamera;
+                gltfNode.SetTranslation(data.Translation);
+                gltfNode.SetRotation(data.Rotation);
+
+            }
+
+            return true;
+        }
+
+
+
+        #endregion Export
+    }
+}

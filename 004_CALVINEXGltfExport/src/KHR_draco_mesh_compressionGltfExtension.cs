@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace CALVINEX.GltfExport
+{
+
+    public class KHR_draco_mesh_compressionGltfExtension : GltfExtension
+    {
+        /// <summary>
+        /// Identifier string under which this extension is recorded in the glTF file.
+        /// </summary>
+        public const string _name = "KHR_draco_mesh_compression";
+        public Dictionary<string, int> Attributes => attributes_;
+        readonly Dictionary<string, int> attributes_;
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ralvirix.Environment.Models
+{
+    public class Job
+        : NamedBase
+    {
+        public Job()
+        {
+        }
+
+    }
+}

@@ -1,0 +1,21 @@
+using System.Windows;
+
+using Prism.Ioc;
+using Prism;
+
+namespace Ralvirix.Environment.PrismExtensions
+{
+    public static class ContainerExtensions
+    {
+        public static IContainerProvider Current
+        {
+            get
+            {
+                // Null when the current application is not a PrismApplicationBase, or there is no
+                // current application.
+                var rv = ((System.Windows.Application.Current as PrismApplicationBase)?.Container);
+                return rv;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+
+namespace Ralvirix.Environment.Services {
+    public interface ILicenseService {
+        /// <summary>
+        /// Checked before any mesh is written out.
+        /// </summary>
+        bool IsMeshOutputAllowed();
+    }
+}
