@@ -17,7 +17,17 @@ namespace g3
         }
     }
 
-    public class DMesh3
+    public interface IMesh
+    {
+        int MaxVertexID { get; }
+        IEnumerable<int> VertexIndices();
+        IEnumerable<int> TriangleIndices();
+        Vector3d GetVertex(int vID);
+        Vector3f GetVertexNormal(int vID);
+        Index3i GetTriangle(int tID);
+    }
+
+    public class DMesh3 : IMesh
     {
         public const int InvalidID = -1;
         public const int NonManifoldID = -2;
@@ -44,6 +54,34 @@ namespace g3
             if (bWantColors) colors = new List<float>();
             if (bWantUVs) uvs = new List<float>();
             if (bWantTriGroups) triangleGroups = new List<int>();
+        }
+
+        /// <summary>Copies <paramref name="copy"/> with dense ids, keeping the attributes that both meshes have.</summary>
+        public DMesh3(DMesh3 copy, bool bCompact = true, bool bWantNormals = true, bool bWantColors = true, bool bWantUVs = true)
+            : this(bWantNormals && copy.HasVertexNormals, bWantColors && copy.HasVertexColors, bWantUVs && copy.HasVertexUVs, copy.HasTriangleGroups)
+        {
+            CompactCopy(copy);
+        }
+
+        /// <summary>Appends the vertices and triangles of <paramref name="copy"/> with dense ids.</summary>
+        public void CompactCopy(DMesh3 copy)
+        {
+            var map = new Dictionary<int, int>();
+            foreach (int vid in copy.VertexIndices())
+            {
+                map[vid] = AppendVertex(new NewVertexInfo(copy.GetVertex(vid), copy.GetVertexNormal(vid), copy.GetVertexColor(vid))
+                    { bHaveN = copy.HasVertexNormals, bHaveC = copy.HasVertexColors });
+                if (uvs != null)
+                {
+                    Vector2f uv = copy.GetVertexUV(vid);
+                    uvs[2 * map[vid]] = uv.x; uvs[2 * map[vid] + 1] = uv.y;
+                }
+            }
+            foreach (int tid in copy.TriangleIndices())
+            {
+                Index3i t = copy.GetTriangle(tid);
+                AppendTriangle(new Index3i(map[t.a], map[t.b], map[t.c]), copy.GetTriangleGroup(tid));
+            }
         }
 
         public int VertexCount => vertexCount;

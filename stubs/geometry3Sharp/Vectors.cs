@@ -9,6 +9,8 @@ namespace g3
 
         public Vector3d(double x, double y, double z) { this.x = x; this.y = y; this.z = z; }
 
+        public double this[int i] => i == 0 ? x : (i == 1 ? y : z);
+
         public static explicit operator Vector3f(Vector3d v) => new Vector3f((float)v.x, (float)v.y, (float)v.z);
     }
 
@@ -33,5 +35,11 @@ namespace g3
         public int a, b, c;
 
         public Index3i(int a, int b, int c) { this.a = a; this.b = b; this.c = c; }
+
+        public int this[int i]
+        {
+            get { return i == 0 ? a : (i == 1 ? b : c); }
+            set { if (i == 0) a = value; else if (i == 1) b = value; else c = value; }
+        }
     }
 }
