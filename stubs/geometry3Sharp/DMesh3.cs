@@ -214,5 +214,31 @@ namespace g3
         public Index3i GetTriangle(int tID) => new Index3i(triangles[3 * tID], triangles[3 * tID + 1], triangles[3 * tID + 2]);
 
         public int GetTriangleGroup(int tID) => triangleGroups == null ? 0 : triangleGroups[tID];
+
+        /// <summary>Removes a triangle and the edges no other triangle holds, and with bRemoveIsolatedVertices the
+        /// vertices left without edges. bPreserveManifold is not looked at: no removal is refused.</summary>
+        public MeshResult RemoveTriangle(int tID, bool bRemoveIsolatedVertices = true, bool bPreserveManifold = false)
+        {
+            if (!IsTriangle(tID)) return MeshResult.Failed_NotATriangle;
+            for (int j = 0; j < 3; j++)
+            {
+                int eid = triangleEdges[3 * tID + j];
+                if (edges[4 * eid + 2] == tID) edges[4 * eid + 2] = edges[4 * eid + 3];
+                edges[4 * eid + 3] = InvalidID;
+                if (edges[4 * eid + 2] != InvalidID) continue;
+                edgeAlive[eid] = false;
+                edgeCount--;
+                vertexEdges[edges[4 * eid]].Remove(eid);
+                vertexEdges[edges[4 * eid + 1]].Remove(eid);
+            }
+            triangleAlive[tID] = false;
+            triangleCount--;
+            for (int j = 0; bRemoveIsolatedVertices && j < 3; j++)
+            {
+                int vid = triangles[3 * tID + j];
+                if (vertexAlive[vid] && vertexEdges[vid].Count == 0) { vertexAlive[vid] = false; vertexCount--; }
+            }
+            return MeshResult.Ok;
+        }
     }
 }
