@@ -30,7 +30,7 @@ namespace gs
             {
                 // A non-compact mesh has gaps in its vertex and triangle IDs, so it is copied into
                 // dense IDs first. The loops below index 0..count-1 and rely on that.
-                Mesh = new DMesh3(true, false, false, false);
+                Mesh = new DMesh3(MeshIn.HasVertexNormals, MeshIn.HasVertexColors, MeshIn.HasVertexUVs, MeshIn.HasTriangleGroups);
                 Mesh.CompactCopy(MeshIn);
             }
 
@@ -156,7 +156,7 @@ namespace gs
         /// </summary>
         public static DMesh3 triangle_mesh_To_DMesh3(ref triangle_mesh MeshIn)
         {
-            var dmesh = new DMesh3(true, false, false, false);
+            var dmesh = new DMesh3(false, false, false, true);
 
             // append vertices
             var geovertices = MeshIn.vertices_ref();
