@@ -214,5 +214,134 @@ namespace g3
         public Index3i GetTriangle(int tID) => new Index3i(triangles[3 * tID], triangles[3 * tID + 1], triangles[3 * tID + 2]);
 
         public int GetTriangleGroup(int tID) => triangleGroups == null ? 0 : triangleGroups[tID];
+
+        public Vector3d GetTriCentroid(int tID)
+        {
+            Index3i t = GetTriangle(tID);
+            return (GetVertex(t.a) + GetVertex(t.b) + GetVertex(t.c)) / 3;
+        }
+
+        public Triangle3d GetTriangle3d(int tID)
+        {
+            Index3i t = GetTriangle(tID);
+            return new Triangle3d(GetVertex(t.a), GetVertex(t.b), GetVertex(t.c));
+        }
+
+        /// <summary>The bounds of the live vertices (computed on each call).</summary>
+        public AxisAlignedBox3d CachedBounds
+        {
+            get
+            {
+                AxisAlignedBox3d box = AxisAlignedBox3d.Empty;
+                foreach (int vid in VertexIndices()) box.Contain(GetVertex(vid));
+                return box;
+            }
+        }
+
+        /// <summary>Flat xyz of every vertex slot, a writable view on the mesh's own storage.</summary>
+        public DVector<double> VerticesBuffer => new DVector<double>(vertices, true);
+
+        /// <summary>Flat vertex triples of every triangle slot, a view on the mesh's own storage.</summary>
+        public DVector<int> TrianglesBuffer => new DVector<int>(triangles, true);
+
+        /// <summary>The vertices of a boundary edge in the order its one triangle runs them.</summary>
+        internal (int a, int b) BoundaryEdgeV(int eID)
+        {
+            int a = edges[4 * eID], b = edges[4 * eID + 1];
+            Index3i t = GetTriangle(edges[4 * eID + 2]);
+            for (int j = 0; j < 3; j++) if (t[j] == b && t[(j + 1) % 3] == a) return (b, a);
+            return (a, b);
+        }
+
+        internal bool IsBoundaryEdge(int eID) => edges[4 * eID + 3] == InvalidID;
+
+        internal (int a, int b) GetEdgeV(int eID) => (edges[4 * eID], edges[4 * eID + 1]);
+
+        /// <summary>Splits edge a-b at a + t(b-a) and both its triangles; the edge keeps its id and now ends at the new vertex.</summary>
+        public MeshResult SplitEdge(int eab, out EdgeSplitInfo split, double t = 0.5)
+        {
+            split = default(EdgeSplitInfo);
+            if (!IsEdge(eab)) return MeshResult.Failed_NotAnEdge;
+            int a = edges[4 * eab], b = edges[4 * eab + 1];
+            Vector3d L(Vector3d p, Vector3d q) => p + (q - p) * t;
+            int m = AppendVertex(new NewVertexInfo(L(GetVertex(a), GetVertex(b)), (Vector3f)L(GetVertexNormal(a), GetVertexNormal(b)),
+                (Vector3f)L(GetVertexColor(a), GetVertexColor(b))) { bHaveN = HasVertexNormals, bHaveC = HasVertexColors });
+            if (uvs != null)
+                for (int k = 0; k < 2; k++) uvs[2 * m + k] = (float)(uvs[2 * a + k] + (uvs[2 * b + k] - uvs[2 * a + k]) * t);
+            int[] tris = { edges[4 * eab + 2], edges[4 * eab + 3] };
+            var tv = new Index3i[2];
+            for (int k = 0; k < 2; k++) if (tris[k] >= 0) { tv[k] = GetTriangle(tris[k]); Unlink(tris[k]); }
+            edges[4 * eab + 1] = m;
+            vertexEdges[b].Remove(eab);
+            vertexEdges[m].Add(eab);
+            for (int k = 0; k < 2; k++)
+            {
+                if (tris[k] < 0) continue;
+                Index3i t1 = tv[k], t2 = tv[k];
+                for (int j = 0; j < 3; j++) { if (t1[j] == b) t1[j] = m; if (t2[j] == a) t2[j] = m; }
+                Link(tris[k], t1);
+                AppendTriangle(t2, GetTriangleGroup(tris[k]));
+            }
+            split.vNew = m;
+            split.eNewBN = FindEdge(m, b);
+            return MeshResult.Ok;
+        }
+
+        /// <summary>Removes a triangle and the edges left without one; bPreserveManifold is not checked.</summary>
+        public MeshResult RemoveTriangle(int tID, bool bRemoveIsolatedVertices = true, bool bPreserveManifold = false)
+        {
+            if (!IsTriangle(tID)) return MeshResult.Failed_NotATriangle;
+            Unlink(tID);
+            for (int j = 0; j < 3; j++)
+            {
+                int e = triangleEdges[3 * tID + j];
+                if (edges[4 * e + 2] != InvalidID) continue;
+                edgeAlive[e] = false;
+                edgeCount--;
+                for (int k = 0; k < 2; k++)
+                {
+                    int v = edges[4 * e + k];
+                    vertexEdges[v].Remove(e);
+                    if (bRemoveIsolatedVertices && vertexEdges[v].Count == 0 && vertexAlive[v]) { vertexAlive[v] = false; vertexCount--; }
+                }
+            }
+            triangleAlive[tID] = false;
+            triangleCount--;
+            return MeshResult.Ok;
+        }
+
+        public void ReverseOrientation(bool bFlipNormals = true)
+        {
+            foreach (int tid in TriangleIndices())
+            {
+                int v = triangles[3 * tid + 1], e = triangleEdges[3 * tid];
+                triangles[3 * tid + 1] = triangles[3 * tid + 2]; triangles[3 * tid + 2] = v;
+                triangleEdges[3 * tid] = triangleEdges[3 * tid + 2]; triangleEdges[3 * tid + 2] = e;
+            }
+            if (bFlipNormals && normals != null)
+                for (int i = 0; i < normals.Count; i++) normals[i] = -normals[i];
+        }
+
+        void Unlink(int tID)
+        {
+            for (int j = 0; j < 3; j++)
+            {
+                int e = triangleEdges[3 * tID + j];
+                if (edges[4 * e + 2] == tID) edges[4 * e + 2] = edges[4 * e + 3];
+                edges[4 * e + 3] = InvalidID;
+            }
+        }
+
+        void Link(int tID, Index3i tv)
+        {
+            for (int j = 0; j < 3; j++)
+            {
+                int a = tv[j], b = tv[(j + 1) % 3], e = FindEdge(a, b);
+                triangles[3 * tID + j] = a;
+                if (e == InvalidID) e = AddEdge(a, b, tID);
+                else edges[4 * e + (edges[4 * e + 2] == InvalidID ? 2 : 3)] = tID;
+                triangleEdges[3 * tID + j] = e;
+            }
+        }
     }
 }
