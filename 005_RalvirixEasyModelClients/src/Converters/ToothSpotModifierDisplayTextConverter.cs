@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 
-using prirotra.DotNet;
+using at2.DotNet;
 
 using Ralvirix.EasyModel.Models;
 

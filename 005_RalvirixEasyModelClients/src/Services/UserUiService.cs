@@ -1,6 +1,6 @@
 using System;
 
-using prirotra.DotNet;
+using at2.DotNet;
 
 using Prism.Events;
 using Prism.Services.Dialogs;

@@ -6,7 +6,7 @@ using Prism.Commands;
 using Prism.Regions;
 using Prism.Events;
 
-using prirotra.DotNet;
+using at2.DotNet;
 
 using Ralvirix.EasyModel.Models;
 using Ralvirix.EasyModel.Services;

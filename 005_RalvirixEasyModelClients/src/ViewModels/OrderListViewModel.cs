@@ -14,7 +14,7 @@ using Ralvirix.EasyModel.Services;
 using Ralvirix.EasyModel.Models;
 using Ralvirix.Environment.Mvvm;
 using Ralvirix.Models;
-using prirotra.DotNet;
+using at2.DotNet;
 using Ralvirix.Services;
 
 namespace Ralvirix.EasyModel.Clients.ViewModels

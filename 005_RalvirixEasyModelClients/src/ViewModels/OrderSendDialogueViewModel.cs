@@ -8,7 +8,7 @@ using System;
 using Ralvirix.EasyModel.Localization;
 using Ralvirix.Environment.Events;
 using Ralvirix.Services;
-using prirotra.DotNet;
+using at2.DotNet;
 
 namespace Ralvirix.EasyModel.Clients.ViewModels
 {

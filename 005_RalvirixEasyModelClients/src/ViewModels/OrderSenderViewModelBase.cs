@@ -1,7 +1,7 @@
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
-using prirotra.DotNet;
+using at2.DotNet;
 using Ralvirix.EasyModel.Models;
 using Ralvirix.EasyModel.Services;
 using Prism.Regions;

@@ -1,5 +1,5 @@
-using prirotra.DotNet;
-using prirotra.DotNet.Windows;
+using at2.DotNet;
+using at2.DotNet.Windows;
 using Prism.Events;
 using Prism.Modularity;
 using Prism.Regions;
