@@ -57,3 +57,17 @@ namespace CALVINEX.GltfExport
 		Float = 5126
 	}
 }
+
+namespace CALVINEX.GltfExport
+{
+	public static class GltfAnimationChannelTargetPathExtensions
+	{
+		/// <summary>
+		/// Both enums list translation, rotation, scale and weights in the same order.
+		/// </summary>
+		public static AnimationChannelTarget.PathEnum ToEnum(this GltfAnimationChannelTargetPath path)
+		{
+			return (AnimationChannelTarget.PathEnum)path;
+		}
+	}
+}

@@ -28,7 +28,6 @@ namespace CALVINEX.GltfExport
             case GltfComponentType.UnsignedByte: return 1;
             case GltfComponentType.Short: return 2;
             case GltfComponentType.UnsignedShort: return 2;
-            case GltfComponentType.Int: return 1;
             case GltfComponentType.UnsignedInt: return 4;
             case GltfComponentType.Float: return 4;
          }
@@ -49,7 +48,7 @@ namespace CALVINEX.GltfExport
          // only the type, count and bounds are recorded.
          if( !noBuffer )
          {
-            GltfBuffer buffer = GltfBufferViews.CreateBuffer( fileName );
+            GltfBuffer buffer = GltfBufferViews.GetOrCreateBuffer( fileName );
             bufferView = GltfBufferViews.CreateBufferView( buffer );
          }
 
@@ -95,24 +94,24 @@ namespace CALVINEX.GltfExport
              switch(componentType)
              {
                  case GltfComponentType.UnsignedInt:
-                        bufferView.Append( GetComponentSize( componentType ), ToByteArray( ToUIntArray( data ) ), false );
+                        bufferView.SetData( GetComponentSize( componentType ), ToByteArray( ToUIntArray( data ) ), false );
                         break;
                  case GltfComponentType.Short:
-                        bufferView.Append( GetComponentSize( componentType ), ToByteArray( ToShortArray( data ) ), false );
+                        bufferView.SetData( GetComponentSize( componentType ), ToByteArray( ToShortArray( data ) ), false );
                         break;
                  case GltfComponentType.UnsignedShort:
-                        bufferView.Append( GetComponentSize( componentType ), ToByteArray( ToUShortArray( data ) ), false );
+                        bufferView.SetData( GetComponentSize( componentType ), ToByteArray( ToUShortArray( data ) ), false );
                         break;
                  case GltfComponentType.Byte:
-                        bufferView.Append( GetComponentSize( componentType ), ToByteArray( ToSByteArray( data ) ), false );
+                        bufferView.SetData( GetComponentSize( componentType ), ToByteArray( ToSByteArray( data ) ), false );
                         break;
                  case GltfComponentType.UnsignedByte:
                         // The UnsignedByte branch is only reached when every value is 0..255, so
                         // the byte cast in ToByteArray(int[]) keeps each value whole.
-                        bufferView.Append( GetComponentSize( componentType ), ToByteArray( data ), false );
+                        bufferView.SetData( GetComponentSize( componentType ), ToByteArray( data ), false );
                         break;
                  case GltfComponentType.Float:
-                        bufferView.Append( GetComponentSize( componentType ), ToByteArray( ToFloatArray( data ) ), false );
+                        bufferView.SetData( GetComponentSize( componentType ), ToByteArray( ToFloatArray( data ) ), false );
                         break;
              }
          }
@@ -164,12 +163,12 @@ namespace CALVINEX.GltfExport
 
          if( !noBuffer )
          {
-            GltfBuffer buffer = GltfBufferViews.CreateBuffer( fileName );
+            GltfBuffer buffer = GltfBufferViews.GetOrCreateBuffer( fileName );
             bufferView = GltfBufferViews.CreateBufferView( buffer );
 
             // The raw float array is written before the count is divided, so the buffer always
             // holds data.Length floats.
-            bufferView.Append( itemSize, ToByteArray( data ), false );
+            bufferView.SetData( itemSize, ToByteArray( data ), false );
          }
 
          // The count is in items, not floats. Six floats as Vec3 give 2 items.
@@ -202,13 +201,12 @@ namespace CALVINEX.GltfExport
             Accessor a = new Accessor();
             if ( accessor.BufferView != null )
             {
-               a.BufferView = accessor.BufferView.Id;
+               a.BufferView = accessor.BufferView.Index;
             }
 
-            a.ComponentType = accessor.ComponentType;
-            // The schema Count takes the item count that was stored as NumberOfComponents.
-            a.Count = accessor.NumberOfComponents;
-            a.Type = accessor.Type;
+            a.ComponentType = (Accessor.ComponentTypeEnum)accessor.ComponentType;
+            a.Count = accessor.Count;
+            a.Type = (Accessor.TypeEnum)accessor.AttributeType;
 
             if ( accessor.Min != null )
             {
@@ -492,7 +490,7 @@ namespace CALVINEX.GltfExport
 
          foreach( GltfAccessor accessor in Accessors )
          {
-            accessor.Index = index++;
+            accessor.SetIndex(index++);
          }
       }
    }

@@ -50,12 +50,12 @@ namespace CALVINEX.GltfExport
             // empty buffer gets no padding.
             var dataPadding = Buffer.ByteLength % 4;
             if ( dataPadding > 0 )
-                Buffer.Write( new byte[4 - dataPadding] );
+                Buffer.AddData( new byte[4 - dataPadding] );
 
             // The offset is taken after padding, so it points at the first data byte and the
             // padding belongs to no view.
             ByteOffset = Buffer.ByteLength;
-            Buffer.Write( data );
+            Buffer.AddData( data );
 
             // The length covers only the data bytes, not the padding before them.
             ByteLength = data.Count();

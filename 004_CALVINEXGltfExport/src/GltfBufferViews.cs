@@ -70,7 +70,7 @@ namespace CALVINEX.GltfExport
             // GetBufferViews.
             int index = 0;
             foreach ( var b in BufferViews )
-                b.Index = index++;
+                b.SetIndex(index++);
         }
     }
 }

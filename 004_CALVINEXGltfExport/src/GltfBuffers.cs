@@ -7,7 +7,7 @@ namespace CALVINEX.GltfExport
     // managing buffer construct, mesh, texture buffers
     public class GltfBuffers
     {
-        private readonly List<GltfBuffer> m_buffers;
+        private readonly List<GltfBuffer> m_buffers = new List<GltfBuffer>();
 
         public int Count
         {
@@ -35,7 +35,7 @@ namespace CALVINEX.GltfExport
         public void EmbedFiles()
         {
             foreach ( var b in m_buffers )
-                b.EmbedFile();
+                b.EmbedBuffer();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -44,7 +44,7 @@ namespace CALVINEX.GltfExport
             // Only a first buffer with a null or empty Uri counts as an unnamed data block; in
             // every other case, including an empty list, the result is null.
             if ( m_buffers.Count > 0 && string.IsNullOrEmpty( m_buffers[0].Uri ) )
-                return m_buffers[0].Data;
+                return m_buffers[0].GetData();
             return null;
         }
 
@@ -89,7 +89,7 @@ namespace CALVINEX.GltfExport
             // records, because they copy Buffer.Index.
             int index = 0;
             foreach ( var b in m_buffers )
-                b.Index = index++;
+                b.SetIndex(index++);
         }
     }
 }

@@ -12,6 +12,12 @@ namespace CALVINEX.GltfExport
         readonly GltfNode node;
         readonly GltfAnimationChannelTargetPath path;
 
+        public GltfAnimationChannelTarget( GltfNode node, GltfAnimationChannelTargetPath path )
+        {
+            this.node = node;
+            this.path = path;
+        }
+
         /// <summary>
         /// Node to animate.
         /// </summary>
@@ -82,7 +88,7 @@ namespace CALVINEX.GltfExport
                 Camera schemaCamera = new Camera();
                 schemaCamera.Name = camera.Name;
                 schemaCamera.Type = camera.Type;
-                schemaCamera.Perspective = camera.Perspective;
+                schemaCamera.Perspective = camera.GetCameraPerspective();
                 
                 schemaCameras.Add( schemaCamera );
             }
@@ -100,7 +106,7 @@ namespace CALVINEX.GltfExport
             // before any export that reads camera.Index, or new cameras keep a stale index.
             int i = 0;
             foreach ( var camera in cameras )
-                camera.Index = i++;
+                camera.SetIndex(i++);
         }
     }
 
@@ -160,8 +166,8 @@ namespace CALVINEX.GltfExport
                     // Channels and samplers are converted in list order. A channel's sampler
                     // reference is a position in the Samplers array, so reordering either list
                     // would break that link.
-                    schemaAnimation.Channels = animation.Channels.Select( c => c.GetChannel() ).ToArray();
-                    schemaAnimation.Samplers = animation.Samplers.Select( s => s.GetSampler() ).ToArray();
+                    schemaAnimation.Channels = animation.GetChannels();
+                    schemaAnimation.Samplers = animation.GetSamplers();
                     schemaAnimations.Add(schemaAnimation);
                 }
             }

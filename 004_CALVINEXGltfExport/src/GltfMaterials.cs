@@ -83,7 +83,7 @@ namespace CALVINEX.GltfExport
             var i = 0;
             foreach (var m in materials)
             {
-                m.Index = i++;
+                m.SetIndex(i++);
             }
         }
     }

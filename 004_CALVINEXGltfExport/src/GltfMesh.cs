@@ -12,6 +12,14 @@ namespace CALVINEX.GltfExport
     {
         private readonly GltfAccessors _totalBuffer;
 
+        public GltfMesh(GltfAccessors totalBuffer, GltfMaterials materials, string name)
+        {
+            _totalBuffer = totalBuffer;
+            _materials = materials;
+            _name = name;
+            _primitives = new List<GltfPrimitive>();
+        }
+
         public GltfBufferViews GltfBufferViews
         {
             get
@@ -72,9 +80,8 @@ namespace CALVINEX.GltfExport
                     newPrimitive.Attributes = new Dictionary<string, int>();
                     foreach(var attributeKey in primitive.Attributes.Keys)
                     {
-                        // AccessorIndex must already be assigned before export, or .Value throws
-                        // InvalidOperationException on the null index.
-                        newPrimitive.Attributes.Add(attributeKey, primitive.Attributes[attributeKey].AccessorIndex.Value);
+                        // The accessor's Index must already be assigned before export.
+                        newPrimitive.Attributes.Add(attributeKey, primitive.Attributes[attributeKey].Index);
                     }
                 }
 
@@ -87,16 +94,16 @@ namespace CALVINEX.GltfExport
                         object gltfExtension = null;
                         // Only Draco compression extensions are converted; any other extension
                         // leaves gltfExtension null and is left out of the output.
-                        if (primitive.Extensions[extensionKey].Name == KHR_draco_mesh_compressionGltfExtension.Name)
+                        if (primitive.Extensions[extensionKey].Name == KHR_draco_mesh_compressionGltfExtension._name)
                         {
                             var dracoCompressionExtension = primitive.Extensions[extensionKey] as KHR_draco_mesh_compressionGltfExtension;
                             // The Draco buffer view must have been given an index before export,
                             // because the schema needs a concrete buffer view number.
-                            if (dracoCompressionExtension.BufferViewIndex == null)
+                            if (dracoCompressionExtension.GltfBufferView == null)
                                 throw new NullReferenceException("Extension of primitive was not dracoMeshCompressionExtension. Correct be corrected with thype checks.");
 
                             var gltfDracoExtension = new glTFLoader.Schema.Khr_draco_mesh_compressionExtension();
-                            gltfDracoExtension.BufferView = dracoCompressionExtension.BufferViewIndex.Value;
+                            gltfDracoExtension.BufferView = dracoCompressionExtension.GltfBufferView.Index;
 
                             // Write Dracocompression Attributes
                             if (dracoCompressionExtension.Attributes.Count > 0)
@@ -121,18 +128,18 @@ namespace CALVINEX.GltfExport
                 if(writeDebugInformations)
                 {
                     newPrimitive.Extras = new Dictionary<string, object>();
-                    // nameof yields the key "Name", so the debug name is stored under that key in
+                    // nameof yields the key "Name", so the mesh name is stored under that key in
                     // extras.
-                    newPrimitive.Extras.Add(nameof(primitive.Name), primitive.Name);
+                    newPrimitive.Extras.Add(nameof(Name), Name);
                 }
 
                 // write Material index to glTF
-                if (primitive.MaterialIndex != null)
-                    newPrimitive.Material = primitive.MaterialIndex.Value;
+                if (primitive.Material != null)
+                    newPrimitive.Material = primitive.Material.Index;
 
                 //write index accessor
-                if(primitive.IndexAccessorIndex != null)
-                    newPrimitive.Indices = primitive.IndexAccessorIndex.Value;
+                if(primitive.Indices != null)
+                    newPrimitive.Indices = primitive.Indices.Index;
 
                 returnList.Add(newPrimitive);
             }

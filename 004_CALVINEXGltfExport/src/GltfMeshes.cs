@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using glTFLoader.Schema;
 
-using CALVINEX.GltfExport.Identifiable;
-
 namespace CALVINEX.GltfExport
 {
     /// <summary>
@@ -81,7 +79,7 @@ namespace CALVINEX.GltfExport
             var i = 0;
             foreach (GltfMesh mesh in meshes)
             {
-                mesh.Identifier = i++;
+                mesh.SetIndex(i++);
             }
         }
     }

@@ -97,7 +97,7 @@ namespace CALVINEX.GltfExport
             // default ExportIndex.
             foreach (var node in m_nodes)
             {
-                if (node.ExportIndex == nodeIndex)
+                if (node.Index == nodeIndex)
                     return node;
             }
             return null;
@@ -131,7 +131,7 @@ namespace CALVINEX.GltfExport
                     nodeToReturn.Extras.Add("ExportIndex", i);
                 }
 
-                if (node.IsCamera)
+                if (node.IsCameraNode)
                 {
                     // A camera node writes only its camera reference; its extras, children and
                     // mesh are left out of the output.
@@ -152,8 +152,8 @@ namespace CALVINEX.GltfExport
                             nodeToReturn.Extras.Add(k, node.Extras[k]);
                     }
 
-                    if (node.Children.Count > 0)
-                        nodeToReturn.Children = node.Children.Select(x => x.ExportIndex).ToArray();
+                    if (node.Nodes.Count > 0)
+                        nodeToReturn.Children = node.Nodes.Select(x => x.Index).ToArray();
 
                     if (node.Mesh != null)
                         nodeToReturn.Mesh = node.Mesh.Index;

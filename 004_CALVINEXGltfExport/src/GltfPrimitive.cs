@@ -32,14 +32,13 @@ namespace CALVINEX.GltfExport
 
     public GltfMaterial GetOrCreateMaterial( string name )
     {
-      // Despite the name, this always calls CreateMaterial and replaces any material set before.
-      Material = materials.CreateMaterial( name );
+      Material = materials.GetOrCreateMaterial( name );
       return Material;
     }
 
     public void SetIndices( string fileName, int[] data, bool noBuffer = false )
     {
-      Indices = accessors.CreateIndicesAccessor( fileName, data, true, noBuffer );
+      Indices = accessors.CreateAccessor( fileName, data, true, noBuffer );
     }
 
     public void SetNormals( string fileName, float[] data, bool noBuffer = false )

@@ -34,7 +34,7 @@ namespace CALVINEX.GltfExport
                 s.Name = scene.Name;
                 // Each scene lists the Index values of its root nodes as they stand, so node
                 // indices must already be final when this runs.
-                s.Nodes = scene.Root.Select(x => x.Index).ToArray();
+                s.Nodes = scene.Nodes.Select(x => x.Index).ToArray();
                 list.Add(s);
             }
             return list.ToArray();
@@ -47,7 +47,7 @@ namespace CALVINEX.GltfExport
             var index = 0;
             foreach (var scene in Scenes)
             {
-                scene.Index = index++;
+                scene.SetIndex(index++);
             }
         }
     }

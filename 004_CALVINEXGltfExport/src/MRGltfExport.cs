@@ -66,8 +66,8 @@ namespace CALVINEX.GltfExport
 		public GltfAnimationSampler CreateRotationSampler(string fileName, float[] animationTimeLine, float[] animationRotation, GltfAnimationSamplerInterpolation interpolation)
 		{
 			// The time line is always a Float scalar accessor, one float per keyframe.
-			GltfAccessor inputAccessor = SlotEqZU0.OEvxCDxBf(accessors, fileName, GltfComponentType.Float, GltfAccessorAttributeType.Scalar, animationTimeLine, false, SlotEqZU0.Instance);
-			GltfAccessor outputAccessor = SlotEqZU0.OEvxCDxBf(accessors, fileName, GltfComponentType.Float, GltfAccessorAttributeType.Vec4, animationRotation, false, SlotEqZU0.Instance);
+			GltfAccessor inputAccessor = accessors.CreateAccessor(fileName, GltfComponentType.Float, GltfAccessorAttributeType.Scalar, animationTimeLine, false);
+			GltfAccessor outputAccessor = accessors.CreateAccessor(fileName, GltfComponentType.Float, GltfAccessorAttributeType.Vec4, animationRotation, false);
 			return AddSampler(inputAccessor, outputAccessor, interpolation);
 		}
 
@@ -87,8 +87,8 @@ namespace CALVINEX.GltfExport
 		/// </summary>
 		public GltfAnimationSampler CreateScaleSampler(string fileName, float[] animationTimeLine, float[] animationScale, GltfAnimationSamplerInterpolation interpolation)
 		{
-			GltfAccessor inputAccessor = SlotEqZU0.OEvxCDxBf(accessors, fileName, GltfComponentType.Float, GltfAccessorAttributeType.Scalar, animationTimeLine, false, SlotEqZU0.Instance);
-			GltfAccessor outputAccessor = SlotEqZU0.OEvxCDxBf(accessors, fileName, GltfComponentType.Float, GltfAccessorAttributeType.Vec3, animationScale, false, SlotEqZU0.Instance);
+			GltfAccessor inputAccessor = accessors.CreateAccessor(fileName, GltfComponentType.Float, GltfAccessorAttributeType.Scalar, animationTimeLine, false);
+			GltfAccessor outputAccessor = accessors.CreateAccessor(fileName, GltfComponentType.Float, GltfAccessorAttributeType.Vec3, animationScale, false);
 			return AddSampler(inputAccessor, outputAccessor, interpolation);
 		}
 
@@ -97,8 +97,8 @@ namespace CALVINEX.GltfExport
 		/// </summary>
 		public GltfAnimationSampler CreateTranslationSampler(string fileName, float[] animationTimeLine, float[] animationTranslation, GltfAnimationSamplerInterpolation interpolation)
 		{
-			GltfAccessor inputAccessor = SlotEqZU0.OEvxCDxBf(accessors, fileName, GltfComponentType.Float, GltfAccessorAttributeType.Scalar, animationTimeLine, false, SlotEqZU0.Instance);
-			GltfAccessor outputAccessor = SlotEqZU0.OEvxCDxBf(accessors, fileName, GltfComponentType.Float, GltfAccessorAttributeType.Vec3, animationTranslation, false, SlotEqZU0.Instance);
+			GltfAccessor inputAccessor = accessors.CreateAccessor(fileName, GltfComponentType.Float, GltfAccessorAttributeType.Scalar, animationTimeLine, false);
+			GltfAccessor outputAccessor = accessors.CreateAccessor(fileName, GltfComponentType.Float, GltfAccessorAttributeType.Vec3, animationTranslation, false);
 			return AddSampler(inputAccessor, outputAccessor, interpolation);
 		}
 
@@ -111,10 +111,10 @@ namespace CALVINEX.GltfExport
 			foreach (GltfAnimationChannel gltfAnimationChannel in Channels)
 			{
 				glTFLoader.Schema.AnimationChannel animationChannel = new glTFLoader.Schema.AnimationChannel();
-				animationChannel.Target = SlotFJOWl.OEvxCDxBf(gltfAnimationChannel.Target, SlotFJOWl.Instance);
+				animationChannel.Target = gltfAnimationChannel.Target.GetTarget();
 				// The channel refers to its sampler by index rather than by object, so SetIndex
 				// must already have run or this reads an unassigned index.
-				animationChannel.Sampler = SlotQZmjS.OEvxCDxBf(gltfAnimationChannel.Sampler, SlotQZmjS.First);
+				animationChannel.Sampler = gltfAnimationChannel.Sampler.Index;
 				list.Add(animationChannel);
 			}
 			return list.ToArray();
@@ -128,9 +128,9 @@ namespace CALVINEX.GltfExport
 				glTFLoader.Schema.AnimationSampler animationSampler = new glTFLoader.Schema.AnimationSampler();
 				// Input (keyframe times) and output (values) accessors are each reduced to an
 				// accessor index on the schema sampler.
-				SlotJiyww.OEvxCDxBf(animationSampler, SlotQZmjS.OEvxCDxBf(SlotKk06s.OEvxCDxBf(gltfAnimationSampler, SlotKk06s.First), SlotQZmjS.First), SlotJiyww.Fifth);
-				SlotJiyww.OEvxCDxBf(animationSampler, SlotQZmjS.OEvxCDxBf(SlotKk06s.OEvxCDxBf(gltfAnimationSampler, SlotKk06s.Second), SlotQZmjS.First), SlotJiyww.Sixth);
-				animationSampler.Interpolation = SlotKeC73.OEvxCDxBf(gltfAnimationSampler, SlotKeC73.Instance);
+				animationSampler.Input = gltfAnimationSampler.Input.Index;
+				animationSampler.Output = gltfAnimationSampler.Output.Index;
+				animationSampler.Interpolation = (glTFLoader.Schema.AnimationSampler.InterpolationEnum)gltfAnimationSampler.Interpolation;
 				list.Add(animationSampler);
 			}
 			return list.ToArray();
@@ -145,7 +145,7 @@ namespace CALVINEX.GltfExport
 			int index = 0;
 			foreach (GltfAnimationSampler gltfAnimationSampler in Samplers)
 			{
-				SlotJiyww.OEvxCDxBf(gltfAnimationSampler, index++, SlotJiyww.Third);
+				gltfAnimationSampler.SetIndex(index++);
 			}
 		}
 	}
