@@ -44,12 +44,12 @@ namespace ColorModel
         public string Label { get; set; }
 
         /// <summary>
-        /// Luminance is clamped to 0..1 when material values are applied, so this stays within
-        /// 0..1; for example, Luminance 0.25 gives Transparency 0.75.
+        /// Luminance holds the transparency value of the material values, clamped to 0..1 when
+        /// they are applied.
         /// </summary>
         public double Transparency
         {
-            get { return 1d - Luminance; }
+            get { return Luminance; }
         }
 
         public double Scale { get; private set; }
@@ -269,7 +269,7 @@ namespace ColorModel
 
         /// <summary>
         /// A texture overrides the material: colour becomes white with Luminance 0, so Transparency
-        /// is 1.
+        /// is 0.
         /// </summary>
         private void ApplyTexture(string textureFile)
         {

@@ -47,11 +47,10 @@ namespace EntityReferenceCache
 
             // The document path is passed to every finder, so each candidate is built against the
             // path this resolver was created with.
-            model = DocumentFinder.Call(
+            model = ColorModel.RgbColor.CreateFromTexture(
                 modelDoc,
                 name,
-                (string)documentPath,
-                DocumentFinder.Instance
+                (string)documentPath
                 );
             // A null from the finder is returned as is; the wrapper and the cache never see a null
             // model.
@@ -61,10 +60,8 @@ namespace EntityReferenceCache
             }
 
             return
-                ResultWrapper.Call(
-                    this,
-                    model,
-                    ResultWrapper.Instance
+                AddToCache(
+                    model
                     );
         }
         /// <summary>
@@ -81,10 +78,9 @@ namespace EntityReferenceCache
             default;
 
             model =
-                ComponentFinder.Call(
+                ColorModel.RgbColor.CreateFromName(
                     component,
-                    (string)documentPath,
-                    ComponentFinder.Instance
+                    (string)documentPath
                     );
             if (model == null)
             {
@@ -92,10 +88,8 @@ namespace EntityReferenceCache
             }
 
             return
-                ResultWrapper.Call(
-                    this,
-                    model,
-                    ResultWrapper.Instance
+                AddToCache(
+                    model
                     );
         }
         /// <summary>
@@ -112,10 +106,10 @@ namespace EntityReferenceCache
                 default;
 
             model =
-                BodyFinder.Call(
+                ColorModel.RgbColor.CreateFromNameAndValues(
                     body,
-                    (string)documentPath,
-                    BodyFinder.Instance
+                    null,
+                    (string)documentPath
                     );
             if (model == null)
             {
@@ -123,10 +117,8 @@ namespace EntityReferenceCache
             }
 
             return
-                ResultWrapper.Call(
-                    this,
-                    model,
-                    ResultWrapper.Instance
+                AddToCache(
+                    model
                     );
         }
         /// <summary>
@@ -144,11 +136,11 @@ namespace EntityReferenceCache
                 default;
 
             model =
-                FeatureFinder.Call(
+                ColorModel.RgbColor.CreateFromStrings(
                     feature,
                     name,
                     (string)documentPath,
-                    FeatureFinder.Instance
+                    null
                     );
             if (model == null)
             {
@@ -156,10 +148,8 @@ namespace EntityReferenceCache
             }
 
             return
-                ResultWrapper.Call(
-                    this,
-                    model,
-                    ResultWrapper.Instance
+                AddToCache(
+                    model
                     );
         }
         /// <summary>
@@ -178,12 +168,9 @@ namespace EntityReferenceCache
                 default;
 
             model =
-                FaceFinder.Call(
+                ColorModel.RgbColor.CreateFromText(
                     face,
-                    name,
-                    (string)documentPath,
-                    modelDoc,
-                    FaceFinder.Instance
+                    (string)documentPath
                     );
             if (model == null)
             {
@@ -191,10 +178,8 @@ namespace EntityReferenceCache
             }
 
             return
-                ResultWrapper.Call(
-                    this,
-                    model,
-                    ResultWrapper.Instance
+                AddToCache(
+                    model
                     );
         }
         /// <summary>
@@ -211,19 +196,19 @@ namespace EntityReferenceCache
         {
             // The key is a computed int, so any two models that give the same key count as equal
             // here, and the first one stored is the one every later caller gets.
-            if (cache.ContainsKey(CacheKeyBuilder.Call(model, CacheKeyBuilder.Instance)) ==
+            if (cache.ContainsKey(model.GetHashCode()) ==
                 true)
             {
                 // This returns the instance already held, not the argument, so callers can share
                 // one record; changing the stored object changes it for every holder.
                 return
                     cache[
-                        CacheKeyBuilder.Call(model, CacheKeyBuilder.Instance)
+                        model.GetHashCode()
                         ];
             }
             // Add throws on a duplicate key, so it is reached only after the ContainsKey check
             // finds no entry for this key.
-            cache.Add(CacheKeyBuilder.Call(model, CacheKeyBuilder.Instance), model);
+            cache.Add(model.GetHashCode(), model);
             // On first sight of a key, the argument itself becomes the shared instance.
             return model;
         }

@@ -7,9 +7,9 @@ namespace FaceTessellation
 {
     internal class FaceTriangleMap
     {
-        public FaceTriangleMap(IFace2 face, IModelDoc2 model, string configurationName, ITessellation tessellation, RgbColor color, EntityResolver resolver, bool useSharedVertices, List<TessellationVertices.TessellationVertex> vertices)
+        public FaceTriangleMap(IFace2 face, IModelDoc2 model, string configurationName, ITessellation tessellation, RgbColor color, EntityResolver resolver, bool useSharedVertices, List<TessellationVertex> vertices)
         {
-            if (color != null && StudyStateHelper.Invoke(color, StudyStateHelper.ColorCheck))
+            if (color != null && color.OverridesFaces)
             {
                 faceColor = color;
             }
@@ -17,15 +17,15 @@ namespace FaceTessellation
             {
                 // When the supplied colour is null or fails the check, the colour is resolved from
                 // the face; if that gives null, the supplied colour is kept.
-                faceColor = FaceFactory.Invoke(resolver, face, configurationName, model, FaceFactory.CreateColor);
+                faceColor = resolver.ResolveFromFace(face, configurationName, model);
                 if (GetFace() == null)
                 {
                     faceColor = color;
                 }
             }
             // The list is sized to the tessellation's facet count; zero facets leave it empty.
-            faceIndexGroups = new List<int[]>(CacheKeyBuilder.Invoke(tessellation, CacheKeyBuilder.FacetCount));
-            if (CacheKeyBuilder.Invoke(tessellation, CacheKeyBuilder.FacetCount) == 0)
+            faceIndexGroups = new List<int[]>(tessellation.GetFacetCount());
+            if (tessellation.GetFacetCount() == 0)
             {
                 return;
             }
@@ -33,17 +33,17 @@ namespace FaceTessellation
             // that point.
             try
             {
-                int[] facets = (int[])FaceIndexReader.Invoke(tessellation, face, FaceIndexReader.FaceFacets);
+                int[] facets = (int[])tessellation.GetFaceFacets(face);
                 for (int facetCount = facets.Length, i = 0; i < facetCount; i++)
                 {
                     // Each facet is read as exactly three fins, with the first two fin vertices
                     // kept in first-seen order and repeats skipped, so a triangle normally yields
                     // three indices.
-                    int[] fins = (int[])BinderArguments.Invoke(tessellation, facets[i], BinderArguments.FacetFins);
+                    int[] fins = (int[])tessellation.GetFacetFins(facets[i]);
                     List<int> vertexIndices = new List<int>();
                     for (int j = 0; j < 3; j++)
                     {
-                        int[] finVertices = (int[])BinderArguments.Invoke(tessellation, fins[j], BinderArguments.FinVertices);
+                        int[] finVertices = (int[])tessellation.GetFinVertices(fins[j]);
                         if (!vertexIndices.Contains(finVertices[0]))
                         {
                             vertexIndices.Add(finVertices[0]);
@@ -61,7 +61,7 @@ namespace FaceTessellation
                             // A new vertex is appended for every index of every facet, even if an
                             // earlier facet already added it, so facets never share entries in the
                             // list.
-                            vertices.Add(new TessellationVertices.TessellationVertex(tessellation, vertexIndex));
+                            vertices.Add(new TessellationVertex(tessellation, vertexIndex));
                             // The recorded index is the position just appended, e.g. a list
                             // holding 10 vertices gets positions 10, 11 and 12 for the next
                             // triangle.

@@ -29,7 +29,7 @@ namespace MeshNodeExport
 				return text;
 			}
 			int searchStart = 0;
-			int tokenStart = text.IndexOf("indexInConf", searchStart);
+			int tokenStart = text.IndexOf("${", searchStart);
 			while (tokenStart >= 0)
 			{
 				// A token runs from the match to the first '}' after it. With no closing brace,
@@ -55,7 +55,7 @@ namespace MeshNodeExport
 							// Property keys match case-insensitively and the first hit wins. When
 							// none is found, the default pair has a null key and the token is
 							// removed.
-							var val = properties.ToArray().FirstOrDefault((KeyValuePair<string, string> kvp) => string.Equals(kvp.Key, expectedKey, StringComparison.InvariantCultureIgnoreCase));
+							var val = properties.Properties.ToArray().FirstOrDefault((KeyValuePair<string, string> kvp) => string.Equals(kvp.Key, expectedKey, StringComparison.InvariantCultureIgnoreCase));
 							if (!string.IsNullOrWhiteSpace(val.Key))
 							{
 								// Replace swaps every identical copy of the token at once, not
@@ -109,7 +109,7 @@ namespace MeshNodeExport
 				{
 					searchStart = tokenStart + 1;
 				}
-				tokenStart = text.IndexOf("indexInConf", searchStart);
+				tokenStart = text.IndexOf("${", searchStart);
 			}
 			return text;
 		}

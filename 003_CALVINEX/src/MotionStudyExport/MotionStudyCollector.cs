@@ -11,7 +11,7 @@ namespace MotionStudyExport
 {
     internal class MotionStudyCollector
     {
-        private static readonly ILog log;
+        private static readonly ILog log = LogManager.GetLogger(Const.Log4NetRepositoryName, typeof(MotionStudyCollector));
 
         private readonly List<MotionExporter> motionExporters;
 
@@ -29,7 +29,7 @@ namespace MotionStudyExport
         {
             foreach (var item in motionExporters)
             {
-                item.ExportNodes(e);
+                item.BuildIdIndex(e);
             }
         }
 
@@ -100,7 +100,7 @@ namespace MotionStudyExport
                     }
                     log.Info("Reading the motion data");
                     MotionExporter item = new MotionExporter();
-                    if (!item.LoadMotion(motionStudy, list, o))
+                    if (!item.ExportMotion(motionStudy, list, o))
                     {
                         log.Error("Reading the motion data failed");
                         return false;

@@ -45,17 +45,17 @@ namespace PropertyMappingSupport
         {
             foreach (PropertyMapping mapping in mappings)
             {
-                if (!mapping.Enabled || mapping.IsFixedValue)
+                if (!mapping.Enabled || mapping.IsFixedValue())
                 {
                     continue;
                 }
-                if (!sourceProperties.ContainsKey(mapping.SourcePropertyName))
+                if (!sourceProperties.Exist(mapping.PropertyNameSource))
                 {
                     continue;
                 }
-                // A missing key leaves the default pair, so SourceValue becomes null.
-                KeyValuePair<string, string> property = sourceProperties.Properties.FirstOrDefault(p => string.Equals(p.Key, mapping.SourcePropertyName, StringComparison.InvariantCultureIgnoreCase));
-                mapping.SourceValue = property.Value;
+                // A missing key leaves the default pair, so PropertyValueResolved becomes null.
+                KeyValuePair<string, string> property = sourceProperties.Properties.FirstOrDefault(p => string.Equals(p.Key, mapping.PropertyNameSource, StringComparison.InvariantCultureIgnoreCase));
+                mapping.PropertyValueResolved = property.Value;
             }
         }
 
@@ -70,20 +70,22 @@ namespace PropertyMappingSupport
                 }
                 // Source-driven mappings need their source property present; fixed-value mappings
                 // need a non-empty target name instead.
-                bool include = (sourceProperties.ContainsKey(mapping.SourcePropertyName) && !mapping.IsFixedValue)
-                    || (!string.IsNullOrEmpty(mapping.TargetPropertyName) && mapping.IsFixedValue);
+                bool include = (sourceProperties.Exist(mapping.PropertyNameSource) && !mapping.IsFixedValue())
+                    || (!string.IsNullOrEmpty(mapping.PropertyNameTarget) && mapping.IsFixedValue());
                 if (!include)
                 {
                     continue;
                 }
-                // When two mappings share a target name, the later one in the list wins.
-                if (table.ContainsKey(mapping.TargetPropertyName))
+                // When two mappings share a target name, the later one in the list wins. A fixed value
+                // is written as given, a source-driven one with the value ApplyMappings resolved.
+                string value = mapping.IsFixedValue() ? mapping.PropertyValue : mapping.PropertyValueResolved;
+                if (table.Exist(mapping.PropertyNameTarget))
                 {
-                    table.Properties[mapping.TargetPropertyName] = mapping.Value;
+                    table.Properties[mapping.PropertyNameTarget] = value;
                 }
                 else
                 {
-                    table.Properties.Add(mapping.TargetPropertyName, mapping.Value);
+                    table.Properties.Add(mapping.PropertyNameTarget, value);
                 }
             }
             return table;

@@ -14,6 +14,8 @@ using CALVINEX.Export.TypeLib;
 
         readonly Dictionary<string, string> _entries;
 
+        public Dictionary<string, string> Properties => _entries;
+
         public PropertyDictionary()
         {
             // Keys ignore case, so "Name" and "NAME" are the same entry.

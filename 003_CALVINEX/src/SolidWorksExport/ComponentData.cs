@@ -58,7 +58,7 @@ namespace SolidWorksExport
             var count = 0;
             foreach (var body in _bodies)
             {
-                count += body.Count;
+                count += body.FaceMeshCount;
             }
 
             foreach (var child in Children)
@@ -177,9 +177,9 @@ namespace SolidWorksExport
                         var localMatrix = Matrix4x4.Multiply(worldMatrix, parentWorldInverse);
                         LocalMatrix = ToTransformArray(localMatrix);
                         // Reset here so a component whose parent transform is used without the
-                        // Normals option never carries a stale flag.
+                        // exploded view never carries a stale flag.
                         IsIncluded = false;
-                        if (options.Normals)
+                        if (options.ExportExplodedView)
                         {
                             var bodyMatrix = MatrixHelper.ToMatrix4x4(BodyMatrix);
                             Matrix4x4.Invert(MatrixHelper.ToMatrix4x4(parentComponentData.BodyMatrix), out var parentBodyInverse);
@@ -205,13 +205,13 @@ namespace SolidWorksExport
                 }
                 else
                 {
-                    Material = materialDataList.GetComponentMaterial(component);
+                    Material = materialDataList.ResolveFromComponent(component);
                 }
             }
 
             if (Material == null)
             {
-                Material = materialDataList.GetModelMaterial(iModelDoc2, configurationName);
+                Material = materialDataList.ResolveFromModelDoc(iModelDoc2, configurationName);
                 // A model material found under a suppressed parent is replaced with the parent's
                 // material, even if that is null.
                 if (Material != null && parentComponentData?.IsSuppressed == true)
@@ -220,18 +220,18 @@ namespace SolidWorksExport
                 }
             }
 
-            var nameParser = new MeshNodeNameParser(options.NodeNameFormat);
+            var nameParser = new MeshNodeNameParser(options.CustomNodeName);
             // The path is lower-cased so that the same file reached through different letter case
             // shares one cache entry.
             var cacheKey = iModelDoc2.GetPathName().ToLower() + StringResolver.Get(52) + configurationName;
             // A part and configuration seen before reuses the cached body meshes instead of
             // tessellating again. The clones take this component's Material, so colour can still
             // differ per instance.
-            if (options.Tessellation.CacheData && _componentDataCache.ContainsKey(cacheKey))
+            if (options.TessellationOptions.UsePreviouslyCollectedGeometry && _componentDataCache.ContainsKey(cacheKey))
             {
                 foreach (var cachedBody in _componentDataCache[cacheKey]._bodies)
                 {
-                    _bodies.Add(cachedBody.Clone(this, Material));
+                    _bodies.Add(cachedBody.CreateChildExporter(this, Material));
                 }
             }
             else if (component != null)
@@ -240,8 +240,8 @@ namespace SolidWorksExport
                 {
                     // In non-professional mode the name is empty, so ExportToScene keeps the
                     // component Name. Bodies whose exporter holds no meshes are dropped.
-                    var bodyExporter = new BodyMeshExporter(!Options.IsProfessional ? string.Empty : nameParser.GetNodeName(modelDoc, component, configurationName, body.Name, allProperties, ref indexCounter), body, iModelDoc2, configurationName, this, options.Tessellation, materialDataList);
-                    if (bodyExporter.Count > 0)
+                    var bodyExporter = new BodyMeshExporter(!Options.IsProfessional ? string.Empty : nameParser.ParseNodeName(modelDoc, component, configurationName, body.Name, allProperties, ref indexCounter), body, iModelDoc2, configurationName, this, options.TessellationOptions, materialDataList);
+                    if (bodyExporter.FaceMeshCount > 0)
                     {
                         _bodies.Add(bodyExporter);
                     }
@@ -253,8 +253,8 @@ namespace SolidWorksExport
                 {
                     foreach (var body in GetPartBodies(partDoc))
                     {
-                        var bodyExporter = new BodyMeshExporter(!Options.IsProfessional ? string.Empty : nameParser.GetNodeName(modelDoc, component, configurationName, body.Name, allProperties, ref indexCounter), body, iModelDoc2, configurationName, this, options.Tessellation, materialDataList);
-                        if (bodyExporter.Count > 0)
+                        var bodyExporter = new BodyMeshExporter(!Options.IsProfessional ? string.Empty : nameParser.ParseNodeName(modelDoc, component, configurationName, body.Name, allProperties, ref indexCounter), body, iModelDoc2, configurationName, this, options.TessellationOptions, materialDataList);
+                        if (bodyExporter.FaceMeshCount > 0)
                         {
                             _bodies.Add(bodyExporter);
                         }
@@ -265,7 +265,7 @@ namespace SolidWorksExport
                 // adds to the cache. Dictionary.Add throws if the key is already present, and that
                 // can happen if the caching option is off on one call and on for a later call with
                 // the same key.
-                if (options.Tessellation.CacheData)
+                if (options.TessellationOptions.UsePreviouslyCollectedGeometry)
                 {
                     _componentDataCache.Add(cacheKey, this);
                 }
@@ -275,7 +275,7 @@ namespace SolidWorksExport
             // ExportToScene and ExportBodies prefer over Name.
             if (_bodies.Count == 0)
             {
-                Configuration = !Options.IsProfessional ? string.Empty : nameParser.GetNodeName(modelDoc, component, configurationName, string.Empty, allProperties, ref indexCounter);
+                Configuration = !Options.IsProfessional ? string.Empty : nameParser.ParseNodeName(modelDoc, component, configurationName, string.Empty, allProperties, ref indexCounter);
             }
 
             return true;
@@ -317,7 +317,7 @@ namespace SolidWorksExport
                 displayName = Configuration;
             }
 
-            var node = scene.AddNode(Name, displayName);
+            var node = scene.CreateNode(Name, displayName);
             // Only the first value for a key is kept, so existing extras on the node are never
             // overwritten.
             foreach (var key in Properties.Keys)
@@ -336,14 +336,14 @@ namespace SolidWorksExport
             // its default transform. The first body still exports onto it.
             if (Matrix4x4.Decompose(localMatrix, out var scale, out var rotation, out var translation))
             {
-                node.Translation = ToScaledArray(translation, options.Tessellation);
-                node.Rotation = ToFloatArray(rotation);
+                node.SetTranslation(ToScaledArray(translation, options.TessellationOptions));
+                node.SetRotation(ToFloatArray(rotation));
                 // The component values stay at identity unless this decomposition succeeds, and
                 // extra body nodes below copy whatever they hold.
-                if (options.Normals && IsIncluded && Matrix4x4.Decompose(MatrixHelper.ToMatrix4x4(ComponentMatrix), out componentScale, out componentRotation, out componentTranslation))
+                if (options.ExportExplodedView && IsIncluded && Matrix4x4.Decompose(MatrixHelper.ToMatrix4x4(ComponentMatrix), out componentScale, out componentRotation, out componentTranslation))
                 {
-                    node.ComponentTranslation = ToScaledArray(componentTranslation, options.Tessellation);
-                    node.ComponentRotation = ToFloatArray(componentRotation);
+                    node.SetExplodeTranslation(ToScaledArray(componentTranslation, options.TessellationOptions));
+                    node.SetExplodeRotation(ToFloatArray(componentRotation));
                 }
             }
 
@@ -359,7 +359,7 @@ namespace SolidWorksExport
                         node.Name = body.Name;
                     }
 
-                    body.Export(node, options);
+                    body.WriteNodePrimitives(node, options);
                 }
                 else
                 {
@@ -370,15 +370,15 @@ namespace SolidWorksExport
                         childName = body.Name;
                     }
 
-                    var childNode = node.AddChild(childId, childName, true);
+                    var childNode = node.CreateNode(childId, childName, true);
                     // In the scene root, extra body nodes repeat the parent's translation and
                     // rotation. In ExportBodies they do not, so the transform is not applied
                     // twice.
-                    childNode.Translation = ToScaledArray(translation, options.Tessellation);
-                    childNode.Rotation = ToFloatArray(rotation);
-                    childNode.ComponentTranslation = ToScaledArray(componentTranslation, options.Tessellation);
-                    childNode.ComponentRotation = ToFloatArray(componentRotation);
-                    body.Export(childNode, options);
+                    childNode.SetTranslation(ToScaledArray(translation, options.TessellationOptions));
+                    childNode.SetRotation(ToFloatArray(rotation));
+                    childNode.SetExplodeTranslation(ToScaledArray(componentTranslation, options.TessellationOptions));
+                    childNode.SetExplodeRotation(ToFloatArray(componentRotation));
+                    body.WriteNodePrimitives(childNode, options);
                 }
 
                 index++;
@@ -404,7 +404,7 @@ namespace SolidWorksExport
                 displayName = Configuration;
             }
 
-            var node = parentNode.AddChild(Name, displayName, false);
+            var node = parentNode.CreateNode(Name, displayName, false);
             foreach (var key in Properties.Keys)
             {
                 if (!node.Extras.ContainsKey(key))
@@ -418,12 +418,12 @@ namespace SolidWorksExport
             var componentTranslation = Vector3.Zero;
             if (Matrix4x4.Decompose(localMatrix, out var scale, out var rotation, out var translation))
             {
-                node.Translation = ToScaledArray(translation, options.Tessellation);
-                node.Rotation = ToFloatArray(rotation);
-                if (options.Normals && IsIncluded && Matrix4x4.Decompose(MatrixHelper.ToMatrix4x4(ComponentMatrix), out var componentScale, out componentRotation, out componentTranslation))
+                node.SetTranslation(ToScaledArray(translation, options.TessellationOptions));
+                node.SetRotation(ToFloatArray(rotation));
+                if (options.ExportExplodedView && IsIncluded && Matrix4x4.Decompose(MatrixHelper.ToMatrix4x4(ComponentMatrix), out var componentScale, out componentRotation, out componentTranslation))
                 {
-                    node.ComponentTranslation = ToScaledArray(componentTranslation, options.Tessellation);
-                    node.ComponentRotation = ToFloatArray(componentRotation);
+                    node.SetExplodeTranslation(ToScaledArray(componentTranslation, options.TessellationOptions));
+                    node.SetExplodeRotation(ToFloatArray(componentRotation));
                 }
             }
 
@@ -437,7 +437,7 @@ namespace SolidWorksExport
                         node.Name = body.Name;
                     }
 
-                    body.Export(node, options);
+                    body.WriteNodePrimitives(node, options);
                 }
                 else
                 {
@@ -448,8 +448,8 @@ namespace SolidWorksExport
                         childName = body.Name;
                     }
 
-                    var childNode = node.AddChild(childId, childName, true);
-                    body.Export(childNode, options);
+                    var childNode = node.CreateNode(childId, childName, true);
+                    body.WriteNodePrimitives(childNode, options);
                 }
 
                 index++;
@@ -480,7 +480,7 @@ namespace SolidWorksExport
         private float[] ToScaledArray(Vector3 vector, TessellationOptions tessellation)
         {
             // Scales positions only. Rotation is unit-free and is left unscaled.
-            return new float[] { (float)(vector.X * tessellation.Scale), (float)(vector.Y * tessellation.Scale), (float)(vector.Z * tessellation.Scale) };
+            return new float[] { (float)(vector.X * tessellation.ScaleFactor), (float)(vector.Y * tessellation.ScaleFactor), (float)(vector.Z * tessellation.ScaleFactor) };
         }
 
         /// <summary>

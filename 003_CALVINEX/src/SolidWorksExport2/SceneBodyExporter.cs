@@ -7,9 +7,7 @@ using CALVINEX.Export.Lib;
 using CALVINEX.GltfExport;
 using static CALVINEX.Export.Lib.PrjMath;
 using log4net;
-using MR.MeshUtil;
 using CameraPoseExport;
-using Matrix4x4f = MR.MeshUtil.Matrix4x4f;
 
 namespace SolidWorksExport2
 {
@@ -48,7 +46,7 @@ namespace SolidWorksExport2
             var shadedScene = new CameraExporter();
             // On failure the method returns at once, so the view is not restored and the list
             // keeps the entries added so far.
-            if (!shadedScene.GetData(app, camera, tessellationOptions.Tolerance))
+            if (!shadedScene.GetData(app, camera, tessellationOptions.MaxChordDeviation))
                 return false;
 
             // The current view gets an empty name, unlike the saved cameras.
@@ -66,7 +64,7 @@ namespace SolidWorksExport2
 
                 var glData = new CameraExporter();
 
-                if (!glData.GetData(app, camera, tessellationOptions.Tolerance))
+                if (!glData.GetData(app, camera, tessellationOptions.MaxChordDeviation))
                     return false;
 
                 _camerasDatas.Add(glData);
@@ -101,13 +99,13 @@ namespace SolidWorksExport2
 
             foreach (var data in _camerasDatas)
             {
-                var gltfCamera = cameras.Add(data.Name);
-                gltfCamera.SetPerpectiveCameraParams(data.AspectRatio, data.YFov, data.ZFar, data.ZNear);
+                var gltfCamera = cameras.CreateCamera(data.Name);
+                gltfCamera.SetPerspective(data.AspectRatio, data.YFov, data.ZNear, data.ZFar);
 
                 // Each camera gets its own scene node; its pose comes from the node's translation
                 // and rotation.
-                var gltfNode = glftScene.Add("", data.Name);
-                gltfNode.camera = gltfCamera;
+                var gltfNode = glftScene.CreateNode("", data.Name);
+                gltfNode.SetCamera(gltfCamera);
                 gltfNode.SetTranslation(data.Translation);
                 gltfNode.SetRotation(data.Rotation);
 

@@ -31,18 +31,18 @@ namespace SolidWorksGltfExport
             entityResolver = resolver;
             featureColors = new Dictionary<string, RgbColor>();
 
-            // The component colour wins when UseComponentColor is set. Otherwise it is used only
-            // when the body has no colour of its own.
-            if (component.UseComponentColor)
+            // The component colour wins when it is the component's own appearance. Otherwise it is
+            // used only when the body has no colour of its own.
+            if (component.HasOwnerData)
             {
-                RootNode = component.Color;
+                RootNode = component.Material;
             }
             else
             {
-                RootNode = resolver.GetBodyColor(body);
+                RootNode = resolver.ResolveFromBody(body);
 
                 if (RootNode == null)
-                    RootNode = component.Color;
+                    RootNode = component.Material;
             }
 
             componentData = component;
@@ -107,10 +107,10 @@ namespace SolidWorksGltfExport
             List<float> Vert = new List<float>(vertices.Count * 3);
             List<float> VertNorm = new List<float>(vertices.Count * 3);
 
-            foreach (TessellationVertex v in GetExportVertices(opt.Tessellation))
+            foreach (TessellationVertex v in GetExportVertices(opt.TessellationOptions))
             {
-                Vert.AddRange(Array.ConvertAll(v.Position, value => (float)value));
-                VertNorm.AddRange(Array.ConvertAll(v.Normal, value => (float)value));
+                Vert.AddRange(Array.ConvertAll(v.Points, value => (float)value));
+                VertNorm.AddRange(Array.ConvertAll(v.Normals, value => (float)value));
             }
 
             // Sorting puts faces with equal colour next to each other, so each colour run becomes
@@ -136,14 +136,14 @@ namespace SolidWorksGltfExport
 
             foreach (FaceTriangleMap faceMap in faceMaps)
             {
-                RgbColor faceColor = faceMap.Color;
+                RgbColor faceColor = faceMap.GetFace();
                 int key = faceColor != null ? faceColor.GroupKey : -1;
 
                 // colorKey starts at 0, so the first face always opens a group. After that, a new
                 // primitive starts each time the colour key changes. A null colour uses key -1.
                 if (colorKey == 0 || colorKey != key)
                 {
-                    colors.Add(faceMap.Color);
+                    colors.Add(faceMap.GetFace());
                     fv = new Dictionary<int, int>();
                     Vert_ = new List<float>();
                     vvs.Add(Vert_);
@@ -155,13 +155,13 @@ namespace SolidWorksGltfExport
                     colorKey = key;
                 }
 
-                foreach (int[] fa in faceMap.Triangles)
+                foreach (int[] fa in faceMap.GetFaceIndexGroups())
                 {
                     // With per-face vertices, a primitive is split once its vertex count passes
                     // MaxVerticesPerPrimitive. The check runs before each triangle, so a primitive
                     // can end up to three vertices over the limit. The split copies the current
                     // colour.
-                    if (opt.Tessellation.PerFaceVertices && _VertexCount > opt.Tessellation.MaxVerticesPerPrimitive)
+                    if (opt.TessellationOptions.SplitMeshes && _VertexCount > opt.TessellationOptions.MaxMeshVertices)
                     {
                         colors.Add(colors[colors.Count - 1]);
                         fv = new Dictionary<int, int>();
@@ -204,11 +204,11 @@ namespace SolidWorksGltfExport
                 }
             }
 
-            GltfMesh mesh = node.AddMesh(node.name);
+            GltfMesh mesh = node.CreateMesh(node.Name);
 
             for (int i = 0; i < fasin.Count; i++)
             {
-                GltfPrimitive primitive = mesh.AddPrimitive();
+                GltfPrimitive primitive = mesh.CreatePrimitive();
 
                 var uri = componentData.Name;
                 uri = uri.Replace(" ", "_");
@@ -234,26 +234,26 @@ namespace SolidWorksGltfExport
 
                 // A null uri keeps the data in the single binary buffer instead of a separate .bin
                 // file.
-                if (opt.BinaryOutput && opt.SingleBuffer)
+                if (opt.CreateBinaryFile && opt.EmbedFilesAtGlb)
                     uri = null;
 
                 // The triangle count is read before simplifying. So the threshold tests the mesh
                 // as grouped, and the reduced size is never compared.
                 long triangleCount = fasin[i].Count / 3;
 
-                if (opt.SimplifyMeshes && triangleCount > opt.SimplifyTriangleThreshold)
+                if (opt.Simplify && triangleCount > opt.SimplifyThreshold)
                 {
                     if (!SimplifyMesh(opt, fasin[i], vvs[i], vns[i]))
                         return false;
                 }
 
-                bool compressed = opt.DracoCompression;
+                bool compressed = opt.Compress && DracoCompressionHelper.IsAvailable;
 
                 primitive.SetIndices(uri, fasin[i].ToArray(), compressed);
-                primitive.SetPositions(uri, vvs[i].ToArray(), compressed);
+                primitive.SetVertices(uri, vvs[i].ToArray(), compressed);
                 primitive.SetNormals(uri, vns[i].ToArray(), compressed);
 
-                if (opt.DracoCompression)
+                if (compressed)
                 {
                     byte[] nbbc = null;
 
@@ -272,38 +272,38 @@ namespace SolidWorksGltfExport
                         out nbbc, out bcoffset, out positionAttribute, out normalAttribute))
                         throw new Exception("Draco compression failed");
 
-                    GltfBuffer buffer = mesh.gltf.AddBuffer(uri);
+                    GltfBuffer buffer = mesh.GltfBufferViews.GetOrCreateBuffer(uri);
 
-                    GltfBufferView bcompresed = mesh.gltf.AddBufferView(buffer);
-                    bcompresed.AddData(1, nbbc, false);
+                    GltfBufferView bcompresed = mesh.GltfBufferViews.CreateBufferView(buffer);
+                    bcompresed.SetData(1, nbbc, false);
 
                     KHR_draco_mesh_compressionGltfExtension dm = new KHR_draco_mesh_compressionGltfExtension();
 
-                    dm.bufferView = bcompresed;
+                    dm.GltfBufferView = bcompresed;
 
-                    dm.attributes.Add("POSITION", (int)positionAttribute);
+                    dm.Attributes.Add("POSITION", (int)positionAttribute);
 
-                    dm.attributes.Add("NORMAL", (int)normalAttribute);
+                    dm.Attributes.Add("NORMAL", (int)normalAttribute);
 
-                    primitive.extensions.Add(dm.Name, dm);
+                    primitive.Extensions.Add(dm.Name, dm);
                 }
 
                 // A primitive with no face colour falls back to the component colour. If both are
                 // null, no material is added.
-                RgbColor materialColor = colors[i] ?? componentData.Color;
+                RgbColor materialColor = colors[i] ?? componentData.Material;
 
                 if (materialColor != null)
                 {
-                    GltfMaterial material = primitive.AddMaterial(materialColor.Name);
+                    // Materials are shared by name, and a colour without a name is named by its key.
+                    // Only the first primitive that creates a material sets its colour.
+                    GltfMaterial material = primitive.GetOrCreateMaterial(materialColor.Name ?? "Material" + materialColor.GroupKey);
 
-                    // Materials can be shared by name. Only the first primitive that creates a
-                    // material sets its colour.
-                    if (!material.Initialized)
+                    if (!material.HasPbrMetallicRoughness)
                     {
                         // Alpha is the opposite of transparency. A transparency of 0.3 gives an
                         // alpha of 0.7.
-                        material.SetBaseColor((float)materialColor.Red, (float)materialColor.Green, (float)materialColor.Blue, (float)(1d - materialColor.Transparency));
-                        material.MetallicFactor = (float)materialColor.Reflectivity;
+                        material.SetBaseColor((float)materialColor.R, (float)materialColor.G, (float)materialColor.B, (float)(1d - materialColor.Transparency));
+                        material.SetShininess((float)materialColor.Value);
                     }
                 }
             }
@@ -313,14 +313,12 @@ namespace SolidWorksGltfExport
 
         private List<TessellationVertex> GetExportVertices(TessellationOptions tessOptions)
         {
-            if (componentData.Transform == null)
-                return vertices;
-
+            // Every vertex is scaled, as the node translations are.
             List<TessellationVertex> result = new List<TessellationVertex>(vertices.Count);
 
             foreach (TessellationVertex vertex in vertices)
             {
-                result.Add(vertex.Transform(tessOptions.Scale, TessellationVertex.DefaultTransform));
+                result.Add(vertex.Transform(tessOptions.ScaleFactor, TessellationVertex.DefaultTransform));
             }
 
             return result;
@@ -342,16 +340,16 @@ namespace SolidWorksGltfExport
             tess.NeedEdgeFinMap = true;
             tess.MatchType = 0;
 
-            if (opt.UseCustomTolerances)
+            if (opt.UseCustomTessellation)
             {
                 // Degrees are converted to radians, so 30 degrees becomes about 0.5236.
-                tess.CurveChordAngleTolerance = opt.AngleDeflInDeg / 360d * 2d * Math.PI;
+                tess.CurveChordAngleTolerance = opt.MaxTessellationAngle / 360d * 2d * Math.PI;
                 // Millimetres are converted to metres, so 0.5 mm becomes 0.0005.
-                tess.SurfacePlaneTolerance = opt.LinDeflInMm / 1000d;
-                tess.SurfacePlaneAngleTolerance = opt.AngleDeflInDeg / 360d * 2d * Math.PI;
-                tess.CurveChordTolerance = opt.LinDeflInMm / 1000d;
-                tess.MaxFacetWidth = opt.MaxFacetWidthInMm / 1000d;
-                tess.MinFacetWidth = opt.MinFacetWidthInMm / 1000d;
+                tess.SurfacePlaneTolerance = opt.MaxChordDeviation / 1000d;
+                tess.SurfacePlaneAngleTolerance = opt.MaxTessellationAngle / 360d * 2d * Math.PI;
+                tess.CurveChordTolerance = opt.MaxChordDeviation / 1000d;
+                tess.MaxFacetWidth = opt.MaxFacetWidth / 1000d;
+                tess.MinFacetWidth = opt.MinFacetWidth / 1000d;
             }
 
             if (!tess.Tessellate())
@@ -360,7 +358,7 @@ namespace SolidWorksGltfExport
             // In per-face mode the vertex list starts empty, and each FaceTriangleMap fills it.
             // Otherwise it holds every tessellation vertex in order, and Index records how many
             // there are.
-            if (opt.PerFaceVertices)
+            if (opt.SplitMeshes)
             {
                 vertices = new List<TessellationVertex>();
             }
@@ -380,7 +378,7 @@ namespace SolidWorksGltfExport
 
             foreach (IFace2 face in ((object[])oBody.GetFaces()).Cast<IFace2>())
             {
-                Feature feature = face.GetFeature();
+                Feature feature = (Feature)face.GetFeature();
                 RgbColor faceColor;
 
                 // Colour precedence is an overriding body colour, then a feature colour (cached by
@@ -400,7 +398,7 @@ namespace SolidWorksGltfExport
                     }
                     else
                     {
-                        faceColor = entityResolver.GetFeatureColor(feature, path);
+                        faceColor = entityResolver.ResolveFromFeature(feature, path);
 
                         if (faceColor == null)
                             faceColor = RootNode;
@@ -415,11 +413,11 @@ namespace SolidWorksGltfExport
                     continue;
                 }
 
-                FaceTriangleMap faceMap = new FaceTriangleMap(face, oModelDoc, path, tess, faceColor, entityResolver, opt.PerFaceVertices, vertices);
+                FaceTriangleMap faceMap = new FaceTriangleMap(face, oModelDoc, path, tess, faceColor, entityResolver, opt.SplitMeshes, vertices);
 
                 // Faces that give no triangles are left out, so every stored map has at least one
                 // triangle.
-                if (faceMap.Triangles.Count == 0)
+                if (faceMap.GetFaceIndexGroups().Count == 0)
                     continue;
 
                 faceMaps.Add(faceMap);
@@ -493,13 +491,13 @@ namespace SolidWorksGltfExport
         /// </summary>
         private static int CompareFaceMeshes(FaceTriangleMap x, FaceTriangleMap y)
         {
-            if (x.Color == null)
-                return y.Color == null ? 0 : -1;
+            if (x.GetFace() == null)
+                return y.GetFace() == null ? 0 : -1;
 
-            if (y.Color == null)
+            if (y.GetFace() == null)
                 return 1;
 
-            return x.Color.SortKey.CompareTo(y.Color.SortKey);
+            return x.GetFace().SortKey.CompareTo(y.GetFace().SortKey);
         }
     }
 }

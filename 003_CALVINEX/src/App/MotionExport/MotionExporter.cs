@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
-using System.Windows;
 
 namespace App.MotionExport
 {
@@ -37,18 +36,18 @@ namespace App.MotionExport
             name = e;
         }
         /// <summary>
-        /// Call after ExportMotion. Paths with no node are skipped, and a repeated node id makes
-        /// Add throw.
+        /// Call after ExportMotion, once the nodes have their indices. Paths with no node are
+        /// skipped, and a repeated node makes Add throw.
         /// </summary>
         public void BuildIdIndex(GltfNodes e)
         {
             GltfNode node = null;
             foreach (var nodePath in curvesByPath.Keys)
             {
-                node = e.AddNode(nodePath);
+                node = e.GetNode(nodePath);
                 if (node != null)
                 {
-                    CurvesByNodeId.Add(node.Id, curvesByPath[nodePath]);
+                    CurvesByNodeId.Add(node.Index, curvesByPath[nodePath]);
                 }
             }
         }
@@ -76,8 +75,9 @@ namespace App.MotionExport
                 motionStudy.SetTime(time);
                 foreach (var component in componets)
                 {
-                    // Parts with the same name and configuration share one curve table.
-                    path = component.Name2 + "-" + component.ReferencedConfiguration;
+                    // Keyed like the scene node ids, so parts with the same name and configuration
+                    // share one curve table.
+                    path = component.Name2 + "@" + component.ReferencedConfiguration;
 
                     tt = new Curves.CurveTable();
                     // The table is reused across steps so each path gathers one sample per time.
@@ -106,7 +106,7 @@ namespace App.MotionExport
                     }
                 }
 
-                time = time + options.AnimationTimeStep;
+                time = time + options.ExportAnimationTimeStep;
             }
 
             // reset time

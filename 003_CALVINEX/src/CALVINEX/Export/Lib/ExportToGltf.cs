@@ -8,7 +8,7 @@ using PropertyStore;
 using SolidLib;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
-using SolidWorksAssemblyExport;
+using MotionStudyExport;
 using SolidWorksExport;
 using SolidWorksExport2;
 using System;
@@ -139,7 +139,7 @@ namespace CALVINEX.Export.Lib
 
                             var assemblyDoc = _modelDoc as AssemblyDoc;
 
-                            if (options.ShowExplodedView)
+                            if (options.ExportExplodedView)
                             {
                                 log.Info("Looking for an exploded view.");
 
@@ -202,13 +202,13 @@ namespace CALVINEX.Export.Lib
                                 return true;
                             }
 
-                            if (options.ExportMotionStudies)
+                            if (options.ExportAnimations)
                             {
                                 log.Info("Collecting the motion studies.");
 
                                 // Motion studies are collected only after the components have
                                 // loaded.
-                                if (!motionStudies.Collect(_modelDoc, options))
+                                if (!motionStudies.TryCollectComponents(_modelDoc, options))
                                 {
                                     log.Error("Unable to collect the motion studies.");
                                     return false;
@@ -360,7 +360,7 @@ namespace CALVINEX.Export.Lib
             // this at level 0.
             if (componentLevel == 0 && options.ExportCameras)
             {
-                if (!cameraDataList.Collect(swApp, modelDoc, options.Cameras))
+                if (!cameraDataList.GetData(swApp, modelDoc, options.TessellationOptions))
                 {
                     return false;
                 }
@@ -428,7 +428,9 @@ namespace CALVINEX.Export.Lib
             }
             else if (exportProperties == ExportProperties.Mapped)
             {
-                exportedProperties = new PropertyMappingExporter(options.PropertyMapping, allProperties).Export();
+                var propertyMappingExporter = new PropertyMappingExporter(options.PropertyMappingCollection, allProperties);
+                propertyMappingExporter.ApplyMappings();
+                exportedProperties = propertyMappingExporter.BuildMappingTable();
             }
 
             if (ProcessComponent != null && ProcessComponent.GetInvocationList().Length != 0)
@@ -446,7 +448,7 @@ namespace CALVINEX.Export.Lib
 
                 // Cancel skips this component and its subtree but still reports success, so the
                 // rest of the export continues.
-                if (processComponentEventArgs.Cancel)
+                if (processComponentEventArgs.Skip)
                 {
                     return true;
                 }
@@ -467,7 +469,7 @@ namespace CALVINEX.Export.Lib
 
                 OnProcessComponent2(processComponent2EventArgs);
 
-                if (processComponent2EventArgs.Cancel)
+                if (processComponent2EventArgs.Skip)
                 {
                     return true;
                 }
@@ -493,7 +495,7 @@ namespace CALVINEX.Export.Lib
                 parentComponentData.Children.Add(data);
             }
 
-            if (!data.Load(swApp, modelDoc, component, pName, parentComponentData, options, materialDataList,
+            if (!data.GetData(swApp, modelDoc, component, pName, parentComponentData, options, materialDataList,
                            _componentDataCache, exportedProperties, allProperties, ref _nextCameraId))
             {
                 return false;
@@ -503,20 +505,15 @@ namespace CALVINEX.Export.Lib
             // same name.
             foreach (string parameterName in parameters.Keys)
             {
-                if (data.Parameters.ContainsKey(parameterName))
+                if (data.Properties.ContainsKey(parameterName))
                     continue;
-                data.Parameters.Add(parameterName, parameters[parameterName]);
+                data.Properties.Add(parameterName, parameters[parameterName]);
             }
 
             // Parts have no children to walk.
             if (documentType != swDocumentTypes_e.swDocASSEMBLY)
             {
                 return true;
-            }
-
-            if (data.IsRigid)
-            {
-                data.Node.IsRigid = true;
             }
 
             // A document-level export has no component tree to recurse into.

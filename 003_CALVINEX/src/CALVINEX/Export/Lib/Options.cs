@@ -86,7 +86,7 @@ namespace CALVINEX.Export.Lib
         [LocalizedCategory("Options_General")]
         [LocalizedDescription("Options_CustomNodeName")]
         [LocalizedDisplayName("Options_CustomNodeName")]
-        [Editor(typeof(ObjectUITypeEditor), typeof(PropertyMappingCollectionEditor))]
+        [Editor(typeof(ObjectUITypeEditor), typeof(UITypeEditor))]
         public string CustomNodeName
         {
             get => customNodeName;
@@ -227,7 +227,7 @@ namespace CALVINEX.Export.Lib
         }
 
         [LocalizedCategory("Options_General")]
-        [Editor(typeof(ObjectUITypeEditor), typeof(PropertyMappingCollectionEditor))]
+        [Editor(typeof(ObjectUITypeEditor), typeof(UITypeEditor))]
         [LocalizedDisplayName("Options_PropertyMappingOptions")]
         [LocalizedDescription("Options_PropertyMappingOptions")]
         public PropertyMappingCollection PropertyMappingCollection

@@ -73,6 +73,12 @@ namespace CALVINEX.Export.Lib
 			set { _propertyValueResolved = value; }
 		}
 
+		[DefaultValue(true)]
+		[LocalizedCategory("PropertyMappingOptions_Mapping")]
+		[LocalizedDisplayName("PropertyMappingOptions_PropertyMappingEnabled")]
+		[LocalizedDescription("PropertyMappingOptions_PropertyMappingEnabled")]
+		public bool Enabled { get; set; } = true;
+
 		/// <summary>
 		/// Shallow copy that keeps the same Id, so a clone is not a new mapping by id.
 		/// </summary>

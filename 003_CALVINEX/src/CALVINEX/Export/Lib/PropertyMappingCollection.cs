@@ -23,11 +23,11 @@ namespace CALVINEX.Export.Lib
             }
             PropertyMapping propertyMapping = null;
             propertyMapping = new PropertyMapping();
-            propertyMapping.SourcePropertyName = propertyNameSource;
+            propertyMapping.PropertyNameSource = propertyNameSource;
             // Null target and value are stored as empty strings, so later reads never see null for
             // them.
-            propertyMapping.TargetPropertyName = (string.IsNullOrEmpty(propertyNameTarget)) ? string.Empty : propertyNameTarget;
-            propertyMapping.Value = (string.IsNullOrEmpty(propertyValue)) ? string.Empty : propertyValue;
+            propertyMapping.PropertyNameTarget = (string.IsNullOrEmpty(propertyNameTarget)) ? string.Empty : propertyNameTarget;
+            propertyMapping.PropertyValue = (string.IsNullOrEmpty(propertyValue)) ? string.Empty : propertyValue;
             base.Add(propertyMapping);
             return propertyMapping;
         }
@@ -50,7 +50,7 @@ namespace CALVINEX.Export.Lib
         {
             // Matches source names ignoring case and removes every match, not just the first; the
             // list is copied before removing so the loop does not change what it enumerates.
-            foreach (PropertyMapping propertyMapping in Enumerable.ToList(Enumerable.Where(Enumerable.AsEnumerable(this), (PropertyMapping s) => string.Equals(s.SourcePropertyName, id, StringComparison.InvariantCultureIgnoreCase))))
+            foreach (PropertyMapping propertyMapping in Enumerable.ToList(Enumerable.Where(Enumerable.AsEnumerable(this), (PropertyMapping s) => string.Equals(s.PropertyNameSource, id, StringComparison.InvariantCultureIgnoreCase))))
             {
                 base.Remove(propertyMapping);
             }

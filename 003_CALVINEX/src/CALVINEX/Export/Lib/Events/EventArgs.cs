@@ -3,11 +3,33 @@ using System;
 namespace CALVINEX.Export.Lib.Events
 {
   /// <summary>
-  /// Every get-only property here has no constructor or setter, so it always holds its default;
-  /// only Skip can be changed, by a handler.
+  /// Like ProcessComponentEventArgs, with the document and component objects; only Skip can be
+  /// changed, by a handler.
   /// </summary>
   public class ProcessComponent2EventArgs : EventArgs
   {
+    public ProcessComponent2EventArgs(
+        string filePath,
+        string configurationName,
+        object modelDocObject,
+        object componentObject,
+        string[] customPropertyNames,
+        string[] customPropertyValues,
+        string[] configurationPropertyNames,
+        string[] configurationPropertyValues,
+        TypeLib.IProperties gltfProperties)
+    {
+      FilePath = filePath;
+      ConfigurationName = configurationName;
+      ModelDocObject = modelDocObject;
+      ComponentObject = componentObject;
+      CustomPropertyNames = customPropertyNames;
+      CustomPropertyValues = customPropertyValues;
+      ConfigurationPropertyNames = configurationPropertyNames;
+      ConfigurationPropertyValues = configurationPropertyValues;
+      GltfProperties = gltfProperties;
+    }
+
     public object ComponentObject { get; }
 
     public string ConfigurationName { get; }
