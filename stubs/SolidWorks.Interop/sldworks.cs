@@ -100,16 +100,21 @@ namespace SolidWorks.Interop.sldworks
 
     public class AssemblyDoc : ModelDoc2
     {
-        [JsonProperty] List<Component2> components = new List<Component2>();
+        [JsonProperty("components")] JArray componentData = new JArray();
         [JsonProperty] string explodedView;
         [JsonProperty] List<MotionStudy> motionStudies = new List<MotionStudy>();
         internal Component2 root;
         internal bool exploded;
         internal MotionStudyManager motionStudyManager;
+        List<Component2> components;
+
+        /// <summary>Each use of an assembly, on its own or as a component, gets its own component instances.</summary>
+        internal List<Component2> NewComponents() => componentData.ToObject<List<Component2>>();
 
         internal override void Opened(SldWorks app, string path)
         {
             base.Opened(app, path);
+            components = NewComponents();
             root = new Component2(this, components);
             foreach (var component in components)
                 component.Opened(app, this, null, Path.GetDirectoryName(path));
@@ -212,7 +217,8 @@ namespace SolidWorks.Interop.sldworks
 
     /// <summary>
     /// A component: "transform" places it in its parent (ArrayData layout: rotation [0..8], translation [9..11],
-    /// scale [12]); "explode" moves it while the assembly's exploded view is shown; "components" are its children.
+    /// scale [12]); "explode" moves it while the assembly's exploded view is shown. A component whose model is an
+    /// assembly has that assembly's components as its children.
     /// </summary>
     public class Component2 : IComponent2
     {
@@ -224,7 +230,7 @@ namespace SolidWorks.Interop.sldworks
         [JsonProperty] bool hidden, suppressed;
         [JsonProperty] bool visible = true;
         [JsonProperty] double[] color;
-        [JsonProperty] List<Component2> components = new List<Component2>();
+        List<Component2> components = new List<Component2>();
         AssemblyDoc assembly;
         Component2 parent;
         ModelDoc2 doc;
@@ -249,7 +255,9 @@ namespace SolidWorks.Interop.sldworks
             this.parent = parent;
             if (model != null)
                 doc = app.OpenDoc(Path.Combine(folder, model));
-            components.ForEach(c => c.Opened(app, assembly, this, folder));
+            if (doc is AssemblyDoc subAssembly)
+                components = subAssembly.NewComponents();
+            components.ForEach(c => c.Opened(app, assembly, this, Path.GetDirectoryName(doc.GetPathName())));
         }
 
         internal IEnumerable<Component2> WithChildren() => new[] { this }.Concat(components.SelectMany(c => c.WithChildren()));

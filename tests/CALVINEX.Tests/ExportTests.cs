@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using CALVINEX.Export.Lib;
 using log4net;
+using Newtonsoft.Json.Linq;
 using SharpGLTF.Schema2;
 using SolidWorks.Interop.sldworks;
 using Xunit;
@@ -30,11 +31,21 @@ namespace CALVINEX.Tests
             return export.Export(options);
         }
 
-        public static ModelRoot Load(string model, Options options = null, string extension = ".gltf", Action<ExportToGltf> setUp = null)
+        public static ModelRoot Load(string model, Options options = null, Action<ExportToGltf> setUp = null) => ModelRoot.Load(Write(model, options, setUp));
+
+        /// <summary>The written document as JSON, once it has loaded as valid glTF.</summary>
+        public static JObject Json(string model, Options options = null, Action<ExportToGltf> setUp = null)
         {
-            var output = Path.Combine(Folder(), "out" + extension);
+            var output = Write(model, options, setUp);
+            ModelRoot.Load(output);
+            return JObject.Parse(File.ReadAllText(output));
+        }
+
+        static string Write(string model, Options options, Action<ExportToGltf> setUp)
+        {
+            var output = Path.Combine(Folder(), "out.gltf");
             Assert.True(Export(Model(model), output, options ?? new Options(), setUp));
-            return ModelRoot.Load(output);
+            return output;
         }
     }
 

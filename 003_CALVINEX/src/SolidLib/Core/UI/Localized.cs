@@ -35,12 +35,15 @@ namespace SolidLib.Core.UI
         public override string Description => LangSys.Str(DescriptionValue + "_Description");
     }
 
+    /// <summary>
+    /// Reads the text stored under the key followed by "_Category".
+    /// </summary>
     public class LocalizedCategoryAttribute : CategoryAttribute
     {
         public LocalizedCategoryAttribute(string key) : base(key)
         {
         }
 
-        protected override string GetLocalizedString(string value) => LangSys.Str(value);
+        protected override string GetLocalizedString(string value) => LangSys.Str(value + "_Category");
     }
 }
