@@ -258,7 +258,7 @@ namespace Ralvirix.UiShared.ViewModels
             {
                 return;
             }
-            Pointer3DEventArgs ePointer = this.MouseEventToPointer3DEvent(pSender, pArgs, ePointer3DAction.Pressed);
+            Pointer3DEventArgs ePointer = this.MouseEventToPointer3DEvent(pSender, pArgs, ePointer3DAction.PRESS);
 
             // A click on the view cube only turns the camera; it starts no pointer hold and
             // publishes no event.
@@ -308,7 +308,7 @@ namespace Ralvirix.UiShared.ViewModels
             this._PointerHeld = false;
             this._PointerHeld_StartHitMesh = null;
 
-            Pointer3DEventArgs ePointer = this.MouseEventToPointer3DEvent(pSender, pArgs, ePointer3DAction.Released);
+            Pointer3DEventArgs ePointer = this.MouseEventToPointer3DEvent(pSender, pArgs, ePointer3DAction.RELEASE);
             this._EventAggregator.GetEvent<Pointer3DEvent>().Publish(ePointer);
             pArgs.Handled = true;
         }
@@ -609,7 +609,7 @@ namespace Ralvirix.UiShared.ViewModels
             }
             if (_PendingMouseMove != null)
             {
-                var pointerArgs = MouseEventToPointer3DEvent(_PendingMouseMoveSender, _PendingMouseMove, _PointerHeld ? ePointer3DAction.Drag : ePointer3DAction.Move);
+                var pointerArgs = MouseEventToPointer3DEvent(_PendingMouseMoveSender, _PendingMouseMove, _PointerHeld ? ePointer3DAction.MOVE : ePointer3DAction.HOVER);
                 if(_PointerHeld)
                 {
                     // Set only while dragging; reports whether the geometry under the cursor
