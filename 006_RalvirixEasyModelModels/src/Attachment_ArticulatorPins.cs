@@ -141,7 +141,7 @@ namespace Ralvirix.EasyModel.Models
                 loop = new g3.MeshBoundaryLoops(m).FirstOrDefault();
 
                 // Extrude outwards to create the protruding part of the holder
-                var result = loop.ExtrudeInSteps(g3.Vector3d.AxisX * LengthRight);
+                var result = loop.ExtrudeInSteps(g3.Vector3d.AxisX * LengthRight, height / 8);
 
                 // Filling hole/loop to attach a new end at the extrusion end
                 new g3.SimpleHoleFiller(m, result.NewLoop).Fill();
@@ -157,7 +157,7 @@ namespace Ralvirix.EasyModel.Models
                 // Prepare the second "rectangle edge loop"... 
                 loop = new g3.MeshBoundaryLoops(m).FirstOrDefault();
                 // ...and extrude just like before
-                result = loop.ExtrudeInSteps(-g3.Vector3d.AxisX * LengthLeft);
+                result = loop.ExtrudeInSteps(-g3.Vector3d.AxisX * LengthLeft, height / 8);
 
                 // Filling hole/loop to attach a new end at the extrusion end
                 new g3.SimpleHoleFiller(m, result.NewLoop).Fill();
@@ -232,7 +232,7 @@ namespace Ralvirix.EasyModel.Models
                 loop = new g3.MeshBoundaryLoops(m).FirstOrDefault();
 
                 // Extrude outwards to create the protruding part of the holder
-                var result = loop.ExtrudeInSteps(-g3.Vector3d.AxisZ * Length);
+                var result = loop.ExtrudeInSteps(-g3.Vector3d.AxisZ * Length, height / 8);
 
                 // Filling hole/loop to attach a new end at the extrusion end
                 new g3.SimpleHoleFiller(m, result.NewLoop).Fill();
@@ -322,7 +322,7 @@ namespace Ralvirix.EasyModel.Models
 
                 // The lower rim is extruded down by the same length and closed, doubling the
                 // shaft.
-                var ocds2_unten = new g3.MeshBoundaryLoops(ocd2_spit).Lowest(t => t.GetBounds().Center.y).ExtrudeInSteps(-Vector3d.AxisY * ocg.Height);
+                var ocds2_unten = new g3.MeshBoundaryLoops(ocd2_spit).Lowest(t => t.GetBounds().Center.y).ExtrudeInSteps(-Vector3d.AxisY * ocg.Height, ocg.Height);
                 new g3.SimpleHoleFiller(ocd2_spit, ocds2_unten.NewLoop).Fill();
 
                 // Upper pins get a ring wider by the bottom margin, i.e. a smaller inner radius.

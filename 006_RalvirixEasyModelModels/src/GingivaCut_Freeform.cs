@@ -98,9 +98,9 @@ namespace Ralvirix.EasyModel.Models
                     // The outer shell is thinner by Spacing and trims the kept shape. The
                     // full-thickness shell trims the stamp that becomes Analogue.
                     skinFunction.Tickness = tickness - Spacing;
-                    var skinMesh = G3At2Mesh.ToAt2(skinFunction.Render(skinBounds), true);
+                    var skinMesh = G3At2Mesh.ToAt2(skinFunction.Render(skinBounds, tickness), true);
                     skinFunction.Tickness = tickness;
-                    var innerMesh = G3At2Mesh.ToAt2(skinFunction.Render(skinBounds), true);
+                    var innerMesh = G3At2Mesh.ToAt2(skinFunction.Render(skinBounds, tickness), true);
                     {
                         stampInner = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(stampInner, Constants.IDENTITY_ARRAY, innerMesh, Constants.IDENTITY_ARRAY, 0.0078125f));
                         touch = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(touch, Constants.IDENTITY_ARRAY, skinMesh, Constants.IDENTITY_ARRAY, 0.0078125f));

@@ -1,7 +1,6 @@
 using System;
 using HelixToolkit.Wpf.SharpDX;
 using Geometry3D = System.Windows.Media.Media3D.Geometry3D;
-using Ray3D = System.Windows.Media.Media3D.Ray3D;
 
 namespace Ralvirix.Environment.Events {
     /// <summary>

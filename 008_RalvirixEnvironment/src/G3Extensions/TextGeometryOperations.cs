@@ -5,6 +5,7 @@ using SharpDX;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
+using Point = System.Windows.Point;
 
 namespace Ralvirix.Environment.G3Extensions;
 

@@ -1,4 +1,3 @@
-using DotNetEx.Windows.DataExchange;
 
 
 namespace Ralvirix.Environment.HelixExtensions {
