@@ -144,6 +144,15 @@ namespace HelixToolkit.SharpDX.Core
         }
     }
 
+    public static class TreeTraverser
+    {
+        /// <summary>The node, its parent, and so on up to the root.</summary>
+        public static IEnumerable<SceneNode> TraverseUp(this SceneNode node)
+        {
+            for (var n = node; n != null; n = n.Parent) yield return n;
+        }
+    }
+
     public static class BoundingFrustumExtensions
     {
         /// <summary>False only when the box is fully outside.</summary>

@@ -61,6 +61,17 @@ namespace HelixToolkit.Wpf.SharpDX
                 OnRendered?.Invoke(this, EventArgs.Empty);
             }));
         }
+
+        /// <summary>Turns the camera about the point it looks at, to look along lookDir with the given up; no animation.</summary>
+        public void ChangeDirection(Vector3D lookDir, Vector3D upDirection, double animationTime = 500)
+        {
+            var tTarget = Camera.Position + Camera.LookDirection;
+            lookDir.Normalize();
+            Camera.LookDirection = lookDir * Camera.LookDirection.Length;
+            Camera.Position = tTarget - Camera.LookDirection;
+            Camera.UpDirection = upDirection;
+            InvalidateRender();
+        }
     }
 
     public abstract class Element3D : Element3DCore
