@@ -66,6 +66,11 @@ namespace Ralvirix.UiShared.Views
       this.ViewModel<ViewportViewModel>()
           .TheHelixViewport = TheHelixViewport;
 
+      // pointer input of the viewport goes to the view model.
+      TheHelixViewport.MouseDown += this.ViewModel<ViewportViewModel>().OnPointerDown;
+      TheHelixViewport.MouseUp += this.ViewModel<ViewportViewModel>().OnPointerUp;
+      TheHelixViewport.MouseMove += this.ViewModel<ViewportViewModel>().OnPointerMove;
+
       // set canvas into viewmodel.
       this.ViewModel<ViewportViewModel>()
           .TheCanvas = TheCanvas;

@@ -16,6 +16,7 @@ using HelixToolkit.SharpDX.Core.Render;
 using HelixToolkit.Wpf.SharpDX.Model;
 using SharpDX;
 using Color = System.Windows.Media.Color;
+using Geometry3D = HelixToolkit.SharpDX.Core.Geometry3D;
 using HitTestResult = HelixToolkit.SharpDX.Core.HitTestResult;
 using Matrix = SharpDX.Matrix;
 using Point = System.Windows.Point;
@@ -41,7 +42,11 @@ namespace HelixToolkit.Wpf.SharpDX
     {
         bool _renderPending;
 
-        public Camera Camera { get; set; } = new PerspectiveCamera();
+        public static readonly DependencyProperty CameraProperty = DependencyProperty.Register(nameof(Camera), typeof(Camera), typeof(Viewport3DX));
+
+        public Viewport3DX() { Camera = new PerspectiveCamera(); }
+
+        public Camera Camera { get => (Camera)GetValue(CameraProperty); set => SetValue(CameraProperty, value); }
         public CameraRotationMode CameraRotationMode { get; set; }
         public double RotationSensitivity { get; set; } = 1;
         public Vector3D ModelUpDirection { get; set; } = new Vector3D(0, 1, 0);
@@ -105,6 +110,18 @@ namespace HelixToolkit.Wpf.SharpDX
     public class ViewBoxModel3D : Element3D
     {
         public TextureModel ViewBoxTexture { get; set; }
+    }
+
+    public class MeshGeometryModel3D : Element3D
+    {
+        public static readonly DependencyProperty GeometryProperty = DependencyProperty.Register(nameof(Geometry), typeof(Geometry3D), typeof(MeshGeometryModel3D),
+            new PropertyMetadata(null, (d, e) => ((MeshNode)((Element3D)d).SceneNode).Geometry = (Geometry3D)e.NewValue));
+        public static readonly DependencyProperty MaterialProperty = DependencyProperty.Register(nameof(Material), typeof(Material), typeof(MeshGeometryModel3D),
+            new PropertyMetadata(null, (d, e) => ((MeshNode)((Element3D)d).SceneNode).Material = (Material)e.NewValue));
+
+        public Geometry3D Geometry { get => (Geometry3D)GetValue(GeometryProperty); set => SetValue(GeometryProperty, value); }
+        public Material Material { get => (Material)GetValue(MaterialProperty); set => SetValue(MaterialProperty, value); }
+        protected override SceneNode OnCreateSceneNode() => new MeshNode();
     }
 
     public class Mouse3DEventArgs : RoutedEventArgs
