@@ -22,14 +22,13 @@ namespace Ralvirix.UiShared
 
       try
       {
-        var dialog = CreateOpenDialog(pMultiselect: true);
+        var dialog = CreateOpenDialog(pMultiselect: false);
 
         bool? selected = dialog.ShowDialog();
 
         if (selected == true)
         {
           var file = new T();
-          // Only the first chosen file is used, even though the dialog allows several.
           file.Path = dialog.FileName;
 
           retval = file;
