@@ -113,7 +113,7 @@ namespace Ralvirix.EasyModel.Models
 					// surface, sideways to the normal, and is snapped back to the nearest surface
 					// point.
 					var offset = charFormatted.WidthIncludingTrailingWhitespace * 1.2;
-					var sourcePosition2 = hits[0].PointHit + Vector3.Transform(hits[0].NormalAtHit, Quaternion.RotationAxis(Vector3.UnitY, 90)) * (float)offset;
+					var sourcePosition2 = hits[0].PointHit + Vector3.Transform(hits[0].NormalAtHit, Quaternion.RotationAxis(Vector3.UnitY, MathF.PI / 2)) * (float)offset;
 
 					hits.Clear();
 					search.FindNearestPointFromPoint(null, ref sourcePosition2, ref hits);

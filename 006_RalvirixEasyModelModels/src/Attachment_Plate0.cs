@@ -122,7 +122,7 @@ namespace Ralvirix.EasyModel.Models
 			var plate = Physical.At2Mesh;
 
 			// Subtract teeth anlogues
-			foreach (var t in InJawBone.ToothSpotModifiers.Where(t => t.JawBoneTypeId == InJawBone.JawBoneTypeId).ToArray())
+			foreach (var t in InJaw.ToothSpotModifier.Where(t => t.JawBoneTypeId == InJawBone.JawBoneTypeId).ToArray())
 			{
 				try
 				{

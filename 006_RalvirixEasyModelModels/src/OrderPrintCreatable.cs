@@ -198,6 +198,12 @@ namespace Ralvirix.EasyModel.Models
 		{
 			base.HasGeometriesChanged(arg1, arg2);
 
+			// Bones and modifiers read their geometry through InOrder, so only while geometries are wanted.
+			foreach (JawBone lBone in EditJaw.Bones)
+				lBone.InOrder = arg2 ? this : null;
+			foreach (ToothSpotModifierBase lModifier in EditJaw.ToothSpotModifier)
+				lModifier.InOrder = arg2 ? this : null;
+
             foreach (AttachmentBase lAttachment in Attachments)
 			{
 				// arg2 is the new value, pushed to every attachment.

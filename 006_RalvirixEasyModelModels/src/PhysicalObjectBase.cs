@@ -146,6 +146,8 @@ namespace Ralvirix.EasyModel.Models
 		{
 		}
 
+		public Pose PoseTotal() => InPoseHierarchyExtensions.PoseTotal(this);
+
 		public override string ToString()
 		{
 			return Name;
