@@ -119,9 +119,11 @@ namespace Ralvirix.EasyModel.Models
 
 			foreach (ImplantManufacturer lManufacturer in ImplantManufacturers ?? new ImplantManufacturer[0])
 			{
-				Establish(pTable, "implant-manufacturer", lManufacturer.Name, lManufacturer);
+				// the catch-all maker's name is localized, so it gets a fixed key
+				string lKey = lManufacturer is AnyOtherManufacturer ? "any-other" : lManufacturer.Name;
+				Establish(pTable, "implant-manufacturer", lKey, lManufacturer);
 				foreach (ImplantSystem lSystem in lManufacturer.ImplantSystems)
-					Establish(pTable, "implant-system", lManufacturer.Name + "." + lSystem.Name, lSystem);
+					Establish(pTable, "implant-system", lKey + "." + lSystem.Name, lSystem);
 			}
 		}
 
