@@ -1,0 +1,9 @@
+using Ralvirix.EasyModel.Models;
+
+namespace Ralvirix.EasyModel.Services
+{
+	public interface IOrderToRalvirixStaffService
+	{
+		string CreateDocumentText(OrderMinimum pFor);
+	}
+}
