@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using at2.DotNet;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;

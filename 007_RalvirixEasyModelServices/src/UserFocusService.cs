@@ -20,6 +20,8 @@ namespace Ralvirix.EasyModel.Services
 			_SerializationService = serializationService;
 
 			eventAggregator.GetEvent<ObliterateConfidentialData>().Subscribe(OnObliterateConfidentialData);
+			// The active order follows the active process, however it is chosen, before the views hear of it.
+			OrderEditingInfo.ActiveProcessWillChange += (pOld, pNew) => OrderEditingInfo.ActiveOrder = pNew?.Order;
 		}
 
 		public OrderEditing OrderEditingInfo { get; } = new OrderEditing();
@@ -43,7 +45,7 @@ namespace Ralvirix.EasyModel.Services
 				tProcess.StopRequest += StopOrderEditProcess;
 				OrderEditingInfo.Processes.Add(tProcess);
 			}
-			// The order comes first: the views read it when the active process changes.
+			// Also when its process is already the active one.
 			OrderEditingInfo.ActiveOrder = p;
 			OrderEditingInfo.ActiveProcess = tProcess;
 		}
@@ -60,9 +62,7 @@ namespace Ralvirix.EasyModel.Services
 			p.StopRequest -= StopOrderEditProcess;
 			if (OrderEditingInfo.ActiveProcess == p)
 			{
-				var tNext = tProcesses.Count > 1 ? tProcesses[tIndex > 0 ? tIndex - 1 : 1] : null;
-				OrderEditingInfo.ActiveOrder = tNext?.Order;
-				OrderEditingInfo.ActiveProcess = tNext;
+				OrderEditingInfo.ActiveProcess = tProcesses.Count > 1 ? tProcesses[tIndex > 0 ? tIndex - 1 : 1] : null;
 			}
 			tProcesses.Remove(p);
 
