@@ -15,6 +15,7 @@ using Ralvirix.Environment.Events;
 using Ralvirix.Environment.Mvvm;
 using Ralvirix.Models;
 using Ralvirix.Services;
+using Ralvirix.UiShared.Views;
 
 namespace Ralvirix.EasyModel.Clients.ViewModels
 {
@@ -109,7 +110,7 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
             try
             {
                 ExceptionErrorHandling.Require(OrderEditingInfo.ActiveProcess, "ActiveProcess");
-                OrderEditingInfo.ActiveProcess.Stage = OrderEditProcess.eStage.INITIALIZE;
+                OrderEditingInfo.ActiveProcess.Stage = OrderEditProcess.STAGE_OVERVIEW;
             }
             catch (Exception ex)
             {
@@ -204,7 +205,7 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
             else
             {
                 var pars = new Prism.Regions.NavigationParameters();
-                pars.Add("Order", _UserFocusService.OrderEditingInfo.ActiveOrder);
+                pars.Add("Order", _ObservedProcess.Order);
                 pars.Add("EditProcess", _UserFocusService.OrderEditingInfo.ActiveProcess);
 
                 _RegionManager.RequestNavigate("SideNavigation", nameof(OrderListView));

@@ -8,6 +8,7 @@ using System;
 using Ralvirix.EasyModel.Localization;
 using Ralvirix.Environment.Events;
 using Ralvirix.Services;
+using Ralvirix.Models;
 using at2.DotNet;
 
 namespace Ralvirix.EasyModel.Clients.ViewModels
