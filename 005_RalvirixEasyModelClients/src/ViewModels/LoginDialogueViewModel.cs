@@ -81,6 +81,13 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 			RequestClose?.Invoke( new DialogResult( _ButtonResult ) );
 		}
 
+		private DelegateCommand _CmdCancel;
+
+		// Closing with Cancel is the user's refusal to log in, on which UserUiService shuts the program down.
+		public DelegateCommand CmdCancel =>
+			_CmdCancel ?? (_CmdCancel =
+							  new DelegateCommand( () => RequestClose?.Invoke( new DialogResult( _ButtonResult = ButtonResult.Cancel ) ) ) );
+
 		#endregion
 		#region IDialogAware
 
