@@ -127,6 +127,39 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 			protected set => SetProperty( ref _IsPortrait, value );
 		}
 		#endregion
+		#region CmdToothSpot
+
+		private DelegateCommand<ToothSpot> _CmdToothSpot;
+
+		public DelegateCommand<ToothSpot> CmdToothSpot =>
+			_CmdToothSpot ?? (_CmdToothSpot =
+								  new DelegateCommand<ToothSpot>( ExecCmdToothSpot ) );
+
+		/// <summary>
+		/// Steps the spot's modifier from none to stump, neighbouring, implant and back to none. The implant is
+		/// placed once its dialog confirms it.
+		/// </summary>
+		private void ExecCmdToothSpot( ToothSpot pSpot )
+		{
+			var jaw = ConfiguredOrder!.EditJaw!;
+			var old = pSpot.Modifier;
+			jaw.RemoveToothSpotModifier( old, pSpot );
+			if (old == null)
+				jaw.AddToothSpotModifier( new Stump(), pSpot );
+			else if (old is Stump)
+				jaw.AddToothSpotModifier( new Neighbouring(), pSpot );
+			else if (old is Neighbouring)
+				_DialogService.ShowDialog( "ImplantConfiguratorView", new DialogParameters
+				{
+					{ ImplantConfiguratorViewModel.PARAMETER_TOOTH_SPOT, pSpot },
+					{ ImplantConfiguratorViewModel.PARAMETER_IMPLANT, new Implant() }
+				}, r =>
+				{
+					if (r.Result == ButtonResult.OK)
+						jaw.AddToothSpotModifier( r.Parameters.GetValue<Implant>( ImplantConfiguratorViewModel.PARAMETER_IMPLANT ), pSpot );
+				} );
+		}
+		#endregion
 
 		#endregion
 		#region IsForDesign
