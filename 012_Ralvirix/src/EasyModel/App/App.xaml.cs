@@ -38,6 +38,8 @@ using System.Reflection.Metadata;
 using System.Windows.Threading;
 using Ralvirix.Environment.Models;
 using Ralvirix.Environment.HelixExtensions;
+using Ralvirix.Views;
+using WpfExtensions = Ralvirix.Environment.WpfExtensions;
 
 using Ralvirix.Models.Operations;
 using at2.DotNet.Windows;
@@ -113,6 +115,7 @@ namespace Ralvirix.EasyModel.App
         {
             // Create all Views, Services etc
             base.Initialize();
+            BlockingOperationIndication.Reported += Container.Resolve<IEventAggregator>().GetEvent<BlockingOperation>().Publish;
 
             // Types are registered before catalogue data is read and modules are loaded, so
             // anything deserialized afterwards can resolve its type keys.
@@ -305,6 +308,18 @@ namespace Ralvirix.EasyModel.App
             ISerializationService.AddKnownType(typeof(List<T>),                     "list<" + pKey + ">");
             ISerializationService.AddKnownType(typeof(PersistentReference<T>),     "ref<" + pKey + ">");
             ISerializationService.AddKnownType(typeof(ObservableCollection<T>),     "obs-coll<" + pKey + ">");
+        }
+
+
+        //*******************************
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        //*******************************
+        {
+            // What the start shows or resolves before the modules load.
+            containerRegistry.RegisterDialog<SplashView>();
+            containerRegistry.RegisterDialog<UpdateView>();
+            containerRegistry.RegisterSingleton<ISharePointService, SharePointService>();
+            containerRegistry.RegisterSingleton<IRalvirixWebService, RalvirixWebService>();
         }
 
 

@@ -68,6 +68,7 @@ namespace Ralvirix.EasyModel.App
 			Unloaded += AtUnloaded;
 
 			InitializeComponent();
+			Closing += (s, e) => (DataContext as MainWindowViewModel)?.OnClosing(s, e);
 			eventAggregator.GetEvent<UnauthorizedAccess>().Subscribe(OnUnauthorizedAccess);
 
 			// The class handler applies to every ComboBox in the application.
