@@ -1,3 +1,4 @@
+using System.Linq;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
@@ -81,6 +82,9 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 
             DialogParameters lvParameters = new DialogParameters();
             lvParameters.Add(OrderSendDialogueViewModel.PARAMETER_ORDER_TO_SEND, ConfiguredOrder);
+            // A created print is sent with its output geometries.
+            if ((ConfiguredOrder as OrderPrintCreatable)?.DesignOutputGeometries.Any() == true)
+                lvParameters.Add(OrderSendDialogueViewModel.PARAMETER_WHAT, "design");
             // The dialog is shown non-modally, and its result is ignored because the dialog
             // reports the outcome itself.
             _DialogService.Show(nameof(OrderSendDialogueView), lvParameters, result => { });
