@@ -95,7 +95,7 @@ namespace Ralvirix.EasyModel.Services
 		/// <summary>
 		/// Builds the print of the active process's order in the background, behind the window's blocking
 		/// indication: the bases of all bones first (the pins measure them), then each bone's print. Then the
-		/// process shows the print creation stage; a failure is reported and leaves the stage as it was.
+		/// process shows the print creation stage; a failure is reported and leaves the stage, without geometries.
 		/// </summary>
 		protected async void OnTryStartPrintCreationOnCurrent()
 		{
@@ -128,6 +128,9 @@ namespace Ralvirix.EasyModel.Services
 			catch (Exception ex)
 			{
 				ex.DealMessageError();
+				// Drops what was built, so that no part of a print is sent.
+				if (tProcess != null)
+					tProcess.HasGeometries = false;
 			}
 		}
 

@@ -1,4 +1,3 @@
-using System.Linq;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
@@ -83,7 +82,7 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
             DialogParameters lvParameters = new DialogParameters();
             lvParameters.Add(OrderSendDialogueViewModel.PARAMETER_ORDER_TO_SEND, ConfiguredOrder);
             // A created print is sent with its output geometries.
-            if ((ConfiguredOrder as OrderPrintCreatable)?.DesignOutputGeometries.Any() == true)
+            if ((ConfiguredOrder as OrderPrintCreatable)?.HasGeometries == true)
                 lvParameters.Add(OrderSendDialogueViewModel.PARAMETER_WHAT, "design");
             // The dialog is shown non-modally, and its result is ignored because the dialog
             // reports the outcome itself.
