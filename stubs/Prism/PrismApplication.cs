@@ -28,7 +28,7 @@ namespace Prism
             OnInitialized();
         }
 
-        public virtual void Initialize()
+        protected virtual void Initialize()
         {
             var c = new Container();
             Container = SharedContainer = c;

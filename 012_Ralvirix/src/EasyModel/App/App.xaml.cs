@@ -110,7 +110,7 @@ namespace Ralvirix.EasyModel.App
 
 
         //*******************************
-        public override async void Initialize()
+        protected override async void Initialize()
         //*******************************
         {
             // Create all Views, Services etc
