@@ -2,7 +2,6 @@
 using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -69,8 +68,6 @@ namespace Prism
 
         protected virtual void ConfigureRegionAdapterMappings(RegionAdapterMappings regionAdapterMappings)
         {
-            regionAdapterMappings.RegisterMapping(typeof(Selector), Container.Resolve<SelectorRegionAdapter>());
-            regionAdapterMappings.RegisterMapping(typeof(ItemsControl), Container.Resolve<ItemsControlRegionAdapter>());
             regionAdapterMappings.RegisterMapping(typeof(ContentControl), Container.Resolve<ContentControlRegionAdapter>());
         }
     }

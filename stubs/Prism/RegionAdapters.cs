@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using Prism.Ioc;
 
 namespace Prism.Regions;
@@ -105,36 +104,6 @@ public class ContentControlRegionAdapter : RegionAdapterBase<ContentControl>
     protected override void Adapt(IRegion region, ContentControl regionTarget)
     {
         region.ActiveViews.CollectionChanged += (s, e) => regionTarget.Content = region.ActiveViews.FirstOrDefault();
-        ActivateFirst(region);
-    }
-
-    protected override IRegion CreateRegion() => new SingleActiveRegion();
-}
-
-// Shows every view as an item.
-public class ItemsControlRegionAdapter : RegionAdapterBase<ItemsControl>
-{
-    public ItemsControlRegionAdapter(IRegionBehaviorFactory regionBehaviorFactory) : base(regionBehaviorFactory) { }
-
-    protected override void Adapt(IRegion region, ItemsControl regionTarget) => regionTarget.ItemsSource = region.Views;
-
-    protected override IRegion CreateRegion() => new AllActiveRegion();
-}
-
-// Shows every view as an item and keeps the selected item and the active view the same.
-public class SelectorRegionAdapter : RegionAdapterBase<Selector>
-{
-    public SelectorRegionAdapter(IRegionBehaviorFactory regionBehaviorFactory) : base(regionBehaviorFactory) { }
-
-    protected override void Adapt(IRegion region, Selector regionTarget)
-    {
-        regionTarget.ItemsSource = region.Views;
-        regionTarget.SelectionChanged += (s, e) =>
-        {
-            if (e.OriginalSource == regionTarget && regionTarget.SelectedItem != null && region.Views.Contains(regionTarget.SelectedItem))
-                region.Activate(regionTarget.SelectedItem);
-        };
-        region.ActiveViews.CollectionChanged += (s, e) => regionTarget.SelectedItem = region.ActiveViews.FirstOrDefault();
         ActivateFirst(region);
     }
 

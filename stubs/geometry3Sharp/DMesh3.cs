@@ -46,7 +46,7 @@ namespace g3
         readonly List<int> edges = new List<int>();
         readonly List<bool> edgeAlive = new List<bool>();
 
-        int vertexCount, triangleCount, edgeCount;
+        int vertexCount, triangleCount;
 
         public DMesh3(bool bWantNormals = true, bool bWantColors = false, bool bWantUVs = false, bool bWantTriGroups = false)
         {
@@ -86,9 +86,7 @@ namespace g3
 
         public int VertexCount => vertexCount;
         public int TriangleCount => triangleCount;
-        public int EdgeCount => edgeCount;
         public int MaxVertexID => vertexAlive.Count;
-        public int MaxTriangleID => triangleAlive.Count;
         public int MaxEdgeID => edgeAlive.Count;
         public bool IsCompact => vertexCount == vertexAlive.Count && triangleCount == triangleAlive.Count;
 
@@ -200,7 +198,6 @@ namespace g3
             edgeAlive.Add(true);
             vertexEdges[a].Add(eid);
             vertexEdges[b].Add(eid);
-            edgeCount++;
             return eid;
         }
 
@@ -297,7 +294,6 @@ namespace g3
                 int e = triangleEdges[3 * tID + j];
                 if (edges[4 * e + 2] != InvalidID) continue;
                 edgeAlive[e] = false;
-                edgeCount--;
                 for (int k = 0; k < 2; k++)
                 {
                     int v = edges[4 * e + k];

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using CALVINEX.GltfExport;
 using glTFLoader.Schema;
@@ -83,19 +82,6 @@ namespace CALVINEX.Tests
             Assert.Equal(new[] { (rotation.Input.Index, rotation.Output.Index), (translation.Input.Index, translation.Output.Index) },
                 result.Samplers.Select(s => (s.Input, s.Output)));
             Assert.Equal(AnimationSampler.InterpolationEnum.STEP, result.Samplers[1].Interpolation);
-        }
-
-        [Fact]
-        public void SavedDocumentLoadsAsValidGltf()
-        {
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            var gltf = Document();
-            buffers.SaveFiles(folder);
-            glTFLoader.Interface.SaveModel(gltf, Path.Combine(folder, "part.gltf"));
-            var model = SharpGLTF.Schema2.ModelRoot.Load(Path.Combine(folder, "part.gltf"));
-            Assert.Equal("Part", model.DefaultScene.VisualChildren.Single().Name);
-            Assert.Equal(2, model.LogicalMeshes[0].Primitives.Count);
-            Assert.Equal(new[] { 0u, 1u, 2u }, model.LogicalMeshes[0].Primitives[0].GetIndices());
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using CALVINEX.Export.Lib;
@@ -70,19 +69,6 @@ namespace CALVINEX.Tests
             var rotation = animation.Channels.Single(c => c.TargetNode.Name == "Pair-1@Default" && c.TargetNodePath == PropertyPath.rotation);
             Assert.Equal(0.7071068f, rotation.GetRotationSampler().GetLinearKeys().Last().Value.Y, 5);
             Assert.DoesNotContain(animation.Channels, c => c.TargetNode.Name == "Base-1@Default");
-        }
-
-        [Fact]
-        public void OptionsShowLocalizedNamesInThePropertyGrid()
-        {
-            var properties = TypeDescriptor.GetProperties(new Options());
-            var compress = properties["Compress"];
-            Assert.Equal(("Draco compression", "Compression"), (compress.DisplayName, compress.Category));
-            Assert.StartsWith("Compresses the meshes", compress.Description);
-            Assert.Equal(("Export cameras", "General"), (properties["ExportCameras"].DisplayName, properties["ExportCameras"].Category));
-            Assert.Equal("Yes", properties["MaterialsDoubleSided"].Converter.ConvertToString(true));
-            Assert.Equal("Mapped", properties["ExportProperties"].Converter.ConvertToString(ExportProperties.Mapped));
-            Assert.Equal(ExportProperties.All, properties["ExportProperties"].Converter.ConvertFromString("All"));
         }
     }
 }

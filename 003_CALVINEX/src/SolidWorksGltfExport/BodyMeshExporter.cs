@@ -247,13 +247,13 @@ namespace SolidWorksGltfExport
                         return false;
                 }
 
-                bool compressed = opt.Compress && DracoCompressionHelper.IsAvailable;
+                bool compressed = opt.Compress;
 
                 primitive.SetIndices(uri, fasin[i].ToArray(), compressed);
                 primitive.SetVertices(uri, vvs[i].ToArray(), compressed);
                 primitive.SetNormals(uri, vns[i].ToArray(), compressed);
 
-                if (compressed)
+                if (opt.Compress)
                 {
                     byte[] nbbc = null;
 

@@ -34,15 +34,6 @@ namespace HelixToolkit.SharpDX.Core.Model.Scene
         }
 
         public event EventHandler<OnChildNodeChangedArgs> ChildNodeAdded;
-
-        public bool AddChildNode(SceneNode node)
-        {
-            if (node == null || node.Parent != null) return false;
-            node.Parent = this;
-            _items.Add(node);
-            ChildNodeAdded?.Invoke(this, new OnChildNodeChangedArgs(node));
-            return true;
-        }
     }
 
     public class GroupNode : GroupNodeBase { }
