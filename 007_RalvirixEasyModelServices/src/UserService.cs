@@ -67,9 +67,9 @@ namespace Ralvirix.EasyModel.Services
 
 			CreateSnapshot();
 			_EventAggregator.GetEvent<ObliterateConfidentialData>().Publish();
-			AuthenticationInfo.IsAuthenticated = false;
 			CustomerInfo = null;
 			WorkingPath = null;
+			AuthenticationInfo.IsAuthenticated = false;
 		}
 
 		protected void CreateSnapshot()

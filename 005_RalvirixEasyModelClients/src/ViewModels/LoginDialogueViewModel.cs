@@ -66,10 +66,10 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 			CmdLogin.RaiseCanExecuteChanged();
 			BlockingOperationIndication.Do();
 			await _UserService.LoginAsync();
-			// After LoginAsync, validation runs once. A non-empty Error returns to data entry and
-			// re-enables the button so the user can retry.
+			// After LoginAsync, validation runs once. A non-empty Error, or a login that left the user
+			// signed out, returns to data entry and re-enables the button so the user can retry.
 			Auth.ValidateOnce();
-			if (!string.IsNullOrEmpty( Auth.Error ))
+			if (!string.IsNullOrEmpty( Auth.Error ) || !Auth.IsAuthenticated)
 			{
 				_State = eState.ENTERING_DATA;
 				CmdLogin.RaiseCanExecuteChanged();
