@@ -152,16 +152,15 @@ namespace Ralvirix.EasyModel.Services
 		{
 			// The order being left is saved before the switch; the newly active order is then
 			// marked dirty so the next snapshot writes it.
-			if (oldValue?.Order == null) return;
-			WriteOrder(oldValue.Order);
+			if (oldValue?.Order != null) WriteOrder(oldValue.Order);
 			if (newValue?.Order == null) return;
 			newValue.Order.IsDirty = true;
 		}
 
 		private void OnCreateSnapshot(SnapshotBundle obj)
 		{
-			// write every dirty order
-			var dirties = _OrderService.Orders.Where(pOrder => pOrder.IsDirty);
+			// write every dirty order, and every order still open in an edit process
+			var dirties = _OrderService.Orders.Where(pOrder => pOrder.IsDirty || _UserFocusService.OrderEditingInfo.Processes.Any(pProcess => pProcess.Order == pOrder));
 			foreach (var dirty in dirties)
 			{
 				WriteOrder(dirty);
