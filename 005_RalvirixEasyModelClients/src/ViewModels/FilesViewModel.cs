@@ -67,6 +67,13 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 			protected set => SetProperty( ref _FileMergeNotificationVisibility, value );
 		}
 
+		// The file chosen in the list is the one the edit process previews.
+		public FileMeta? PreviewedFile
+		{
+			get => EditProcess?.PreviewedFile;
+			set => EditProcess!.PreviewedFile = value;
+		}
+
 		private void ExecCmdRemoveFile( FileMeta? obj )
 		{
 			ConfiguredOrder!.Files.Remove( obj );

@@ -43,10 +43,12 @@ namespace HelixToolkit.Wpf.SharpDX
         bool _renderPending;
 
         public static readonly DependencyProperty CameraProperty = DependencyProperty.Register(nameof(Camera), typeof(Camera), typeof(Viewport3DX));
+        public static readonly DependencyProperty EffectsManagerProperty = DependencyProperty.Register(nameof(EffectsManager), typeof(EffectsManager), typeof(Viewport3DX));
 
         public Viewport3DX() { Camera = new PerspectiveCamera(); }
 
         public Camera Camera { get => (Camera)GetValue(CameraProperty); set => SetValue(CameraProperty, value); }
+        public EffectsManager EffectsManager { get => (EffectsManager)GetValue(EffectsManagerProperty); set => SetValue(EffectsManagerProperty, value); }
         public CameraRotationMode CameraRotationMode { get; set; }
         public double RotationSensitivity { get; set; } = 1;
         public Vector3D ModelUpDirection { get; set; } = new Vector3D(0, 1, 0);
