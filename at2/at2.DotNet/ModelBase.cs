@@ -109,6 +109,8 @@ namespace at2.DotNet
                 return;
             Errors[pName] = pError;
             RaisePropertyChanged(nameof(Error));
+            // a bound property's error is read again when the property notifies
+            RaisePropertyChanged(pName);
         }
 
         public void ValidateOnce()

@@ -160,6 +160,23 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 				} );
 		}
 		#endregion
+		#region CmdAddAttachment, CmdRemoveAttachment
+
+		private DelegateCommand<AttachmentTypeBase> _CmdAddAttachment;
+
+		public DelegateCommand<AttachmentTypeBase> CmdAddAttachment =>
+			_CmdAddAttachment ?? (_CmdAddAttachment =
+								  new DelegateCommand<AttachmentTypeBase>( pType =>
+									  ((OrderPrintCreatable)ConfiguredOrder!).Attachments.Add( pType.Instantiate() ) ) );
+
+		private DelegateCommand<AttachmentBase> _CmdRemoveAttachment;
+
+		public DelegateCommand<AttachmentBase> CmdRemoveAttachment =>
+			_CmdRemoveAttachment ?? (_CmdRemoveAttachment =
+									 new DelegateCommand<AttachmentBase>( pAttachment =>
+										 ((OrderPrintCreatable)ConfiguredOrder!).Attachments.Remove( pAttachment ) ) );
+
+		#endregion
 
 		#endregion
 		#region IsForDesign
