@@ -293,16 +293,6 @@ namespace Ralvirix.EasyModel.Models
       base.OnPropertyChanged(e);
     }
 
-    /// <summary>
-    /// Loading fills the files before the shape and the jaw, so the jaws' enabling and the stump
-    /// material's configurability are worked out again once all is read.
-    /// </summary>
-    [System.Runtime.Serialization.OnDeserialized]
-    private void OrderConfigurable_OnDeserialized(System.Runtime.Serialization.StreamingContext pContext)
-    {
-      RaisePropertyChanged(nameof(JawBoneFiles));
-    }
-
     protected virtual void UpdateJawEnabled()
     {
       Scan[] tFiles = JawBoneFiles;
