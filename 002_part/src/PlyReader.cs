@@ -22,7 +22,9 @@ using g3;
             if (reader.ReadByte() != 'p' || reader.ReadByte() != 'l' || reader.ReadByte() != 'y') return new IOReadResult(IOCode.FormatNotSupportedError, "Input is not valid ply file");
 
             // extract string header until file stream after end_header
-            var header = readBinaryStreamStringUntilPattern(reader, "end_header\n");
+            var header = readBinaryStreamStringUntilPattern(reader, "end_header");
+            // the line end after it, "\n" or "\r\n"
+            readBinaryStreamStringUntilPattern(reader, "\n");
 
             // parseHeader extracts the file type and all stream properties
             PlyFile plyFile = parseHeader(header);
@@ -529,7 +531,7 @@ using g3;
                 var vals = headerLine.Split(' ');
                 string name = vals[vals.Length - 1];
 
-                if (name == "vertex_indices")
+                if (name == "vertex_indices" || name == "vertex_index")
                 {
                     this.name = PlyFacePropertyName.VERTEX_INDICES;
                 }
@@ -550,6 +552,7 @@ using g3;
                     case "float32":
                     case "float":
                         return new Property4BFloatType();
+                    case "float64":
                     case "double":
                         return new Property8BDoubleType();
                     case "int8":
@@ -558,6 +561,12 @@ using g3;
                     case "uint8":
                     case "uchar":
                         return new Property1BUnsignedType();
+                    case "int16":
+                    case "short":
+                        return new Property2ByteSignedType();
+                    case "uint16":
+                    case "ushort":
+                        return new Property2ByteUnsignedType();
                     case "int32":
                     case "int":
                         return new Property4ByteSignedType();
@@ -602,6 +611,18 @@ using g3;
             {
                 public override object ReadBinary(BinaryReader reader) { return reader.ReadDouble(); }
                 public override object ReadText(StreamReader reader) { return Convert.ToDouble(reader.readWord(), NumberFormatInfo.InvariantInfo); }
+            }
+
+            internal class Property2ByteSignedType : PropertyType
+            {
+                public override object ReadBinary(BinaryReader reader) { return Convert.ToInt32(reader.ReadInt16()); }
+                public override object ReadText(StreamReader reader) { return Convert.ToInt32(reader.readWord()); }
+            }
+
+            internal class Property2ByteUnsignedType : PropertyType
+            {
+                public override object ReadBinary(BinaryReader reader) { return Convert.ToInt32(reader.ReadUInt16()); }
+                public override object ReadText(StreamReader reader) { return Convert.ToInt32(reader.readWord()); }
             }
 
             internal class Property4ByteUnsignedType : PropertyType

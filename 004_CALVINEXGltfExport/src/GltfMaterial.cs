@@ -54,9 +54,9 @@ namespace CALVINEX.GltfExport
                 if (Shininess < 0.9f)
                 {
                     var r = 1.0f - Shininess;
-                    // Between those limits this works out to 0.2 × shininess, so a shininess of
-                    // 0.5 gives a roughness of 0.1.
-                    var roughness = 0.2f - (r * 0.2f);
+                    // Between those limits roughness falls evenly from 1 to 0, so a shininess of
+                    // 0.5 gives a roughness of 0.5.
+                    var roughness = (r - 0.1f) / 0.8f;
                     metalRoughness.RoughnessFactor = roughness;
                 }
                 else

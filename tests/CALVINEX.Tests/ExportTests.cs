@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using System.Drawing.Design;
 using System.IO;
 using System.Linq;
 using CALVINEX.Export.Lib;
@@ -112,6 +114,17 @@ namespace CALVINEX.Tests
             var loaded = Options.GetOptions(path, true);
             Assert.Equal((true, true, 0.4, "${ComponentName}", 25.4), (loaded.Compress, loaded.ExportCameras, loaded.SimplifyRatio, loaded.CustomNodeName, loaded.TessellationOptions.ScaleFactor));
             Assert.Equal(("PartNo", "Number"), (loaded.PropertyMappingCollection.Single().PropertyNameSource, loaded.PropertyMappingCollection.Single().PropertyNameTarget));
+        }
+
+        [Fact]
+        public void OptionsGridExpandsTheTessellationGroupAndEditsTheMappingsInADialog()
+        {
+            var options = new Options();
+            var properties = TypeDescriptor.GetProperties(options);
+            Assert.IsType<ObjectUITypeEditor>(properties["PropertyMappingCollection"].GetEditor(typeof(UITypeEditor)));
+            var tessellation = properties["TessellationOptions"].Converter;
+            Assert.True(tessellation.GetPropertiesSupported());
+            Assert.Equal(1d, tessellation.GetProperties(options.TessellationOptions)["ScaleFactor"].GetValue(options.TessellationOptions));
         }
     }
 }

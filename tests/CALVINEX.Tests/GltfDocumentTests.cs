@@ -27,13 +27,15 @@ namespace CALVINEX.Tests
             animations = new GltfAnimations(accessors);
             node = scenes.CreateScene("Scene").CreateNode("Part@Default", "Part");
             var mesh = node.CreateMesh("Part");
-            foreach (var (name, alpha) in new[] { ("Red", 1f), ("Glass", 0.5f) })
+            foreach (var (name, alpha, shininess) in new[] { ("Red", 1f, 0.2f), ("Glass", 0.5f, 0.5f) })
             {
                 var primitive = mesh.CreatePrimitive();
                 primitive.SetIndices("part.bin", new[] { 0, 1, 2 });
                 primitive.SetVertices("part.bin", new[] { 0f, 0f, 0f, 2f, 0f, -1f, 0f, 3f, 0f });
                 primitive.SetNormals("part.bin", new[] { 0f, 0f, 1f, 0f, 0f, 1f, 0f, 0f, 1f });
-                primitive.GetOrCreateMaterial(name).SetBaseColor(1f, 0f, 0f, alpha);
+                var material = primitive.GetOrCreateMaterial(name);
+                material.SetBaseColor(1f, 0f, 0f, alpha);
+                material.SetShininess(shininess);
             }
         }
 
@@ -65,6 +67,8 @@ namespace CALVINEX.Tests
             Assert.Equal(gltf.BufferViews.Last().ByteOffset + gltf.BufferViews.Last().ByteLength, gltf.Buffers[0].ByteLength);
             Assert.Equal(new[] { Material.AlphaModeEnum.OPAQUE, Material.AlphaModeEnum.BLEND }, gltf.Materials.Select(m => m.AlphaMode).ToArray());
             Assert.Equal(1, primitive.Material);
+            // a dull surface is nearly fully rough
+            Assert.Equal(new[] { 0.875f, 0.5f }, gltf.Materials.Select(m => m.PbrMetallicRoughness.RoughnessFactor).ToArray());
         }
 
         [Fact]

@@ -57,14 +57,17 @@ public class PlyReaderTests
         Assert.Equal(new Vector3f(1, 0, 0), mesh.GetVertexColor(0));
     }
 
-    [Fact]
-    public void ReadsAsciiFileWithQuadNormalsAndColours()
+    [Theory]
+    [InlineData("\n", "vertex_indices")]
+    [InlineData("\r\n", "vertex_indices")]
+    [InlineData("\n", "vertex_index")]
+    public void ReadsAsciiFileWithQuadNormalsAndColours(string lineEnd, string faceIndexName)
     {
-        var text = new StringBuilder("ply\nformat ascii 1.0\n" + Properties);
+        var text = new StringBuilder("ply\nformat ascii 1.0\n" + Properties.Replace("vertex_indices", faceIndexName));
         for (int i = 0; i < 4; i++)
             text.Append($"{Corners[i][0]} {Corners[i][1]} {Corners[i][2]} 0 0 1 " + (i == 0 ? "255 0 0\n" : "255 255 255\n"));
         text.Append("4 0 1 2 3\n");
-        DMesh3 mesh = Read(Encoding.ASCII.GetBytes(text.ToString()), out var result);
+        DMesh3 mesh = Read(Encoding.ASCII.GetBytes(text.Replace("\n", lineEnd).ToString()), out var result);
         AssertQuad(mesh, result);
     }
 

@@ -44,10 +44,8 @@ namespace SolidWorksExport2
             view.Camera = camera;
 
             var shadedScene = new CameraExporter();
-            // On failure the method returns at once, so the view is not restored and the list
-            // keeps the entries added so far.
-            if (!shadedScene.GetData(app, camera, tessellationOptions.MaxChordDeviation))
-                return false;
+            // On failure no further camera is captured, and the view is still restored below.
+            var captured = shadedScene.GetData(app, camera, tessellationOptions.MaxChordDeviation);
 
             // The current view gets an empty name, unlike the saved cameras.
             shadedScene.Name = "";
@@ -57,15 +55,14 @@ namespace SolidWorksExport2
 
 
             //добавляем камеры    
-            for (var i = 0; i < camerasNum; i++)
+            for (var i = 0; captured && i < camerasNum; i++)
             {
                 camera = document.GetCamera(i) as Camera;
                 view.Camera = camera;
 
                 var glData = new CameraExporter();
 
-                if (!glData.GetData(app, camera, tessellationOptions.MaxChordDeviation))
-                    return false;
+                captured = glData.GetData(app, camera, tessellationOptions.MaxChordDeviation);
 
                 _camerasDatas.Add(glData);
             }
@@ -80,7 +77,7 @@ namespace SolidWorksExport2
             // Redraw so the restored view is shown.
             modelDoc.GraphicsRedraw2();
 
-            return true;
+            return captured;
         }
 
         #endregion Data

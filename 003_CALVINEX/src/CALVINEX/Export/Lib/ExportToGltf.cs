@@ -185,6 +185,7 @@ namespace CALVINEX.Export.Lib
                             {
                                 assemblyDoc.ShowExploded2(false, _explodedViewName);
                                 log.Info("Exploded view collapsed '" + _explodedViewName + "'");
+                                _explodedViewName = string.Empty;
                             }
 
                             if (!exported)
@@ -226,6 +227,14 @@ namespace CALVINEX.Export.Lib
                     }
                     finally
                     {
+                        // An exploded view still shown here was left by a missing root component
+                        // or an exception; it is collapsed as well.
+                        if (!string.IsNullOrEmpty(_explodedViewName))
+                        {
+                            ((AssemblyDoc)_modelDoc).ShowExploded2(false, _explodedViewName);
+                            _explodedViewName = string.Empty;
+                        }
+
                         if (modelView != null)
                         {
                             modelView.EnableGraphicsUpdate = true;

@@ -307,14 +307,10 @@ namespace CALVINEX.Export.Lib
             }
         }
 
-        /// <summary>
-        /// The attribute default of false differs from the field initializer of true, so the grid
-        /// shows the initial value as changed from its default.
-        /// </summary>
         [LocalizedCategory("Options_Materials")]
         [LocalizedDisplayName("Options_MaterialsDoubleSided")]
         [LocalizedDescription("Options_MaterialsDoubleSided")]
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [TypeConverter(typeof(LocalizedBooleanConverter))]
         public bool MaterialsDoubleSided
         {

@@ -4,7 +4,7 @@ using CALVINEX.Export.TypeLib;
 
 namespace CALVINEX.Export.Lib
 {
-    public class SerializableEmptyValueTypeConverter : TypeConverter
+    public class SerializableEmptyValueTypeConverter : ExpandableObjectConverter
     {
         public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
         {
