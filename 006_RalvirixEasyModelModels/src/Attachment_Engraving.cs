@@ -52,8 +52,12 @@ namespace Ralvirix.EasyModel.Models
 		{
 			base.AttachPost(ref to);
 			ExceptionErrorHandling.Require(InJawBone, "InJawBone");
+			// Without geometry (a failed generation) the engraving subtracts nothing.
+			var physical = Physical;
+			if (physical == null)
+				return;
 			// Subtracted, not merged, so the letters become recessed into the jaw.
-			to = BooleanOperations.TriangleMeshBooleanDifference(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, Physical.At2Mesh, (InJawBone.BasePose + PoseLocal).ToMatrix().ToArray(), 1));
+			to = BooleanOperations.TriangleMeshBooleanDifference(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, physical.At2Mesh, (InJawBone.BasePose + PoseLocal).ToMatrix().ToArray(), 1));
 		}
 
 		protected PhysicalGeometry Generate()

@@ -312,12 +312,12 @@ namespace Ralvirix.EasyModel.Models
                         {
 
                             // A failed boolean is reported and the loop moves on to the next
-                            // implant. Any other exception is swallowed.
+                            // implant. Any other exception is reported as well.
                             GeometryOperationHelpers.DealBooleanFailed(ex);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-
+                            ExceptionErrorHandling.DealMessageError(ex);
                         }
                     }
                 }

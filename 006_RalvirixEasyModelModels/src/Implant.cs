@@ -435,9 +435,7 @@ namespace Ralvirix.EasyModel.Models
 		}
 
 		/// <summary>
-		/// _SocketProtectionCache is kept here, so SocketProtectionCylinder still returns the
-		/// previous cylinder until that getter rebuilds it; the other two getters rebuild all three
-		/// caches.
+		/// Every cache is dropped; the next read of each getter rebuilds it.
 		/// </summary>
 		public override void ClearCache(int variant = 0)
 		{
@@ -445,6 +443,7 @@ namespace Ralvirix.EasyModel.Models
 			_ManufacturerAnalogueCache = null;
 			_AnalogueCache = null;
 			_AbutmentAnalogueCache = null;
+			_SocketProtectionCache = null;
 			_SocketProtectionAnalogueCache = null;
 			_SocketProtectionPotentialAnalogueCache = null;
 		}
@@ -469,6 +468,7 @@ namespace Ralvirix.EasyModel.Models
 
 			if (args.From(nameof(SpacingSocketProtection)) || args.From(nameof(SocketWidth)))
 			{
+				_SocketProtectionCache = null;
 				_SocketProtectionAnalogueCache = null;
 				_SocketProtectionPotentialAnalogueCache = null;
 			}

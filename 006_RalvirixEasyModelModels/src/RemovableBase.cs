@@ -290,6 +290,8 @@ namespace Ralvirix.EasyModel.Models
 						throw new CombineImpossibleException();
 					}
 				}, ct);
+				// A regeneration that cancelled after the work finished discards this result too.
+				ct.ThrowIfCancellationRequested();
 
 				// This runs back on the caller's context, so LastException changes only after the
 				// awaited work finishes.

@@ -23,10 +23,10 @@ namespace Ralvirix.EasyModel.Models
 				// border.
 				sel = Selection.TriangleMeshSelectionVertexDilate(mesh, sel, 1);
 				sel = Selection.TriangleMeshSelectWayFromVertexSelectionBorder(mesh, sel);
+				// An empty path makes sel[0] throw before the seam is cleared.
+				var p = new SurfaceSample {Position = (Vector3)Vector3.Transform(pos.Vector3At(sel[0]), space)};
 				target.Clear();
 				var points = target.Points;
-				// An empty path makes sel[0] throw before anything is added.
-				var p = new SurfaceSample {Position = (Vector3)Vector3.Transform(pos.Vector3At(sel[0]), space)};
 				points.Add(p);
 				for (int i = 1; i < sel.Length; i++)
 				{

@@ -95,9 +95,10 @@ namespace Ralvirix.EasyModel.Models
                 points.Add(v);
                 indices.Add(points.Count - 1);
             }
-            if (model.Closed)
+            if (model.Closed && points[points.Count - 1] != points[0])
             {
-                // This joins the last kept point to the first one to close the tube.
+                // Unless the wrapped step above already reached the first point, this joins the
+                // last kept point to the first one to close the tube.
                 indices.Add(points.Count - 1);
                 indices.Add(0);
             }

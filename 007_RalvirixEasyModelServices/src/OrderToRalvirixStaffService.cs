@@ -54,12 +54,8 @@ namespace Ralvirix.EasyModel.Services
 				{
 					var innerFile = entryFiletemplate;
 					ReplaceToken(ref innerFile, "{FileName}", file.FileName);
-					if (file is Scan scan)
-					{
-						// Non-scan files leave "{Type}" in place; a configurable order's own
-						// "{Type}" replacement later also fills these leftover entries.
-						ReplaceToken(ref innerFile, "{Type}", (file as Scan).Type?.Name);
-					}
+					// A file that is not a scan has no type and prints the empty placeholder.
+					ReplaceToken(ref innerFile, "{Type}", (file as Scan)?.Type?.Name);
 					innerFileAssembled += (innerFile + "\n\n");
 				}
 				ReplaceToken(ref baseline, "{Files}", innerFileAssembled);

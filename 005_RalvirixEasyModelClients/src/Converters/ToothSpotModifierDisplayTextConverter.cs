@@ -14,7 +14,7 @@ namespace Ralvirix.EasyModel.Clients.Converters
     {
         /// <summary>
         /// Removable modifiers get a localized hint appended. A value of the wrong type fails the
-        /// cast and is reported, and the binding is then left unchanged.
+        /// cast and is reported, and the binding is then left unchanged; null shows empty text.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -25,7 +25,7 @@ namespace Ralvirix.EasyModel.Clients.Converters
                 if (tsm is RemovableBase)
                     return tsm.Name + " (" + Localization.Strings.Catalogue_ToothSpotModifier_RemovableHint + ")";
                 else
-                    return tsm.Name ?? "";
+                    return tsm?.Name ?? "";
             }
             catch (Exception ex)
             {

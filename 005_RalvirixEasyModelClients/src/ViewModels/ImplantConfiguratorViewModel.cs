@@ -85,7 +85,7 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 
 		public void OnDialogClosed()
 		{
-			ConfiguredImplant!.Unsubscribe( OnImplantPropertyChanged );
+			ConfiguredImplant?.Unsubscribe( OnImplantPropertyChanged );
 		}
 
 		public void OnDialogOpened( IDialogParameters parameters )
@@ -100,8 +100,8 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 				   .TryGetValue( PARAMETER_IMPLANT, out implant ), "get PARAMETER_IMPLANT successful" );
 				ConfiguredImplant = implant!;
 				ToothSpotName = spot!.Name;
-				// Paired with Unsubscribe in OnDialogClosed, which assumes this line ran and
-				// ConfiguredImplant is not null.
+				// Paired with Unsubscribe in OnDialogClosed, which skips a ConfiguredImplant that
+				// was never set.
 				ConfiguredImplant!.Subscribe( OnImplantPropertyChanged, true );
 			}
 			catch (Exception e)

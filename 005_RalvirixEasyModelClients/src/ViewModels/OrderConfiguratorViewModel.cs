@@ -330,10 +330,15 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 				PreviewedMesh = mesh;
 				IsPreviewLoading = false;
 			}
+			catch (OperationCanceledException)
+			{
+				// superseded by a newer preview, which shows its own loading state
+			}
 			catch (Exception e)
 			{
 				// This method is async void, so exceptions must be caught here. Otherwise they
 				// would escape to the dispatcher.
+				IsPreviewLoading = false;
 				ExceptionErrorHandling.DealMessageError( e );
 			}
 		}

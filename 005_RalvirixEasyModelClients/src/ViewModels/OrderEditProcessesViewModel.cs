@@ -124,12 +124,13 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
         }
 
         /// <summary>
-        /// Unsubscribes from the shared editing info, which outlives this view model, so a
-        /// destroyed instance no longer reacts to process changes.
+        /// Unsubscribes from the shared editing info and the observed process, which outlive this
+        /// view model, so a destroyed instance no longer reacts to process changes.
         /// </summary>
         public override void Destroy()
         {
             OrderEditingInfo.Unsubscribe(OnInfoChanged);
+            _ObservedProcess?.Unsubscribe(OnProcessPropChanged);
             base.Destroy();
         }
 

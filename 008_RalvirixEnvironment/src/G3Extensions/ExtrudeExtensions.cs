@@ -25,13 +25,13 @@ public static class ExtrudeExtensions
     /// <param name="target">how far does the loop move together overall</param>
     public static MeshExtrudeLoop ExtrudeInSteps(this EdgeLoop loop, Vector3d target, double step)
     {
-        // targetStep is the per-extrusion offset. For example, a target of length 10 with step 2
-        // gives 5 steps, each moving target/5.
+        // targetStep is the per-extrusion offset over a whole number of steps. For example, a
+        // target of length 10 with step 3 gives 4 steps, each moving target/4.
         var lengthTo = target.Length;
-        var steps = lengthTo / step;
+        var steps = System.Math.Ceiling(lengthTo / step);
         var targetStep = target / steps;
         var l = new MeshExtrudeLoop(loop.Mesh, loop) {PositionF = (pos,_,_) => pos + targetStep};
-        ExtrudeInSteps(l,lengthTo,step);
+        ExtrudeInSteps(l,steps,1);
         return l;
     }
 }

@@ -77,8 +77,8 @@ public class SurfaceSeam : ModelBase
             var p0 = Points[i].Position;
             var p1 = Points[ni].Position;
             var pi0 = Points[i].Position + directions[i] * radii[i];
-            // Both control handles use radii[i], the radius of the start point, not radii[ni].
-            var pi1 = Points[ni].Position - directions[ni] * radii[i];
+            // Each control handle uses the radius of its own point.
+            var pi1 = Points[ni].Position - directions[ni] * radii[ni];
             for (var j = 0; j < steps; j++)
             {
                 // t runs from 0 to 1 inclusive, so adjacent segments each emit the shared end

@@ -117,6 +117,12 @@ namespace Ralvirix.UiShared.ViewModels
             get => _Viewport;
             set
             {
+                // Setting the same viewport again keeps it subscribed.
+                if (_Viewport == value)
+                {
+                    return;
+                }
+
                 // Handlers are detached from the old viewport before the field is replaced, so a
                 // swapped-out viewport no longer drives picking or camera framing.
                 if (_Viewport != null)
@@ -125,8 +131,6 @@ namespace Ralvirix.UiShared.ViewModels
                     _Viewport.OnRendered -= OnViewportRendered;
                 }
 
-                // Setting the same viewport again returns here after its handlers were removed
-                // above, leaving it unsubscribed.
                 if (!SetProperty(ref _Viewport, value))
                 {
                     return;

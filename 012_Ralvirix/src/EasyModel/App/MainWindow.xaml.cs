@@ -46,6 +46,7 @@ namespace Ralvirix.EasyModel.App
 							using(var result = new MemoryStream())
 							{
 								zipstream.CopyTo(result);
+								result.Position = 0;
 								var bitmap = new BitmapImage();
 								bitmap.BeginInit();
 								// OnLoad decodes the image at once, so the frame stays valid after
