@@ -96,13 +96,13 @@ namespace gs
                     normals.Compute();
                 }
 
-                var normas_buffer = geobuf_mesh.normal_attributes[0].Initialize_PerVertex(geobuf_mesh, 3, attribute_type.Normal);
+                var normals_buffer = geobuf_mesh.normal_attributes[0].Initialize_PerVertex(geobuf_mesh, 3, attribute_type.Normal);
                 for (int i = 0; i < num_verts; ++i)
                 {
                     Vector3f normal = (normals != null) ? (Vector3f)normals.Normals[i] : Mesh.GetVertexNormal(i);
-                    normas_buffer[3*i+0] = normal.x;
-                    normas_buffer[3*i+1] = normal.y;
-                    normas_buffer[3*i+2] = normal.z;
+                    normals_buffer[3*i+0] = normal.x;
+                    normals_buffer[3*i+1] = normal.y;
+                    normals_buffer[3*i+2] = normal.z;
                 }
                 // The count is set only after the buffer is filled. Without it the normal
                 // attribute is not counted.
