@@ -203,7 +203,7 @@ using g3;
                         while (reader.Peek() == 'p')
                         {
                             PlyProperty prop = new PlyVertexProperty();
-                            prop.parseElement(reader.ReadLine());
+                            prop.parseProperty(reader.ReadLine());
                             properties.Add(prop);
                         }
                         break;
@@ -212,7 +212,7 @@ using g3;
                         while (reader.Peek() == 'p')
                         {
                             PlyProperty prop = new PlyFaceProperty();
-                            prop.parseElement(reader.ReadLine());
+                            prop.parseProperty(reader.ReadLine());
                             properties.Add(prop);
                         }
                         break;
@@ -454,7 +454,7 @@ using g3;
         {
             public PropertyType propertyType;
 
-            public virtual void parseElement(string headerLine)
+            public virtual void parseProperty(string headerLine)
             {
                 var vals = headerLine.Split(' ');
                 string typeString = vals[1];
@@ -471,9 +471,9 @@ using g3;
         {
             public PlyVertexPropertyName name;
 
-            public override void parseElement(string headerLine)
+            public override void parseProperty(string headerLine)
             {
-                base.parseElement(headerLine);
+                base.parseProperty(headerLine);
                 var vals = headerLine.Split(' ');
                 string name = vals[vals.Length - 1];
                 switch (name)
@@ -525,9 +525,9 @@ using g3;
         {
             public PlyFacePropertyName name;
 
-            public override void parseElement(string headerLine)
+            public override void parseProperty(string headerLine)
             {
-                base.parseElement(headerLine);
+                base.parseProperty(headerLine);
                 var vals = headerLine.Split(' ');
                 string name = vals[vals.Length - 1];
 
