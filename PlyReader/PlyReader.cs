@@ -229,7 +229,7 @@ using g3;
 
             public void readModelDataBinary(BinaryReader reader, DMesh3 dMesh)
             {
-                for (int cntVert = 0; cntVert < count; cntVert++)
+                for (int cntItem = 0; cntItem < count; cntItem++)
                 {
                     if (elementType == PlyElementType.VERTEX)
                     {
@@ -261,7 +261,7 @@ using g3;
 
             public void readModelDataText(StreamReader reader, DMesh3 dMesh)
             {
-                for (int cntVert = 0; cntVert < count; cntVert++)
+                for (int cntItem = 0; cntItem < count; cntItem++)
                 {
                     if (elementType == PlyElementType.VERTEX)
                     {
