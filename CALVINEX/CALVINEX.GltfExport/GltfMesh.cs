@@ -10,11 +10,11 @@ namespace CALVINEX.GltfExport
     /// </summary>
     public class GltfMesh : GltfBaseItem
     {
-        private readonly GltfAccessors _totalBuffer;
+        private readonly GltfAccessors _accessors;
 
-        public GltfMesh(GltfAccessors totalBuffer, GltfMaterials materials, string name)
+        public GltfMesh(GltfAccessors accessors, GltfMaterials materials, string name)
         {
-            _totalBuffer = totalBuffer;
+            _accessors = accessors;
             _materials = materials;
             _name = name;
             _primitives = new List<GltfPrimitive>();
@@ -26,7 +26,7 @@ namespace CALVINEX.GltfExport
             {
                 // Buffer views come from the shared accessor collection, so all meshes built on
                 // the same accessors see the same views.
-                return _totalBuffer.GltfBufferViews;
+                return _accessors.GltfBufferViews;
             }
         }
 
@@ -59,7 +59,7 @@ namespace CALVINEX.GltfExport
         {
             // The new primitive is appended, so its position in Primitives becomes its position in
             // the exported array.
-            var newGltfPrimitive = new GltfPrimitive(_totalBuffer, _materials);
+            var newGltfPrimitive = new GltfPrimitive(_accessors, _materials);
             Primitives.Add(newGltfPrimitive);
             return newGltfPrimitive;
         }
