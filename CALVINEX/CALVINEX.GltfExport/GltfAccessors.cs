@@ -62,19 +62,19 @@ namespace CALVINEX.GltfExport
          // Type choice runs from narrowest to widest, so the first range that holds both min and
          // max wins. For example, data of 0..300 skips both byte types and Short (when not
          // indices) and becomes UnsignedShort.
-         if( maxValue <= 255 && minValue >= 0 )
+         if( maxValue <= byte.MaxValue && minValue >= 0 )
          {
              componentType = GltfComponentType.UnsignedByte;
          }
-         else if ( !isIndices && maxValue <= 127 && minValue >= -128 )
+         else if ( !isIndices && maxValue <= sbyte.MaxValue && minValue >= sbyte.MinValue )
          {
              componentType = GltfComponentType.Byte;
          }
-         else if ( !isIndices && maxValue <= 32767 && minValue >= -32768 )
+         else if ( !isIndices && maxValue <= short.MaxValue && minValue >= short.MinValue )
          {
              componentType = GltfComponentType.Short;
          }
-         else if ( maxValue <= 65535 && minValue >= 0 )
+         else if ( maxValue <= ushort.MaxValue && minValue >= 0 )
          {
              componentType = GltfComponentType.UnsignedShort;
          }
