@@ -22,7 +22,7 @@ namespace CALVINEX.GltfExport
 
 		private readonly float[] min;
 
-		public GltfAccessor(CALVINEX.GltfExport.GltfBufferView bufferView, CALVINEX.GltfExport.GltfComponentType componentType, System.Int32 count, CALVINEX.GltfExport.GltfAccessorAttributeType attributeType, System.Collections.Generic.IList<System.Single> min, System.Collections.Generic.IList<System.Single> max)
+		public GltfAccessor(GltfBufferView bufferView, GltfComponentType componentType, int count, GltfAccessorAttributeType attributeType, IList<float> min, IList<float> max)
 		{
 			this.BufferView = bufferView;
 			this.componentType = componentType;
@@ -34,7 +34,7 @@ namespace CALVINEX.GltfExport
 			this.max = max.ToArray();
 		}
 
-		public CALVINEX.GltfExport.GltfAccessorAttributeType AttributeType
+		public GltfAccessorAttributeType AttributeType
 		{
 			get
 			{
@@ -42,7 +42,7 @@ namespace CALVINEX.GltfExport
 			}
 		}
 
-		public CALVINEX.GltfExport.GltfComponentType ComponentType
+		public GltfComponentType ComponentType
 		{
 			get
 			{
@@ -50,7 +50,7 @@ namespace CALVINEX.GltfExport
 			}
 		}
 
-		public System.Int32 Count
+		public int Count
 		{
 			get
 			{
@@ -62,7 +62,7 @@ namespace CALVINEX.GltfExport
 		/// Returns the stored array itself, so a caller writing to it changes the bounds this
 		/// accessor reports.
 		/// </summary>
-		public System.Single[] Max
+		public float[] Max
 		{
 			get
 			{
@@ -70,7 +70,7 @@ namespace CALVINEX.GltfExport
 			}
 		}
 
-		public System.Single[] Min
+		public float[] Min
 		{
 			get
 			{
