@@ -15,9 +15,9 @@ namespace CALVINEX.GltfExport
     private float zfar_ = 0;
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-  public GltfCameraPerspective(float aspectRadio, float yfov, float znear, float zfar)
+  public GltfCameraPerspective(float aspectRatio, float yfov, float znear, float zfar)
     {
-      aspectRatio_ = aspectRadio;
+      aspectRatio_ = aspectRatio;
       yfov_ = yfov;
       znear_ = znear;
       zfar_ = zfar;
@@ -70,12 +70,12 @@ namespace CALVINEX.GltfExport
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-  public void SetPerspective(float aspectRadio, float yfov, float znear, float zfar)
+  public void SetPerspective(float aspectRatio, float yfov, float znear, float zfar)
     {
       // Type is set only here, and its setter is private; before this call it holds the enum's
       // default value.
       Type = glTFLoader.Schema.Camera.TypeEnum.perspective;
-      perspective_ = new GltfCameraPerspective(aspectRadio, yfov, znear, zfar);
+      perspective_ = new GltfCameraPerspective(aspectRatio, yfov, znear, zfar);
     }
   }
 
