@@ -42,15 +42,15 @@ namespace CALVINEX.GltfExport
         public BufferView[] GetBufferViews()
         {
             var viewList = new List<BufferView>( BufferViews.Count );
-            foreach ( var m in BufferViews )
+            foreach ( var view in BufferViews )
             {
-                var y = new BufferView();
+                var schemaView = new BufferView();
                 // This copies the buffer's Index, so GltfBuffers.SetIndex must run first or the
                 // reference is whatever Index held before.
-                y.Buffer     = m.Buffer.Index;
-                y.ByteOffset = m.ByteOffset;
-                y.ByteLength = m.ByteLength;
-                viewList.Add( y );
+                schemaView.Buffer     = view.Buffer.Index;
+                schemaView.ByteOffset = view.ByteOffset;
+                schemaView.ByteLength = view.ByteLength;
+                viewList.Add( schemaView );
             }
             return viewList.ToArray();
         }

@@ -56,10 +56,10 @@ namespace CALVINEX.GltfExport
             var bufferList = new List<Buffer>( m_buffers.Count );
             foreach ( var b in m_buffers )
             {
-                var x = new Buffer();
-                x.Uri = b.Uri;
-                x.ByteLength = b.ByteLength;
-                bufferList.Add( x );
+                var schemaBuffer = new Buffer();
+                schemaBuffer.Uri = b.Uri;
+                schemaBuffer.ByteLength = b.ByteLength;
+                bufferList.Add( schemaBuffer );
             }
             return bufferList.ToArray();
         }
