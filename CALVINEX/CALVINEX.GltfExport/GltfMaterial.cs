@@ -56,8 +56,7 @@ namespace CALVINEX.GltfExport
                     var r = 1.0f - Shininess;
                     // Between those limits roughness falls evenly from 1 to 0, so a shininess of
                     // 0.5 gives a roughness of 0.5.
-                    var roughness = (r - 0.1f) / 0.8f;
-                    metalRoughness.RoughnessFactor = roughness;
+                    metalRoughness.RoughnessFactor = (r - 0.1f) / 0.8f;
                 }
                 else
                 {
