@@ -49,9 +49,7 @@ namespace Ralvirix.UiShared.ViewModels
         if ( Interaction is Choose choose )
           choose.Chosen = obj;
 
-        var dlg = new DialogResult(ButtonResult.OK);
-
-        RequestClose?.Invoke(dlg);
+        RequestClose?.Invoke(new DialogResult(ButtonResult.OK));
       }
       catch ( Exception e )
       {

@@ -526,7 +526,7 @@ namespace Ralvirix.UiShared.ViewModels
             // Scene bounds take priority; MeshDefault is the fallback, and with neither there is
             // nothing to frame.
             BoundingBox? tBoundUnexplodedObject =
-                ((SceneNodeGroupModel3D) this.TheScene).GroupNode.TotalBoundingBox(true);
+                this.TheScene.GroupNode.TotalBoundingBox(true);
 
             if (!tBoundUnexplodedObject.HasValue)
             {
@@ -590,14 +590,14 @@ namespace Ralvirix.UiShared.ViewModels
         {
             // Requests merge until the next render: forced wins over unforced, so 0 then 1 gives
             // 1, and 1 then 0 stays 1.
-            var tValueComponent = force ? 1 : 0;
+            var tRequest = force ? 1 : 0;
             if (!_OperateCameraAutoRequest.HasValue)
             {
-                this._OperateCameraAutoRequest = tValueComponent;
+                this._OperateCameraAutoRequest = tRequest;
             }
             else
             {
-                this._OperateCameraAutoRequest = Math.Max(_OperateCameraAutoRequest.Value, tValueComponent);
+                this._OperateCameraAutoRequest = Math.Max(_OperateCameraAutoRequest.Value, tRequest);
             }
             this.TheViewport?.InvalidateRender();
         }
@@ -618,8 +618,7 @@ namespace Ralvirix.UiShared.ViewModels
                 {
                     // Set only while dragging; reports whether the geometry under the cursor
                     // differs from the one hit at press.
-                    bool tHitMeshChange = pointerArgs.HitData.HitTestResult?.Geometry != _PointerHeld_StartHitMesh;
-                    pointerArgs.HitMeshChanged = tHitMeshChange;
+                    pointerArgs.HitMeshChanged = pointerArgs.HitData.HitTestResult?.Geometry != _PointerHeld_StartHitMesh;
                 }
 
                 this._EventAggregator.GetEvent<Pointer3DEvent>().Publish(pointerArgs);

@@ -90,8 +90,8 @@ namespace Ralvirix.UiShared.Views
       // After a mouse release, the model's up direction follows the camera. A camera up vector
       // with a negative Y flips it to -Y, and anything else gives +Y. For example, camera up (0,
       // -0.2, 1) gives (0, -1, 0).
-      var up = this.TheHelixViewport.Camera.UpDirection.Y < 0;
-      TheHelixViewport.ModelUpDirection = new Vector3D(0, up ? -1 : 1, 0);
+      var upsideDown = this.TheHelixViewport.Camera.UpDirection.Y < 0;
+      TheHelixViewport.ModelUpDirection = new Vector3D(0, upsideDown ? -1 : 1, 0);
     }
 
     void OnUnloaded ( object sender, RoutedEventArgs e )
