@@ -33,12 +33,12 @@ using Ralvirix.UiShared;
 using Prism.Regions;
 using Ralvirix.RegionAdapters;
 
-using System.Diagnostics;
 using System.Reflection.Metadata;
 using System.Windows.Threading;
 using Ralvirix.Environment.Models;
 using Ralvirix.Environment.HelixExtensions;
 using Ralvirix.Views;
+using Ralvirix.ViewModels;
 using WpfExtensions = Ralvirix.Environment.WpfExtensions;
 
 using Ralvirix.Models.Operations;
@@ -47,7 +47,6 @@ using at2.Update.Interfaces;
 using at2.Update.Implementations;
 using System.Net.Http;
 using at2.Update;
-using System.Globalization;
 
 
 namespace Ralvirix.EasyModel.App
@@ -384,11 +383,11 @@ namespace Ralvirix.EasyModel.App
 
                 IDialogService lDialogService = Container.Resolve<IDialogService>();
 
-                DialogParameters p = new DialogParameters();
-                p.Add("updater", lUpdater);
-                p.Add("version", lTargetVersion);
+                DialogParameters lParameters = new DialogParameters();
+                lParameters.Add(UpdateViewModel.PARAMETER_UPDATER, lUpdater);
+                lParameters.Add(UpdateViewModel.PARAMETER_TARGET_VERSION, lTargetVersion);
 
-                lDialogService.ShowDialog("UpdateView", p, delegate(IDialogResult pResult)
+                lDialogService.ShowDialog("UpdateView", lParameters, delegate(IDialogResult pResult)
                     {
                         // Any answer other than Yes leaves the app running without a restart.
                         if (pResult.Result == ButtonResult.Yes)

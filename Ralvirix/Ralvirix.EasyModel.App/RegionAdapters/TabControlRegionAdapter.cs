@@ -36,16 +36,16 @@ namespace Ralvirix.RegionAdapters
                 if (e.Action == NotifyCollectionChangedAction.Add)
                 {
                     // Each view must be a TabItem, otherwise the cast throws.
-                    foreach (TabItem vm in e.NewItems)
+                    foreach (TabItem item in e.NewItems)
                     {
-                        regionTarget.Items.Add(vm);
+                        regionTarget.Items.Add(item);
                     }
                 }
                 else if (e.Action == NotifyCollectionChangedAction.Remove)
                 {
-                    foreach (TabItem vm in e.OldItems)
+                    foreach (TabItem item in e.OldItems)
                     {
-                        regionTarget.Items.Remove(vm);
+                        regionTarget.Items.Remove(item);
                     }
                 }
             };

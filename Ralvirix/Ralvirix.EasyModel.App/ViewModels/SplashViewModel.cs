@@ -20,7 +20,7 @@ namespace Ralvirix.ViewModels
 
         public string Title => "";
 
-        public new event Action<IDialogResult> RequestClose;
+        public event Action<IDialogResult> RequestClose;
 
         public bool CanCloseDialog()
         {

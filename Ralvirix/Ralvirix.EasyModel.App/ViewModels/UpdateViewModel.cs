@@ -122,7 +122,7 @@ namespace Ralvirix.ViewModels
 
 
         #region DialogServiceBaseCode
-        public new event Action<IDialogResult> RequestClose;
+        public event Action<IDialogResult> RequestClose;
 
         public bool CanCloseDialog()
         {
