@@ -102,23 +102,23 @@ namespace Ralvirix.EasyModel.Services
 						{
 							// Replace is used directly, so the modifier name is never swapped for
 							// the empty placeholder.
-							var by = innerModifier.Replace("{Modifier}", "Gingiva");
-							dentalConfigurationSpecification += (by + "\n");
+							var modifierLine = innerModifier.Replace("{Modifier}", "Gingiva");
+							dentalConfigurationSpecification += (modifierLine + "\n");
 						}
 
 						if (toothSpot.Modifier != null)
 						{
-							var by = innerModifier.Replace("{Modifier}", toothSpot.Modifier.Name);
-							dentalConfigurationSpecification += (by + "\n");
+							var modifierLine = innerModifier.Replace("{Modifier}", toothSpot.Modifier.Name);
+							dentalConfigurationSpecification += (modifierLine + "\n");
 
 							if (toothSpot.Modifier is Implant)
 							{
 								var implant = toothSpot.Modifier as Implant;
-								var by2 = entryImplantSystemTemplate;
-								ReplaceToken(ref by2, "{Manufacturer}", implant.Manufacturer?.Name);
-								ReplaceToken(ref by2, "{System}", implant.System?.Name);
-								ReplaceToken(ref by2, "{CustomSystemDescription}", implant.CustomSystemDescription);
-								dentalConfigurationSpecification += (by2 + "\n");
+								var implantLine = entryImplantSystemTemplate;
+								ReplaceToken(ref implantLine, "{Manufacturer}", implant.Manufacturer?.Name);
+								ReplaceToken(ref implantLine, "{System}", implant.System?.Name);
+								ReplaceToken(ref implantLine, "{CustomSystemDescription}", implant.CustomSystemDescription);
+								dentalConfigurationSpecification += (implantLine + "\n");
 							}
 						}
 					}
