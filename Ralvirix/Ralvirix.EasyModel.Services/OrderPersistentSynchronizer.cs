@@ -23,8 +23,7 @@ namespace Ralvirix.EasyModel.Services
 		{
 			foreach (var kv in p.DesignOutputGeometries)
 			{
-				var pPathRelative = new FileMeta(Path.Combine(OrderFolderPath(p), kv.Item2.Path));
-				PolyhedronExchange.Export(kv.Item1, pPathRelative, "stlb");
+				PolyhedronExchange.Export(kv.Item1, new FileMeta(Path.Combine(OrderFolderPath(p), kv.Item2.Path)), "stlb");
 			}
 		}
 

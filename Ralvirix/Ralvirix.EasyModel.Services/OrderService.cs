@@ -133,9 +133,7 @@ namespace Ralvirix.EasyModel.Services
 			// the same second; at 99 it wraps to 0.
 			_CollisionAvoidance = (_CollisionAvoidance + 1) % 100; // two digits only == roll over at 100
 			// Always seven digits: five of seconds and two of counter, e.g. "2345607".
-			var id = string.Format("{0:d5}{1:d2}", epochSeconds, _CollisionAvoidance);
-
-			return id;
+			return string.Format("{0:d5}{1:d2}", epochSeconds, _CollisionAvoidance);
 		}
 
 		protected string GenerateSerialNumber()

@@ -74,7 +74,7 @@ namespace Ralvirix.EasyModel.Services
 			}
 			catch
 			{
-				pOrder.SentTime = new DateTime(0);
+				pOrder.SentTime = DateTime.MinValue;
 				throw;
 			}
 			finally
