@@ -46,9 +46,8 @@ namespace Ralvirix.Environment.HelixExtensions
 		{
 			get
 			{
-				// Rebuilt from the target's model matrix on every read; throws if Target is null
-				// or not an Element3DCore.
-				return new Pose(((Element3DCore)Target).SceneNode.ModelMatrix);
+				// Rebuilt from the target's model matrix on every read; throws if Target is null.
+				return new Pose(Target.SceneNode.ModelMatrix);
 			}
 			set
 			{

@@ -4,10 +4,10 @@ using HelixToolkit.Wpf.SharpDX;
 namespace Ralvirix.Environment.HelixExtensions;
 
 /// <summary>
-/// A version of the LocalTransformManipulator3D that does more or less what you'd expect:
+/// A version of the TransformManipulator3D that does more or less what you'd expect:
 /// It has a simple Move(Transform3D)-Method that allows you to move the manipulator to a given location.
 /// </summary>
-public class TransformManipulator3DThatMakesSense : LocalTransformManipulator3D
+public class TransformManipulator3DThatMakesSense : TransformManipulator3D
 {
     public void Move(Transform3D to)
     {
