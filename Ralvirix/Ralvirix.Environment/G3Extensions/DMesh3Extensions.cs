@@ -13,10 +13,10 @@ public static class DMesh3Extensions
     {
         // Narrow-band mode fills only cells near the surface by default. Callers may pass an
         // existing tree to avoid rebuilding it.
-        var index = new MeshSignedDistanceGrid(mesh, cellSize, spatial)
+        var grid = new MeshSignedDistanceGrid(mesh, cellSize, spatial)
             {ComputeMode = computeMode, InsideMode = insideMode};
-        index.Compute();
-        return new(index);
+        grid.Compute();
+        return new(grid);
     }
 
 

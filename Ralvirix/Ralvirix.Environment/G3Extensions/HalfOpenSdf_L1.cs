@@ -40,10 +40,10 @@ public class HalfOpenSdf_L1 : ImplicitFunction3d
         Abbreviations.ClosestInfo(out var info, surface, spatial, pt);
         var diff = info.TriangleClosest - pt;
         // The L1 length is used as the distance, so values are not Euclidean.
-        var euclideanDist = diff.LengthL1;
+        var distanceL1 = diff.LengthL1;
         var normalDot = Vector3d.Dot(diff, info.Triangle.Normal);
         // The sign is positive when the query point lies on the side the triangle normal points to
         // (diff opposes the normal), and negative otherwise.
-        return euclideanDist * (normalDot <= 0 ? 1 : -1);
+        return distanceL1 * (normalDot <= 0 ? 1 : -1);
     }
 }

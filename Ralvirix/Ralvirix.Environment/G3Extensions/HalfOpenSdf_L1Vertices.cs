@@ -30,9 +30,9 @@ public class HalfOpenSdf_L1Vertices : ImplicitFunction3d
         // same sign rule as the face version.
         var index = spatial.FindNearestVertex(pt);
         var diff = surface.GetVertex(index) - pt;
-        var euclideanDist = diff.LengthL1;
+        var distanceL1 = diff.LengthL1;
         // The mesh needs vertex normals for GetVertexNormal to be meaningful.
         var normalDot = Vector3d.Dot(diff, surface.GetVertexNormal(index));
-        return euclideanDist * (normalDot <= 0 ? 1 : -1);
+        return distanceL1 * (normalDot <= 0 ? 1 : -1);
     }
 }

@@ -141,19 +141,18 @@ public class SurfaceSeam : ModelBase
                 // not in length.
                 var a = Evaluate(i - (1f - t) * area);
                 var c = Evaluate(i + (t) * area);
-                var result = (a * (1 - t)) + (c * t);
-                b.Points.Add(result);
+                b.Points.Add((a * (1 - t)) + (c * t));
             }
         }
 
         return b;
     }
 
-    private void OnPointsChanged(ObservableCollection<SurfaceSample> arg1, ObservableCollection<SurfaceSample> arg2)
+    private void OnPointsChanged(ObservableCollection<SurfaceSample> oldPoints, ObservableCollection<SurfaceSample> newPoints)
     {
         // Moves the collection-changed handler from the old collection to the new one, so edits to
         // the collection raise a Points change.
-        arg1.SubscribeCollectionChanged(arg2, OnPointsCollectionChanged);
+        oldPoints.SubscribeCollectionChanged(newPoints, OnPointsCollectionChanged);
     }
 
     public void Clear()
@@ -175,8 +174,7 @@ public class SurfaceSeam : ModelBase
         // Only the fractional part of t is used as the blend weight between the low and high
         // points.
         var e = t.Wrap(0, 1);
-        var result = (Points[(int) low] * (1f - e)) + (Points[(int) high] * e);
-        return result;
+        return (Points[low] * (1f - e)) + (Points[high] * e);
     }
 
     public SurfaceSeam() { Points = new(); }
