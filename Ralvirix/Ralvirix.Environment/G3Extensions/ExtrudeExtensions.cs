@@ -27,8 +27,7 @@ public static class ExtrudeExtensions
     {
         // targetStep is the per-extrusion offset over a whole number of steps. For example, a
         // target of length 10 with step 3 gives 4 steps, each moving target/4.
-        var lengthTo = target.Length;
-        var steps = System.Math.Ceiling(lengthTo / step);
+        var steps = System.Math.Ceiling(target.Length / step);
         var targetStep = target / steps;
         var l = new MeshExtrudeLoop(loop.Mesh, loop) {PositionF = (pos,_,_) => pos + targetStep};
         ExtrudeInSteps(l,steps,1);

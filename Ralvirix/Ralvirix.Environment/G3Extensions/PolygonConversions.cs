@@ -21,14 +21,13 @@ public static class PolygonConversions
     public static List<GeneralPolygon2d> ToG3_SolidRegions(this PathGeometry pathGeometry)
     {
         var solution = new PlanarComplex();
-        foreach (var i in pathGeometry.Figures)
+        foreach (var figure in pathGeometry.Figures)
         {
             try
             {
-                var segment = i.Segments.FirstOrDefault() as PolyLineSegment;
+                var segment = figure.Segments.FirstOrDefault() as PolyLineSegment;
                 segment.Require("segment");
-                var p = segment.ToG3();
-                solution.Add(p);
+                solution.Add(segment.ToG3());
             }
             catch (Exception e)
             {

@@ -24,8 +24,7 @@ public static class TextGeometryOperations
             // flat piece in one mesh.
             p.Transform(transform);
             TriangulatedPolygonGenerator generator = new() {Polygon = p, WantUVs = false};
-            var mesh = generator.Generate().MakeDMesh();
-            editor.AppendMesh(mesh);
+            editor.AppendMesh(generator.Generate().MakeDMesh());
         }
 
         return editor.Mesh;

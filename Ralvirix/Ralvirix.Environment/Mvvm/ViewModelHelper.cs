@@ -11,8 +11,7 @@ namespace Ralvirix.Environment.Mvvm
             : class
         {
             // Yields null for a null view or a DataContext of another type; it does not throw.
-            var rv = pOfView?.DataContext as ViewModelT;
-            return rv;
+            return pOfView?.DataContext as ViewModelT;
         }
 
         /// <summary>

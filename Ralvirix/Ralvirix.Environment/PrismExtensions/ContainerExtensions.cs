@@ -13,8 +13,7 @@ namespace Ralvirix.Environment.PrismExtensions
             {
                 // Null when the current application is not a PrismApplicationBase, or there is no
                 // current application.
-                var rv = ((System.Windows.Application.Current as PrismApplicationBase)?.Container);
-                return rv;
+                return (System.Windows.Application.Current as PrismApplicationBase)?.Container;
             }
         }
     }

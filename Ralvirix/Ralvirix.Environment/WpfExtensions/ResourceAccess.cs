@@ -23,8 +23,7 @@ namespace Ralvirix.Environment.WpfExtensions
         /// <returns></returns>
         public static Uri PackUri(string assemblyName, string pathToFile)
         {
-            Uri rv = new Uri("pack://application:,,,/" + assemblyName + ";component/" + pathToFile, UriKind.Absolute);
-            return rv;
+            return new Uri("pack://application:,,,/" + assemblyName + ";component/" + pathToFile, UriKind.Absolute);
         }
 
         /// <summary>
