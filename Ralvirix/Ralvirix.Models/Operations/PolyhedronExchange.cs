@@ -54,13 +54,12 @@ namespace Ralvirix.Models.Operations
                 ResourceAccess.PackUri(vServicesAssembly, "Assets/Wrench"),
                 ResourceAccess.PackUri(vServicesAssembly, "Assets/Vector")))
             {
-                FileMeta vHit = new FileMeta(pEntryPath);
+                FileMeta vEntry = new FileMeta(pEntryPath);
                 // GetEntry returns null for a missing entry, so a wrong entry path fails at Open.
-                using (Stream vEntryStream = vArchive.GetEntry(vHit.Path).Open())
+                using (Stream vEntryStream = vArchive.GetEntry(vEntry.Path).Open())
                 {
                     // The entry's extension serves as the format hint for Assimp.
-                    MeshGeometry3D vEntryExisting = PolyhedronExchange.Import(vEntryStream, vHit.Extension);
-                    return vEntryExisting;
+                    return PolyhedronExchange.Import(vEntryStream, vEntry.Extension);
                 }
             }
         }
@@ -73,10 +72,10 @@ namespace Ralvirix.Models.Operations
         public static byte[] Export(this MeshGeometry3D pGeometry, string exportFormatId = "stlb")
         {
             // A fresh context per export keeps Assimp state from being shared between calls.
-            using (AssimpContext vImporter = CreateContext())
+            using (AssimpContext vExporter = CreateContext())
             {
                 Scene vScene = HelixMeshToAssimpScene(pGeometry);
-                ExportDataBlob vExportedData = vImporter.ExportToBlob(vScene, exportFormatId, _ExporterPostProcessSteps);
+                ExportDataBlob vExportedData = vExporter.ExportToBlob(vScene, exportFormatId, _ExporterPostProcessSteps);
                 // the exported model can have zero size - the scene structure is exported but there is no mesh
                 Require(vExportedData.HasData, "export successful");
                 return vExportedData.Data;
@@ -94,10 +93,10 @@ namespace Ralvirix.Models.Operations
             {
                 // Errors from both conversion and writing are reported rather than rethrown, so
                 // the caller gets no result to check.
-                byte[] vExportedType = pGeometry.Export(exportFormatId);
+                byte[] vExportedData = pGeometry.Export(exportFormatId);
                 // FileMode.Create overwrites any existing file at the target.
                 using (FileStream vWriteStream = new FileStream(pTarget.PathAbsolute, FileMode.Create))
-                    vWriteStream.Write(vExportedType, 0, vExportedType.Length);
+                    vWriteStream.Write(vExportedData, 0, vExportedData.Length);
             }
             catch (Exception e)
             {
@@ -222,8 +221,7 @@ namespace Ralvirix.Models.Operations
             Require(vMesh.HasVertices, "Assimp mesh has vertices");
             MeshGeometry3D result = new MeshGeometry3D();
             result.Positions = AssimpVectorsToHelixVectors(vMesh.Vertices);
-            int[] vIndices = vMesh.GetIndices();
-            result.TriangleIndices = new IntCollection(vIndices);
+            result.TriangleIndices = new IntCollection(vMesh.GetIndices());
             if (vMesh.HasNormals)
             {
                 result.Normals = AssimpVectorsToHelixVectors(vMesh.Normals);
@@ -261,13 +259,13 @@ namespace Ralvirix.Models.Operations
         public static void SetupLogging()
         {
             // first obtain assimp logging stream, directing log to system trace service
-            LogStream ConnectToTraceService = new LogStream((string pMessage, string pUserData) =>
+            LogStream vTraceStream = new LogStream((string pMessage, string pUserData) =>
             {
                 Trace.TraceInformation("ASSETS: " + pMessage);
             });
             // Verbose logging is a static setting and affects all Assimp contexts.
             LogStream.IsVerboseLoggingEnabled = true;
-            ConnectToTraceService.Attach();
+            vTraceStream.Attach();
         }
     }
 }
