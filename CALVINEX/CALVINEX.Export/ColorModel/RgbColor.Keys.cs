@@ -9,14 +9,14 @@ namespace ColorModel
         }
 
         /// <summary>
-        /// A component's own appearance (CreateFromName) wins over the bodies and faces below it.
+        /// A component's own appearance (CreateFromComponent) wins over the bodies and faces below it.
         /// </summary>
         public bool HasOwnerData => IsLocked;
 
         public bool OverridesFaces => IsLocked;
 
         /// <summary>
-        /// Only a document's material (CreateFromTexture) is visible as such.
+        /// Only a document's material (CreateFromModelDoc) is visible as such.
         /// </summary>
         public bool IsSuppressed => !IsVisible;
 

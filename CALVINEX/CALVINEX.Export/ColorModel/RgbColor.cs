@@ -21,21 +21,21 @@ namespace ColorModel
 
         public double B { get; private set; }
 
-        public double Alpha { get; private set; }
+        public double Ambient { get; private set; }
 
         public bool IsVisible { get; set; }
 
         public bool IsLocked { get; set; }
 
-        public double Hue { get; private set; }
+        public double Diffuse { get; private set; }
 
         public int Index { get; private set; }
 
         public string Name { get; set; }
 
-        public double Saturation { get; private set; }
+        public double Specular { get; private set; }
 
-        public double Value { get; private set; }
+        public double Shininess { get; private set; }
 
         public double Luminance { get; private set; }
 
@@ -52,13 +52,13 @@ namespace ColorModel
             get { return Luminance; }
         }
 
-        public double Scale { get; private set; }
+        public double Emission { get; private set; }
 
         /// <summary>
-        /// Only this factory sets IsVisible and only CreateFromName sets IsLocked; both flags feed
+        /// Only this factory sets IsVisible and only CreateFromComponent sets IsLocked; both flags feed
         /// the hash, so equal colours from different sources get different Index values.
         /// </summary>
-        public static RgbColor CreateFromTexture(object document, object configurationName, object name)
+        public static RgbColor CreateFromModelDoc(object document, object configurationName, object textureRoot)
         {
             string[] configurationNames = new string[] { (string)configurationName };
             double[] values = (double[])((IModelDoc2)document).Extension.GetMaterialPropertyValues(3, configurationNames);
@@ -69,7 +69,7 @@ namespace ColorModel
                 return null;
             }
 
-            RgbColor color = new RgbColor((string)name);
+            RgbColor color = new RgbColor((string)textureRoot);
             color.IsVisible = true;
             ITexture texture = ((IModelDoc2)document).Extension.GetTexture(null);
             string textureFile = color.GetTextureFileName(texture);
@@ -83,7 +83,7 @@ namespace ColorModel
             return color;
         }
 
-        public static RgbColor CreateFromName(object component, object name)
+        public static RgbColor CreateFromComponent(object component, object textureRoot)
         {
             IComponent2 swComponent = (IComponent2)component;
             // Each factory returns null when there is no appearance, so callers must handle null.
@@ -92,7 +92,7 @@ namespace ColorModel
                 return null;
             }
 
-            RgbColor color = new RgbColor((string)name);
+            RgbColor color = new RgbColor((string)textureRoot);
             color.IsLocked = true;
             // The component texture is looked up for its referenced configuration; faces, bodies
             // and features pass null.
@@ -116,7 +116,7 @@ namespace ColorModel
             return color;
         }
 
-        public static RgbColor CreateFromText(object face, object name)
+        public static RgbColor CreateFromFace(object face, object textureRoot)
         {
             IFace2 swFace = (IFace2)face;
             if (!swFace.HasMaterialPropertyValues())
@@ -124,7 +124,7 @@ namespace ColorModel
                 return null;
             }
 
-            RgbColor color = new RgbColor((string)name);
+            RgbColor color = new RgbColor((string)textureRoot);
             ITexture texture = swFace.GetTexture(null);
             string textureFile = color.GetTextureFileName(texture);
             if (!string.IsNullOrEmpty(textureFile))
@@ -143,7 +143,7 @@ namespace ColorModel
             return color;
         }
 
-        public static RgbColor CreateFromNameAndValues(object body, object configurationName, object name)
+        public static RgbColor CreateFromBody(object body, object configurationName, object textureRoot)
         {
             IBody2 swBody = (IBody2)body;
             if (!swBody.HasMaterialPropertyValues())
@@ -151,7 +151,7 @@ namespace ColorModel
                 return null;
             }
 
-            RgbColor color = new RgbColor((string)name);
+            RgbColor color = new RgbColor((string)textureRoot);
             ITexture texture = swBody.GetTexture(null);
             string textureFile = color.GetTextureFileName(texture);
             if (!string.IsNullOrEmpty(textureFile))
@@ -171,7 +171,7 @@ namespace ColorModel
             return color;
         }
 
-        public static RgbColor CreateFromStrings(object feature, object configurationName, object name, object reserved)
+        public static RgbColor CreateFromFeature(object feature, object configurationName, object textureRoot, object reserved)
         {
             IFeature swFeature = (IFeature)feature;
             if (!swFeature.HasMaterialPropertyValues())
@@ -179,7 +179,7 @@ namespace ColorModel
                 return null;
             }
 
-            RgbColor color = new RgbColor((string)name);
+            RgbColor color = new RgbColor((string)textureRoot);
             ITexture texture = swFeature.GetTexture(null);
             string textureFile = color.GetTextureFileName(texture);
             if (!string.IsNullOrEmpty(textureFile))
@@ -202,7 +202,7 @@ namespace ColorModel
         public override int GetHashCode()
         {
             // Index is derived from this hash, so two colours with the same R, G, B, Luminance,
-            // visibility and lock state get the same Index. Alpha, Hue, Saturation, Value, Scale
+            // visibility and lock state get the same Index. Ambient, Diffuse, Specular, Shininess, Emission
             // and texture paths are not part of it, so a texture colour hashes like a white opaque
             // colour with the same flags.
             string[] parts = new string[9];
@@ -243,10 +243,10 @@ namespace ColorModel
             R = values[0];
             G = values[1];
             B = values[2];
-            Alpha = values[3];
-            Hue = values[4];
-            Saturation = values[5];
-            Value = values[6];
+            Ambient = values[3];
+            Diffuse = values[4];
+            Specular = values[5];
+            Shininess = values[6];
             Luminance = values[7];
             // The negated test also catches NaN, which fails every comparison; NaN and negatives
             // become 0 and values above 1 become 1, keeping Transparency within 0 to 1.
@@ -260,7 +260,7 @@ namespace ColorModel
                 Luminance = 1d;
             }
 
-            Scale = values[8];
+            Emission = values[8];
             Description = string.Empty;
             Label = string.Empty;
             // Index must be computed last, after every field the hash reads has been set.
@@ -276,12 +276,12 @@ namespace ColorModel
             R = 1d;
             G = 1d;
             B = 1d;
-            Alpha = 0d;
-            Hue = 1d;
-            Saturation = 0d;
-            Value = 1d;
+            Ambient = 0d;
+            Diffuse = 1d;
+            Specular = 0d;
+            Shininess = 1d;
             Luminance = 0d;
-            Scale = 0d;
+            Emission = 0d;
             // A path starting with the resolved prefix is rebased onto textureRoot before the
             // existence check, so the check looks at the rebased path.
             if (textureFile.StartsWith(StringResolver.Resolve(3722)))

@@ -6,17 +6,17 @@ namespace EntityReferenceCache
     internal class EntityResolver
     {
         /// <summary>
-        /// Document's Path of loaded, processed and managed Document (SLDPRT, SLDASM)
+        /// Folder onto which the models' texture paths are rebased
         /// </summary>
-        private readonly object documentPath;
+        private readonly string textureRoot;
         /// <summary>
         /// Resolved models, keyed by the hash computed for each model, so that equal models share one instance.
         /// </summary>
         private readonly System.Collections.Generic.Dictionary<int, ColorModel.RgbColor> cache;
 
-        /// <param name="documentPath">Path to Document (SLDPRT, SLDASM)</param>
+        /// <param name="textureRoot">Folder onto which the models' texture paths are rebased</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public EntityResolver(string documentPath)
+        public EntityResolver(string textureRoot)
         {
             // The cache is per resolver, so records are shared only within one document, never
             // across documents.
@@ -25,9 +25,7 @@ namespace EntityReferenceCache
                     int,
                     ColorModel.RgbColor
                     >();
-            // The path is held as object and cast back to string in each resolve method; only a
-            // string is ever assigned here.
-            this.documentPath = documentPath;
+            this.textureRoot = textureRoot;
         }
 
         /// <summary>
@@ -39,18 +37,18 @@ namespace EntityReferenceCache
             )]
         public ColorModel.RgbColor ResolveFromModelDoc(
             SolidWorks.Interop.sldworks.IModelDoc2 modelDoc,
-            string name
+            string configurationName
             )
         {
             ColorModel.RgbColor model =
             default;
 
-            // The document path is passed to every finder, so each candidate is built against the
-            // path this resolver was created with.
-            model = ColorModel.RgbColor.CreateFromTexture(
+            // The texture root is passed to every finder, so each candidate is built against the
+            // folder this resolver was created with.
+            model = ColorModel.RgbColor.CreateFromModelDoc(
                 modelDoc,
-                name,
-                (string)documentPath
+                configurationName,
+                textureRoot
                 );
             // A null from the finder is returned as is; the wrapper and the cache never see a null
             // model.
@@ -78,9 +76,9 @@ namespace EntityReferenceCache
             default;
 
             model =
-                ColorModel.RgbColor.CreateFromName(
+                ColorModel.RgbColor.CreateFromComponent(
                     component,
-                    (string)documentPath
+                    textureRoot
                     );
             if (model == null)
             {
@@ -106,10 +104,10 @@ namespace EntityReferenceCache
                 default;
 
             model =
-                ColorModel.RgbColor.CreateFromNameAndValues(
+                ColorModel.RgbColor.CreateFromBody(
                     body,
                     null,
-                    (string)documentPath
+                    textureRoot
                     );
             if (model == null)
             {
@@ -122,24 +120,24 @@ namespace EntityReferenceCache
                     );
         }
         /// <summary>
-        /// Same pattern, for a feature together with its name.
+        /// Same pattern, for a feature in a configuration.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining
             )]
         public ColorModel.RgbColor ResolveFromFeature(
             SolidWorks.Interop.sldworks.IFeature feature,
-            string name
+            string configurationName
             )
         {
             ColorModel.RgbColor model =
                 default;
 
             model =
-                ColorModel.RgbColor.CreateFromStrings(
+                ColorModel.RgbColor.CreateFromFeature(
                     feature,
-                    name,
-                    (string)documentPath,
+                    configurationName,
+                    textureRoot,
                     null
                     );
             if (model == null)
@@ -160,7 +158,7 @@ namespace EntityReferenceCache
             )]
         public ColorModel.RgbColor ResolveFromFace(
             SolidWorks.Interop.sldworks.IFace2 face,
-            string name,
+            string configurationName,
             SolidWorks.Interop.sldworks.IModelDoc2 modelDoc
             )
         {
@@ -168,9 +166,9 @@ namespace EntityReferenceCache
                 default;
 
             model =
-                ColorModel.RgbColor.CreateFromText(
+                ColorModel.RgbColor.CreateFromFace(
                     face,
-                    (string)documentPath
+                    textureRoot
                     );
             if (model == null)
             {

@@ -303,7 +303,7 @@ namespace SolidWorksGltfExport
                         // Alpha is the opposite of transparency. A transparency of 0.3 gives an
                         // alpha of 0.7.
                         material.SetBaseColor((float)materialColor.R, (float)materialColor.G, (float)materialColor.B, (float)(1d - materialColor.Transparency));
-                        material.SetShininess((float)materialColor.Value);
+                        material.SetShininess((float)materialColor.Shininess);
                     }
                 }
             }
