@@ -18,7 +18,7 @@ namespace FaceTessellation
                 // When the supplied colour is null or fails the check, the colour is resolved from
                 // the face; if that gives null, the supplied colour is kept.
                 faceColor = resolver.ResolveFromFace(face, configurationName, model);
-                if (GetFace() == null)
+                if (GetColor() == null)
                 {
                     faceColor = color;
                 }
@@ -85,7 +85,7 @@ namespace FaceTessellation
             return faceIndexGroups;
         }
 
-        public RgbColor GetFace()
+        public RgbColor GetColor()
         {
             return faceColor;
         }

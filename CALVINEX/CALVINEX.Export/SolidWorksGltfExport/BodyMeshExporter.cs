@@ -21,11 +21,11 @@ namespace SolidWorksGltfExport
         private readonly ComponentData componentData;
         private List<FaceTriangleMap> faceMaps;
         private List<TessellationVertex> vertices;
-        private RgbColor rootNode;
+        private RgbColor color;
         private readonly string name;
-        private int index;
+        private int vertexCount;
 
-        public BodyMeshExporter(string name, IBody2 body, IModelDoc2 document, string path, ComponentData component, TessellationOptions tessOptions, EntityResolver resolver)
+        public BodyMeshExporter(string name, IBody2 body, IModelDoc2 document, string configurationName, ComponentData component, TessellationOptions tessOptions, EntityResolver resolver)
         {
             this.name = name;
             entityResolver = resolver;
@@ -35,19 +35,19 @@ namespace SolidWorksGltfExport
             // used only when the body has no colour of its own.
             if (component.HasOwnerData)
             {
-                RootNode = component.Material;
+                Color = component.Material;
             }
             else
             {
-                RootNode = resolver.ResolveFromBody(body);
+                Color = resolver.ResolveFromBody(body);
 
-                if (RootNode == null)
-                    RootNode = component.Material;
+                if (Color == null)
+                    Color = component.Material;
             }
 
             componentData = component;
 
-            Tessellate(body, document, path, tessOptions, RootNode);
+            Tessellate(body, document, configurationName, tessOptions, Color);
         }
 
         /// <summary>
@@ -71,10 +71,10 @@ namespace SolidWorksGltfExport
             }
         }
 
-        public RgbColor RootNode
+        public RgbColor Color
         {
-            get { return rootNode; }
-            private set { rootNode = value; }
+            get { return color; }
+            private set { color = value; }
         }
 
         public string Name
@@ -82,10 +82,10 @@ namespace SolidWorksGltfExport
             get { return name; }
         }
 
-        public int Index
+        public int VertexCount
         {
-            get { return index; }
-            private set { index = value; }
+            get { return vertexCount; }
+            private set { vertexCount = value; }
         }
 
         /// <summary>
@@ -95,8 +95,8 @@ namespace SolidWorksGltfExport
         public BodyMeshExporter CreateChildExporter(ComponentData component, RgbColor color)
         {
             BodyMeshExporter child = new BodyMeshExporter(Name, component);
-            child.Index = Index;
-            child.RootNode = color;
+            child.VertexCount = VertexCount;
+            child.Color = color;
             child.vertices = vertices;
             child.faceMaps = faceMaps;
             return child;
@@ -104,13 +104,13 @@ namespace SolidWorksGltfExport
 
         public bool WriteNodePrimitives(GltfNode node, Options opt)
         {
-            List<float> Vert = new List<float>(vertices.Count * 3);
-            List<float> VertNorm = new List<float>(vertices.Count * 3);
+            List<float> allPositions = new List<float>(vertices.Count * 3);
+            List<float> allNormals = new List<float>(vertices.Count * 3);
 
             foreach (TessellationVertex v in GetExportVertices(opt.TessellationOptions))
             {
-                Vert.AddRange(Array.ConvertAll(v.Points, value => (float)value));
-                VertNorm.AddRange(Array.ConvertAll(v.Normals, value => (float)value));
+                allPositions.AddRange(Array.ConvertAll(v.Points, value => (float)value));
+                allNormals.AddRange(Array.ConvertAll(v.Normals, value => (float)value));
             }
 
             // Sorting puts faces with equal colour next to each other, so each colour run becomes
@@ -119,94 +119,94 @@ namespace SolidWorksGltfExport
             faceMaps.Sort(CompareFaceMeshes);
 
             List<RgbColor> colors = new List<RgbColor>();
-            Dictionary<int, int> fv = new Dictionary<int, int>();
-            List<List<float>> vvs = new List<List<float>>();
-            List<float> Vert_ = null;
-            List<List<float>> vns = new List<List<float>>();
-            List<float> VertNorm_ = null;
-            List<List<int>> fasin = new List<List<int>>();
-            List<int> flat_indices = null;
+            Dictionary<int, int> localIds = new Dictionary<int, int>();
+            List<List<float>> positionGroups = new List<List<float>>();
+            List<float> groupPositions = null;
+            List<List<float>> normalGroups = new List<List<float>>();
+            List<float> groupNormals = null;
+            List<List<int>> indexGroups = new List<List<int>>();
+            List<int> groupIndices = null;
 
             // An empty face list adds no mesh to the node and still counts as success.
             if (faceMaps.Count <= 0)
                 return true;
 
-            int _VertexCount = 0;
+            int groupVertexCount = 0;
             int colorKey = 0;
 
             foreach (FaceTriangleMap faceMap in faceMaps)
             {
-                RgbColor faceColor = faceMap.GetFace();
+                RgbColor faceColor = faceMap.GetColor();
                 int key = faceColor != null ? faceColor.GroupKey : -1;
 
                 // colorKey starts at 0, so the first face always opens a group. After that, a new
                 // primitive starts each time the colour key changes. A null colour uses key -1.
                 if (colorKey == 0 || colorKey != key)
                 {
-                    colors.Add(faceMap.GetFace());
-                    fv = new Dictionary<int, int>();
-                    Vert_ = new List<float>();
-                    vvs.Add(Vert_);
-                    VertNorm_ = new List<float>();
-                    vns.Add(VertNorm_);
-                    flat_indices = new List<int>();
-                    fasin.Add(flat_indices);
-                    _VertexCount = 0;
+                    colors.Add(faceMap.GetColor());
+                    localIds = new Dictionary<int, int>();
+                    groupPositions = new List<float>();
+                    positionGroups.Add(groupPositions);
+                    groupNormals = new List<float>();
+                    normalGroups.Add(groupNormals);
+                    groupIndices = new List<int>();
+                    indexGroups.Add(groupIndices);
+                    groupVertexCount = 0;
                     colorKey = key;
                 }
 
-                foreach (int[] fa in faceMap.GetFaceIndexGroups())
+                foreach (int[] facet in faceMap.GetFaceIndexGroups())
                 {
                     // With per-face vertices, a primitive is split once its vertex count passes
-                    // MaxVerticesPerPrimitive. The check runs before each triangle, so a primitive
+                    // MaxMeshVertices. The check runs before each triangle, so a primitive
                     // can end up to three vertices over the limit. The split copies the current
                     // colour.
-                    if (opt.TessellationOptions.SplitMeshes && _VertexCount > opt.TessellationOptions.MaxMeshVertices)
+                    if (opt.TessellationOptions.SplitMeshes && groupVertexCount > opt.TessellationOptions.MaxMeshVertices)
                     {
                         colors.Add(colors[colors.Count - 1]);
-                        fv = new Dictionary<int, int>();
-                        Vert_ = new List<float>();
-                        vvs.Add(Vert_);
-                        VertNorm_ = new List<float>();
-                        vns.Add(VertNorm_);
-                        flat_indices = new List<int>();
-                        fasin.Add(flat_indices);
-                        _VertexCount = 0;
+                        localIds = new Dictionary<int, int>();
+                        groupPositions = new List<float>();
+                        positionGroups.Add(groupPositions);
+                        groupNormals = new List<float>();
+                        normalGroups.Add(groupNormals);
+                        groupIndices = new List<int>();
+                        indexGroups.Add(groupIndices);
+                        groupVertexCount = 0;
                     }
 
                     int[] localindices = new int[3]; int localindex = 0;
 
-                    // fv maps global vertex indices to indices local to this primitive. A vertex
+                    // localIds maps global vertex indices to indices local to this primitive. A vertex
                     // shared by several triangles is stored once per primitive and reused. It is
                     // stored again in any other primitive that uses it.
-                    foreach (var ind in fa)
+                    foreach (var ind in facet)
                     {
-                        if (fv.ContainsKey(ind))
+                        if (localIds.ContainsKey(ind))
                         {
-                            localindices[localindex] = fv[ind];
+                            localindices[localindex] = localIds[ind];
                         }
                         else
                         {
                             // Local ids are dense from zero. With 12 floats already stored, the
                             // next vertex gets id 4.
-                            int id = Vert_.Count / 3;
-                            fv.Add(ind, id);
+                            int id = groupPositions.Count / 3;
+                            localIds.Add(ind, id);
                             localindices[localindex] = id;
-                            Vert_.AddRange(new float[] { Vert[ind * 3], Vert[ind * 3 + 1], Vert[ind * 3 + 2] });
-                            VertNorm_.AddRange(new float[] { VertNorm[ind * 3], VertNorm[ind * 3 + 1], VertNorm[ind * 3 + 2] });
+                            groupPositions.AddRange(new float[] { allPositions[ind * 3], allPositions[ind * 3 + 1], allPositions[ind * 3 + 2] });
+                            groupNormals.AddRange(new float[] { allNormals[ind * 3], allNormals[ind * 3 + 1], allNormals[ind * 3 + 2] });
                         }
 
-                        _VertexCount++;
+                        groupVertexCount++;
                         localindex = localindex + 1;
                     }
 
-                    flat_indices.AddRange(localindices);
+                    groupIndices.AddRange(localindices);
                 }
             }
 
             GltfMesh mesh = node.CreateMesh(node.Name);
 
-            for (int i = 0; i < fasin.Count; i++)
+            for (int i = 0; i < indexGroups.Count; i++)
             {
                 GltfPrimitive primitive = mesh.CreatePrimitive();
 
@@ -226,8 +226,8 @@ namespace SolidWorksGltfExport
                     // The sanitised component name is hashed to 32 hex characters. The same name
                     // always gives the same file name. Names that differ only in the replaced
                     // characters give the same buffer name.
-                    var ee = md5.ComputeHash(Encoding.UTF8.GetBytes(uri));
-                    uri = string.Concat(ee.Select(b => b.ToString("x2")));
+                    var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(uri));
+                    uri = string.Concat(hash.Select(b => b.ToString("x2")));
                 }
 
                 uri = uri + ".bin";
@@ -239,53 +239,53 @@ namespace SolidWorksGltfExport
 
                 // The triangle count is read before simplifying. So the threshold tests the mesh
                 // as grouped, and the reduced size is never compared.
-                long triangleCount = fasin[i].Count / 3;
+                long triangleCount = indexGroups[i].Count / 3;
 
                 if (opt.Simplify && triangleCount > opt.SimplifyThreshold)
                 {
-                    if (!SimplifyMesh(opt, fasin[i], vvs[i], vns[i]))
+                    if (!SimplifyMesh(opt, indexGroups[i], positionGroups[i], normalGroups[i]))
                         return false;
                 }
 
                 bool compressed = opt.Compress;
 
-                primitive.SetIndices(uri, fasin[i].ToArray(), compressed);
-                primitive.SetVertices(uri, vvs[i].ToArray(), compressed);
-                primitive.SetNormals(uri, vns[i].ToArray(), compressed);
+                primitive.SetIndices(uri, indexGroups[i].ToArray(), compressed);
+                primitive.SetVertices(uri, positionGroups[i].ToArray(), compressed);
+                primitive.SetNormals(uri, normalGroups[i].ToArray(), compressed);
 
                 if (opt.Compress)
                 {
-                    byte[] nbbc = null;
+                    byte[] dracoData = null;
 
-                    uint bcoffset = 0;
+                    uint dracoOffset = 0;
                     uint positionAttribute = 0;
                     uint normalAttribute = 0;
 
                     // The int array is reinterpreted as uint through an object cast. The CLR
                     // allows this between arrays of same-size integers, and the indices are
                     // non-negative.
-                    uint[] dracoIndices = (uint[])(object)fasin[i].ToArray();
+                    uint[] dracoIndices = (uint[])(object)indexGroups[i].ToArray();
 
                     // A Draco failure throws an exception, while a simplify failure only returns
                     // false.
-                    if (!DracoCompressionHelper.MakeDracoMesh(dracoIndices, vvs[i].ToArray(), vns[i].ToArray(),
-                        out nbbc, out bcoffset, out positionAttribute, out normalAttribute))
+                    if (!DracoCompressionHelper.MakeDracoMesh(dracoIndices, positionGroups[i].ToArray(), normalGroups[i].ToArray(),
+                        out dracoData, out dracoOffset, out positionAttribute, out normalAttribute))
                         throw new Exception("Draco compression failed");
 
                     GltfBuffer buffer = mesh.GltfBufferViews.GetOrCreateBuffer(uri);
 
-                    GltfBufferView bcompresed = mesh.GltfBufferViews.CreateBufferView(buffer);
-                    bcompresed.SetData(1, nbbc, false);
+                    GltfBufferView dracoBufferView = mesh.GltfBufferViews.CreateBufferView(buffer);
+                    dracoBufferView.SetData(1, dracoData, false);
 
-                    KHR_draco_mesh_compressionGltfExtension dm = new KHR_draco_mesh_compressionGltfExtension();
+                    KHR_draco_mesh_compressionGltfExtension dracoExtension = new KHR_draco_mesh_compressionGltfExtension();
 
-                    dm.GltfBufferView = bcompresed;
+                    dracoExtension.GltfBufferView = dracoBufferView;
 
-                    dm.Attributes.Add("POSITION", (int)positionAttribute);
+                    dracoExtension.Attributes.Add("POSITION", (int)positionAttribute);
 
-                    dm.Attributes.Add("NORMAL", (int)normalAttribute);
+                    dracoExtension.Attributes.Add("NORMAL", (int)normalAttribute);
 
-                    primitive.Extensions.Add(dm.Name, dm);
+                    primitive.Extensions.Add(dracoExtension.Name, dracoExtension);
                 }
 
                 // A primitive with no face colour falls back to the component colour. If both are
@@ -324,7 +324,7 @@ namespace SolidWorksGltfExport
             return result;
         }
 
-        private void Tessellate(IBody2 oBody, IModelDoc2 oModelDoc, string path, TessellationOptions opt, RgbColor bodyColor)
+        private void Tessellate(IBody2 oBody, IModelDoc2 oModelDoc, string configurationName, TessellationOptions opt, RgbColor bodyColor)
         {
             ITessellation tess = oBody.GetTessellation(null) as ITessellation;
 
@@ -356,7 +356,7 @@ namespace SolidWorksGltfExport
                 return;
 
             // In per-face mode the vertex list starts empty, and each FaceTriangleMap fills it.
-            // Otherwise it holds every tessellation vertex in order, and Index records how many
+            // Otherwise it holds every tessellation vertex in order, and VertexCount records how many
             // there are.
             if (opt.SplitMeshes)
             {
@@ -364,11 +364,11 @@ namespace SolidWorksGltfExport
             }
             else
             {
-                Index = tess.GetVertexCount();
+                VertexCount = tess.GetVertexCount();
 
-                vertices = new List<TessellationVertex>(Index);
+                vertices = new List<TessellationVertex>(VertexCount);
 
-                for (int i = 0; i < Index; i++)
+                for (int i = 0; i < VertexCount; i++)
                 {
                     vertices.Add(new TessellationVertex(tess, i));
                 }
@@ -382,7 +382,7 @@ namespace SolidWorksGltfExport
                 RgbColor faceColor;
 
                 // Colour precedence is an overriding body colour, then a feature colour (cached by
-                // name), then the root colour, then the body colour. Faces with no feature and no
+                // name), then the exporter's colour, then the body colour. Faces with no feature and no
                 // body colour are skipped.
                 if (bodyColor != null && bodyColor.OverridesFaces)
                 {
@@ -398,10 +398,10 @@ namespace SolidWorksGltfExport
                     }
                     else
                     {
-                        faceColor = entityResolver.ResolveFromFeature(feature, path);
+                        faceColor = entityResolver.ResolveFromFeature(feature, configurationName);
 
                         if (faceColor == null)
-                            faceColor = RootNode;
+                            faceColor = Color;
                     }
                 }
                 else if (bodyColor != null)
@@ -413,7 +413,7 @@ namespace SolidWorksGltfExport
                     continue;
                 }
 
-                FaceTriangleMap faceMap = new FaceTriangleMap(face, oModelDoc, path, tess, faceColor, entityResolver, opt.SplitMeshes, vertices);
+                FaceTriangleMap faceMap = new FaceTriangleMap(face, oModelDoc, configurationName, tess, faceColor, entityResolver, opt.SplitMeshes, vertices);
 
                 // Faces that give no triangles are left out, so every stored map has at least one
                 // triangle.
@@ -428,60 +428,60 @@ namespace SolidWorksGltfExport
         {
             try
             {
-                g3.DMesh3 mesh_ = g3.DMesh3Builder.Build<float, int, float>(positions, indices, normals, null);
+                g3.DMesh3 mesh = g3.DMesh3Builder.Build<float, int, float>(positions, indices, normals, null);
 
                 // The target is a fraction of the current count. For example, 10000 triangles with
                 // a ratio of 0.25 gives 2500.
-                int targetCount = (int)(mesh_.TriangleCount * opt.SimplifyRatio);
+                int targetCount = (int)(mesh.TriangleCount * opt.SimplifyRatio);
 
-                g3.Reducer _reducer = new g3.Reducer(mesh_)
+                g3.Reducer reducer = new g3.Reducer(mesh)
                 {
                     PreserveBoundaryShape = true
                 };
 
                 // Boundary edges are fixed so that a reduced group still meets the neighbouring
                 // groups along the same outline.
-                _reducer.SetExternalConstraints(new g3.MeshConstraints());
-                g3.MeshConstraintUtil.FixAllBoundaryEdges(_reducer.Constraints, mesh_);
+                reducer.SetExternalConstraints(new g3.MeshConstraints());
+                g3.MeshConstraintUtil.FixAllBoundaryEdges(reducer.Constraints, mesh);
 
-                _reducer.ReduceToTriangleCount(targetCount);
+                reducer.ReduceToTriangleCount(targetCount);
 
                 indices.Clear();
                 positions.Clear();
                 normals.Clear();
 
-                g3.IMesh cc = mesh_;
-                int dd = 0;
-                // Vertex ids can have gaps after reduction. ff compacts them to 0..n-1 so that
+                g3.IMesh reducedMesh = mesh;
+                int nextVertexId = 0;
+                // Vertex ids can have gaps after reduction. compactIds renumbers them to 0..n-1 so that
                 // positions, normals and indices stay aligned.
-                int[] ff = new int[cc.MaxVertexID];
+                int[] compactIds = new int[reducedMesh.MaxVertexID];
 
-                foreach (int vid in cc.VertexIndices())
+                foreach (int vid in reducedMesh.VertexIndices())
                 {
-                    ff[vid] = dd++;
+                    compactIds[vid] = nextVertexId++;
 
-                    g3.Vector3d d = cc.GetVertex(vid);
-                    positions.AddRange(new float[] { (float)d[0], (float)d[1], (float)d[2] });
+                    g3.Vector3d position = reducedMesh.GetVertex(vid);
+                    positions.AddRange(new float[] { (float)position[0], (float)position[1], (float)position[2] });
 
-                    g3.Vector3d n = cc.GetVertexNormal(vid);
+                    g3.Vector3d n = reducedMesh.GetVertexNormal(vid);
                     normals.AddRange(new float[] { (float)n[0], (float)n[1], (float)n[2] });
                 }
 
-                foreach (int tid in cc.TriangleIndices())
+                foreach (int tid in reducedMesh.TriangleIndices())
                 {
-                    g3.Index3i tmp = cc.GetTriangle(tid);
-                    tmp[0] = ff[tmp[0]];
-                    tmp[1] = ff[tmp[1]];
-                    tmp[2] = ff[tmp[2]];
+                    g3.Index3i triangle = reducedMesh.GetTriangle(tid);
+                    triangle[0] = compactIds[triangle[0]];
+                    triangle[1] = compactIds[triangle[1]];
+                    triangle[2] = compactIds[triangle[2]];
 
-                    indices.AddRange(new int[] { tmp[0], tmp[1], tmp[2] });
+                    indices.AddRange(new int[] { triangle[0], triangle[1], triangle[2] });
                 }
 
                 return true;
             }
-            catch (Exception a)
+            catch (Exception ex)
             {
-                Console.WriteLine(a);
+                Console.WriteLine(ex);
                 return false;
             }
         }
@@ -491,13 +491,13 @@ namespace SolidWorksGltfExport
         /// </summary>
         private static int CompareFaceMeshes(FaceTriangleMap x, FaceTriangleMap y)
         {
-            if (x.GetFace() == null)
-                return y.GetFace() == null ? 0 : -1;
+            if (x.GetColor() == null)
+                return y.GetColor() == null ? 0 : -1;
 
-            if (y.GetFace() == null)
+            if (y.GetColor() == null)
                 return 1;
 
-            return x.GetFace().SortKey.CompareTo(y.GetFace().SortKey);
+            return x.GetColor().SortKey.CompareTo(y.GetColor().SortKey);
         }
     }
 }
