@@ -29,7 +29,7 @@ namespace CALVINEX.Export.Lib
         private static readonly ILog log = LogManager.GetLogger(Const.Log4NetRepositoryName, MethodInfo.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// Shared by every ComponentData.Load call during one export, so data loaded for one
+        /// Shared by every ComponentData.GetData call during one export, so data loaded for one
         /// component can be reused by later ones.
         /// </summary>
         private readonly Dictionary<string, ComponentData> _componentDataCache;
@@ -52,10 +52,10 @@ namespace CALVINEX.Export.Lib
         private GltfNodes _gltfNodes;
         private GltfScenes _gltfScenes;
         /// <summary>
-        /// Passed by ref into each Load call, so camera ids keep counting up across all components
-        /// of one export.
+        /// Passed by ref into each GetData call, so the ${Index} numbers of node names keep counting up
+        /// across all components of one export.
         /// </summary>
-        private int _nextCameraId = 0;
+        private int _nodeNameIndex = 0;
 
         public event EventHandler<ProcessComponentEventArgs> ProcessComponent;
         public event EventHandler<ProcessComponent2EventArgs> ProcessComponent2;
@@ -99,7 +99,7 @@ namespace CALVINEX.Export.Lib
             cameraDataList = new SceneBodyExporter();
             parentComponentData = null;
 
-            var materialDataList = new EntityResolver(_dataFolder);
+            var materialResolver = new EntityResolver(_dataFolder);
 
             int componentLevel = 0;
 
@@ -113,7 +113,7 @@ namespace CALVINEX.Export.Lib
 
                     // A part is exported with no component, so its data comes from the document
                     // itself and no child walk happens.
-                    if (!Export(_swApp, _modelDoc, null, null, componentLevel, ref cameraDataList, ref parentComponentData, options, materialDataList))
+                    if (!Export(_swApp, _modelDoc, null, null, componentLevel, ref cameraDataList, ref parentComponentData, options, materialResolver))
                     {
                         log.Error("Unable to export the part document.");
                         return false;
@@ -179,7 +179,7 @@ namespace CALVINEX.Export.Lib
 
                             // The result is kept in a variable instead of returned at once, so the
                             // exploded view is collapsed again before a failure is reported.
-                            bool exported = Export(_swApp, _modelDoc, rootComponent, null, componentLevel, ref cameraDataList, ref parentComponentData, options, materialDataList);
+                            bool exported = Export(_swApp, _modelDoc, rootComponent, null, componentLevel, ref cameraDataList, ref parentComponentData, options, materialResolver);
 
                             if (assemblyDoc != null && !string.IsNullOrEmpty(_explodedViewName))
                             {
@@ -307,7 +307,7 @@ namespace CALVINEX.Export.Lib
             ref SceneBodyExporter cameraDataList,
             ref ComponentData parentComponentData,
             Options options,
-            EntityResolver materialDataList)
+            EntityResolver materialResolver)
         {
             swDocumentTypes_e documentType;
 
@@ -504,13 +504,13 @@ namespace CALVINEX.Export.Lib
                 parentComponentData.Children.Add(data);
             }
 
-            if (!data.GetData(swApp, modelDoc, component, pName, parentComponentData, options, materialDataList,
-                           _componentDataCache, exportedProperties, allProperties, ref _nextCameraId))
+            if (!data.GetData(swApp, modelDoc, component, pName, parentComponentData, options, materialResolver,
+                           _componentDataCache, exportedProperties, allProperties, ref _nodeNameIndex))
             {
                 return false;
             }
 
-            // Parameters that Load already set take precedence over exported properties with the
+            // Parameters that GetData already set take precedence over exported properties with the
             // same name.
             foreach (string parameterName in parameters.Keys)
             {
@@ -535,7 +535,7 @@ namespace CALVINEX.Export.Lib
             // not to the root.
             foreach (Component2 child in ((object[])component.GetChildren()).Cast<Component2>())
             {
-                if (!Export(_swApp, null, child, component, componentLevel + 1, ref cameraDataList, ref data, options, materialDataList))
+                if (!Export(_swApp, null, child, component, componentLevel + 1, ref cameraDataList, ref data, options, materialResolver))
                 {
                     return false;
                 }
@@ -548,12 +548,12 @@ namespace CALVINEX.Export.Lib
         /// Values are read unresolved, as stored, not evaluated. A null manager or a null name list
         /// leaves both lists unchanged.
         /// </summary>
-        private void ReadCustomProperties(CustomPropertyManager customProperyMGR, List<string> propertyNames, List<string> propertyValues)
+        private void ReadCustomProperties(CustomPropertyManager customPropertyManager, List<string> propertyNames, List<string> propertyValues)
         {
-            if (customProperyMGR == null)
+            if (customPropertyManager == null)
                 return;
 
-            object names = customProperyMGR.GetNames();
+            object names = customPropertyManager.GetNames();
             if (names == null)
                 return;
 
@@ -563,7 +563,7 @@ namespace CALVINEX.Export.Lib
             {
                 string valOut;
                 string resolvedValOut;
-                customProperyMGR.Get4(propertyName, false, out valOut, out resolvedValOut);
+                customPropertyManager.Get4(propertyName, false, out valOut, out resolvedValOut);
                 propertyValues.Add(valOut);
             }
         }
@@ -667,9 +667,9 @@ namespace CALVINEX.Export.Lib
 
             foreach (GltfMesh mesh in meshes.Meshes)
             {
-                foreach (GltfPrimitive pPtimitive in mesh.Primitives)
+                foreach (GltfPrimitive primitive in mesh.Primitives)
                 {
-                    foreach (GltfExtension gltfExtension in pPtimitive.Extensions.Values)
+                    foreach (GltfExtension gltfExtension in primitive.Extensions.Values)
                     {
                         if (!gltfExtensionDictionary.ContainsKey(gltfExtension.Name))
                         {
@@ -686,9 +686,9 @@ namespace CALVINEX.Export.Lib
         {
             foreach (GltfMesh mesh in meshes.Meshes)
             {
-                foreach (GltfPrimitive pPtimitive in mesh.Primitives)
+                foreach (GltfPrimitive primitive in mesh.Primitives)
                 {
-                    foreach (GltfExtension gltfExtension in pPtimitive.Extensions.Values)
+                    foreach (GltfExtension gltfExtension in primitive.Extensions.Values)
                     {
                     }
                 }

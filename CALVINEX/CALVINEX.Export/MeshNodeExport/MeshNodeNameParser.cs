@@ -21,7 +21,7 @@ namespace MeshNodeExport
 			this.nameTemplate = ((!string.IsNullOrWhiteSpace(sourceName)) ? sourceName : string.Empty);
 		}
 
-		internal string ParseNodeName(IModelDoc2 swModel, IComponent2 component, string configName, string bodyName, PropertyStore.PropertyDictionary properties, ref int materialIndex)
+		internal string ParseNodeName(IModelDoc2 swModel, IComponent2 component, string configName, string bodyName, PropertyStore.PropertyDictionary properties, ref int nodeNameIndex)
 		{
 			string text = this.nameTemplate;
 			if (string.IsNullOrWhiteSpace(text))
@@ -99,8 +99,8 @@ namespace MeshNodeExport
 					{
 						// The counter goes up before it is used and is passed by ref, so numbering
 						// carries over between calls. A counter of 4 writes 5.
-						materialIndex++;
-						text = text.Replace(token, materialIndex.ToString());
+						nodeNameIndex++;
+						text = text.Replace(token, nodeNameIndex.ToString());
 					}
 				}
 				// When nothing changed, the search moves one character on to avoid matching the

@@ -30,7 +30,7 @@ namespace SolidWorksExport
             Name = name;
         }
 
-        public bool IsIncluded { get; private set; }
+        public bool IsExploded { get; private set; }
 
         public List<ComponentData> Children { get; set; }
 
@@ -122,7 +122,7 @@ namespace SolidWorksExport
             return bodies;
         }
 
-        public bool GetData(ISldWorks swApp, IModelDoc2 modelDoc, IComponent2 component, string configurationName, ComponentData parentComponentData, Options options, EntityResolver materialDataList, Dictionary<string, ComponentData> _componentDataCache, PropertyDictionary exportProperties, PropertyDictionary allProperties, ref int indexCounter)
+        public bool GetData(ISldWorks swApp, IModelDoc2 modelDoc, IComponent2 component, string configurationName, ComponentData parentComponentData, Options options, EntityResolver materialResolver, Dictionary<string, ComponentData> componentDataCache, PropertyDictionary exportProperties, PropertyDictionary allProperties, ref int indexCounter)
         {
             var iModelDoc2 = modelDoc;
             if (iModelDoc2 == null)
@@ -178,17 +178,17 @@ namespace SolidWorksExport
                         LocalMatrix = ToTransformArray(localMatrix);
                         // Reset here so a component whose parent transform is used without the
                         // exploded view never carries a stale flag.
-                        IsIncluded = false;
+                        IsExploded = false;
                         if (options.ExportExplodedView)
                         {
                             var bodyMatrix = MatrixHelper.ToMatrix4x4(BodyMatrix);
                             Matrix4x4.Invert(MatrixHelper.ToMatrix4x4(parentComponentData.BodyMatrix), out var parentBodyInverse);
                             var componentMatrix = Matrix4x4.Multiply(bodyMatrix, parentBodyInverse);
                             ComponentMatrix = ToTransformArray(componentMatrix);
-                            // IsIncluded is set only when the transform relative to the parent
+                            // IsExploded is set only when the transform relative to the parent
                             // differs from the component transform relative to the parent body.
                             // The comparison is exact, so any floating-point difference sets it.
-                            IsIncluded = !LocalMatrix.SequenceEqual(ComponentMatrix);
+                            IsExploded = !LocalMatrix.SequenceEqual(ComponentMatrix);
                         }
                     }
                 }
@@ -205,13 +205,13 @@ namespace SolidWorksExport
                 }
                 else
                 {
-                    Material = materialDataList.ResolveFromComponent(component);
+                    Material = materialResolver.ResolveFromComponent(component);
                 }
             }
 
             if (Material == null)
             {
-                Material = materialDataList.ResolveFromModelDoc(iModelDoc2, configurationName);
+                Material = materialResolver.ResolveFromModelDoc(iModelDoc2, configurationName);
                 // A model material found under a suppressed parent is replaced with the parent's
                 // material, even if that is null.
                 if (Material != null && parentComponentData?.IsSuppressed == true)
@@ -227,9 +227,9 @@ namespace SolidWorksExport
             // A part and configuration seen before reuses the cached body meshes instead of
             // tessellating again. The clones take this component's Material, so colour can still
             // differ per instance.
-            if (options.TessellationOptions.UsePreviouslyCollectedGeometry && _componentDataCache.ContainsKey(cacheKey))
+            if (options.TessellationOptions.UsePreviouslyCollectedGeometry && componentDataCache.ContainsKey(cacheKey))
             {
-                foreach (var cachedBody in _componentDataCache[cacheKey]._bodies)
+                foreach (var cachedBody in componentDataCache[cacheKey]._bodies)
                 {
                     _bodies.Add(cachedBody.CreateChildExporter(this, Material));
                 }
@@ -240,7 +240,7 @@ namespace SolidWorksExport
                 {
                     // In non-professional mode the name is empty, so ExportToScene keeps the
                     // component Name. Bodies whose exporter holds no meshes are dropped.
-                    var bodyExporter = new BodyMeshExporter(!Options.IsProfessional ? string.Empty : nameParser.ParseNodeName(modelDoc, component, configurationName, body.Name, allProperties, ref indexCounter), body, iModelDoc2, configurationName, this, options.TessellationOptions, materialDataList);
+                    var bodyExporter = new BodyMeshExporter(!Options.IsProfessional ? string.Empty : nameParser.ParseNodeName(modelDoc, component, configurationName, body.Name, allProperties, ref indexCounter), body, iModelDoc2, configurationName, this, options.TessellationOptions, materialResolver);
                     if (bodyExporter.FaceMeshCount > 0)
                     {
                         _bodies.Add(bodyExporter);
@@ -253,7 +253,7 @@ namespace SolidWorksExport
                 {
                     foreach (var body in GetPartBodies(partDoc))
                     {
-                        var bodyExporter = new BodyMeshExporter(!Options.IsProfessional ? string.Empty : nameParser.ParseNodeName(modelDoc, component, configurationName, body.Name, allProperties, ref indexCounter), body, iModelDoc2, configurationName, this, options.TessellationOptions, materialDataList);
+                        var bodyExporter = new BodyMeshExporter(!Options.IsProfessional ? string.Empty : nameParser.ParseNodeName(modelDoc, component, configurationName, body.Name, allProperties, ref indexCounter), body, iModelDoc2, configurationName, this, options.TessellationOptions, materialResolver);
                         if (bodyExporter.FaceMeshCount > 0)
                         {
                             _bodies.Add(bodyExporter);
@@ -267,7 +267,7 @@ namespace SolidWorksExport
                 // the same key.
                 if (options.TessellationOptions.UsePreviouslyCollectedGeometry)
                 {
-                    _componentDataCache.Add(cacheKey, this);
+                    componentDataCache.Add(cacheKey, this);
                 }
             }
 
@@ -340,7 +340,7 @@ namespace SolidWorksExport
                 node.SetRotation(ToFloatArray(rotation));
                 // The component values stay at identity unless this decomposition succeeds, and
                 // extra body nodes below copy whatever they hold.
-                if (options.ExportExplodedView && IsIncluded && Matrix4x4.Decompose(MatrixHelper.ToMatrix4x4(ComponentMatrix), out componentScale, out componentRotation, out componentTranslation))
+                if (options.ExportExplodedView && IsExploded && Matrix4x4.Decompose(MatrixHelper.ToMatrix4x4(ComponentMatrix), out componentScale, out componentRotation, out componentTranslation))
                 {
                     node.SetExplodeTranslation(ToScaledArray(componentTranslation, options.TessellationOptions));
                     node.SetExplodeRotation(ToFloatArray(componentRotation));
@@ -420,7 +420,7 @@ namespace SolidWorksExport
             {
                 node.SetTranslation(ToScaledArray(translation, options.TessellationOptions));
                 node.SetRotation(ToFloatArray(rotation));
-                if (options.ExportExplodedView && IsIncluded && Matrix4x4.Decompose(MatrixHelper.ToMatrix4x4(ComponentMatrix), out var componentScale, out componentRotation, out componentTranslation))
+                if (options.ExportExplodedView && IsExploded && Matrix4x4.Decompose(MatrixHelper.ToMatrix4x4(ComponentMatrix), out var componentScale, out componentRotation, out componentTranslation))
                 {
                     node.SetExplodeTranslation(ToScaledArray(componentTranslation, options.TessellationOptions));
                     node.SetExplodeRotation(ToFloatArray(componentRotation));
