@@ -25,11 +25,11 @@ namespace MotionStudyExport
             return motionExporters;
         }
 
-        public void ExportNodes(GltfNodes e)
+        public void ExportNodes(GltfNodes nodes)
         {
             foreach (var item in motionExporters)
             {
-                item.BuildIdIndex(e);
+                item.BuildIdIndex(nodes);
             }
         }
 
@@ -37,14 +37,14 @@ namespace MotionStudyExport
         /// Returns false when the manager, a study, activation or loading fails, and true
         /// otherwise, including for a non-assembly document or one with no studies.
         /// </summary>
-        public bool TryCollectComponents(IModelDoc2 e, Options o)
+        public bool TryCollectComponents(IModelDoc2 modelDoc, Options options)
         {
-            if (e.GetType() != (int)swDocumentTypes_e.swDocASSEMBLY)
+            if (modelDoc.GetType() != (int)swDocumentTypes_e.swDocASSEMBLY)
             {
                 log.Error("No ASM opened");
                 return true;
             }
-            MotionStudyManager motionStudyManager = e.Extension.GetMotionStudyManager() as MotionStudyManager;
+            MotionStudyManager motionStudyManager = modelDoc.Extension.GetMotionStudyManager() as MotionStudyManager;
             if (motionStudyManager == null)
             {
                 log.Error("No motion manager");
@@ -55,22 +55,22 @@ namespace MotionStudyExport
                 log.Warn("No motion studies found");
                 return true;
             }
-            string[] array = (string[])motionStudyManager.GetMotionStudyNames();
+            string[] studyNames = (string[])motionStudyManager.GetMotionStudyNames();
             try
             {
-                foreach (string text in array)
+                foreach (string studyName in studyNames)
                 {
-                    MotionStudy motionStudy = motionStudyManager.GetMotionStudy(text);
+                    MotionStudy motionStudy = motionStudyManager.GetMotionStudy(studyName);
                     if (motionStudy == null)
                     {
-                        log.Error($"The Motion Analysis {text} is null");
+                        log.Error($"The Motion Analysis {studyName} is null");
                         return false;
                     }
                     // An inactive study is activated first, and if that fails all remaining
                     // studies are abandoned.
                     if (!motionStudy.IsActive() && !motionStudy.Activate())
                     {
-                        log.Error($"The Motion Analysis {text} could not be activated");
+                        log.Error($"The Motion Analysis {studyName} could not be activated");
                         return false;
                     }
                     log.Info("Calculating the motion analysis");
@@ -81,17 +81,17 @@ namespace MotionStudyExport
                     {
                     }
                     log.Info("The motion analysis is calculated");
-                    AssemblyDoc assemblyDoc = e as AssemblyDoc;
+                    AssemblyDoc assemblyDoc = modelDoc as AssemblyDoc;
                     // Passing false lists components at every level, not only top-level ones.
-                    object[] array2 = (object[])assemblyDoc.GetComponents(false);
-                    List<Component2> list = new List<Component2>();
-                    for (int i = 0; i < array2.Length; i++)
+                    object[] components = (object[])assemblyDoc.GetComponents(false);
+                    List<Component2> componentList = new List<Component2>();
+                    for (int i = 0; i < components.Length; i++)
                     {
-                        Component2 component = (Component2)array2[i];
+                        Component2 component = (Component2)components[i];
                         log.Info($"Found component {component.Name2}");
-                        list.Add(component);
+                        componentList.Add(component);
                     }
-                    log.Info($"The motion analysis {text} has frequency {motionStudy.GetDuration()}");
+                    log.Info($"The motion analysis {studyName} has frequency {motionStudy.GetDuration()}");
                     // Studies with zero or negative duration get no exporter, and the loop moves
                     // on to the next study.
                     if (motionStudy.GetDuration() <= 0.0)
@@ -100,7 +100,7 @@ namespace MotionStudyExport
                     }
                     log.Info("Reading the motion data");
                     MotionExporter item = new MotionExporter();
-                    if (!item.ExportMotion(motionStudy, list, o))
+                    if (!item.ExportMotion(motionStudy, componentList, options))
                     {
                         log.Error("Reading the motion data failed");
                         return false;

@@ -31,20 +31,20 @@ namespace App.MotionExport
         {
             return name;
         }
-        private void SetName(string e)
+        private void SetName(string value)
         {
-            name = e;
+            name = value;
         }
         /// <summary>
         /// Call after ExportMotion, once the nodes have their indices. Paths with no node are
         /// skipped, and a repeated node makes Add throw.
         /// </summary>
-        public void BuildIdIndex(GltfNodes e)
+        public void BuildIdIndex(GltfNodes nodes)
         {
             GltfNode node = null;
             foreach (var nodePath in curvesByPath.Keys)
             {
-                node = e.GetNode(nodePath);
+                node = nodes.GetNode(nodePath);
                 if (node != null)
                 {
                     CurvesByNodeId.Add(node.Index, curvesByPath[nodePath]);
@@ -52,18 +52,18 @@ namespace App.MotionExport
             }
         }
 
-        public bool ExportMotion(SolidWorks.Interop.swmotionstudy.MotionStudy motionStudy, List<SolidWorks.Interop.sldworks.Component2> componets, CALVINEX.Export.Lib.Options options)
+        public bool ExportMotion(SolidWorks.Interop.swmotionstudy.MotionStudy motionStudy, List<SolidWorks.Interop.sldworks.Component2> components, CALVINEX.Export.Lib.Options options)
         {
             SetName(motionStudy.Name);
 
-            double endTime = (double)motionStudy.GetDuration();
+            double endTime = motionStudy.GetDuration();
             log.Info(string.Format("EndTime:{0}", endTime));
 
             curvesByPath = new Dictionary<string, Curves.CurveTable>();
             sampleTimes = new List<double>();
             double time = 0;
             string path;
-            Curves.CurveTable tt;
+            Curves.CurveTable curve;
             Matrix4x4 invertParent = default(Matrix4x4);
             // Time grows by repeated addition, so the last sample can fall just short of endTime.
             // A zero or negative step never advances and the loop never ends.
@@ -73,21 +73,21 @@ namespace App.MotionExport
 
                 sampleTimes.Add(time);
                 motionStudy.SetTime(time);
-                foreach (var component in componets)
+                foreach (var component in components)
                 {
                     // Keyed like the scene node ids, so parts with the same name and configuration
                     // share one curve table.
                     path = component.Name2 + "@" + component.ReferencedConfiguration;
 
-                    tt = new Curves.CurveTable();
+                    curve = new Curves.CurveTable();
                     // The table is reused across steps so each path gathers one sample per time.
                     if (curvesByPath.ContainsKey(path))
                     {
-                        tt = curvesByPath[path];
+                        curve = curvesByPath[path];
                     }
                     else
                     {
-                        curvesByPath.Add(path, tt);
+                        curvesByPath.Add(path, curve);
                     }
                     if (component.GetParent() != null)
                     {
@@ -96,13 +96,11 @@ namespace App.MotionExport
                         // System.Numerics uses row vectors, so target times the inverted parent
                         // world transform gives the part's transform relative to its parent.
                         Matrix4x4 local = Matrix4x4.Multiply(target, invertParent);
-                        tt.Add(time, ToTransformArray(local));
+                        curve.Add(time, ToTransformArray(local));
                     }
                     else
                     {
-                        var t = tt;
-                        var ttt = time;
-                        t.Add(ttt, (double[])component.GetTotalTransform(true).ArrayData);
+                        curve.Add(time, (double[])component.GetTotalTransform(true).ArrayData);
                     }
                 }
 
@@ -117,21 +115,21 @@ namespace App.MotionExport
             {
                 if (curvesByPath.ContainsKey(prunePath))
                 {
-                    Curves.CurveTable m = curvesByPath[prunePath];
+                    Curves.CurveTable samples = curvesByPath[prunePath];
                     double[] initValue = null;
                     bool keep = false;
-                    foreach (var key in m.Keys)
+                    foreach (var key in samples.Keys)
                     {
                         // The sample at time zero is the reference. Later samples are compared
                         // element by element with exact equality, so any tiny difference keeps the
                         // part. A part with only one sample is removed.
                         if (key == 0)
                         {
-                            initValue = m[key];
+                            initValue = samples[key];
                         }
                         else
                         {
-                            if (!StructuralComparisons.StructuralEqualityComparer.Equals(m[key], initValue))
+                            if (!StructuralComparisons.StructuralEqualityComparer.Equals(samples[key], initValue))
                             {
                                 keep = true;
                                 break;
