@@ -33,44 +33,44 @@ namespace SolidWorksExport2
             // changes it; the values are written back at the end.
             MathTransform viewTransform = view.Orientation3;
             MathVector viewTranslation = view.Translation3;
-            double newScale = view.Scale2;
+            double viewScale = view.Scale2;
 
 
-            var document = modelDoc.Extension;
+            var extension = modelDoc.Extension;
 
-            var camerasNum = document.GetCameraCount();
+            var cameraCount = extension.GetCameraCount();
 
-            var camera = document.GetCamera() as Camera;
+            var camera = extension.GetCamera() as Camera;
             view.Camera = camera;
 
-            var shadedScene = new CameraExporter();
+            var currentCamera = new CameraExporter();
             // On failure no further camera is captured, and the view is still restored below.
-            var captured = shadedScene.GetData(app, camera, tessellationOptions.MaxChordDeviation);
+            var captured = currentCamera.GetData(app, camera, tessellationOptions.MaxChordDeviation);
 
             // The current view gets an empty name, unlike the saved cameras.
-            shadedScene.Name = "";
-            _camerasDatas.Add(shadedScene);
+            currentCamera.Name = "";
+            _camerasDatas.Add(currentCamera);
            
 
 
 
             //добавляем камеры    
-            for (var i = 0; captured && i < camerasNum; i++)
+            for (var i = 0; captured && i < cameraCount; i++)
             {
-                camera = document.GetCamera(i) as Camera;
+                camera = extension.GetCamera(i) as Camera;
                 view.Camera = camera;
 
-                var glData = new CameraExporter();
+                var savedCamera = new CameraExporter();
 
-                captured = glData.GetData(app, camera, tessellationOptions.MaxChordDeviation);
+                captured = savedCamera.GetData(app, camera, tessellationOptions.MaxChordDeviation);
 
-                _camerasDatas.Add(glData);
+                _camerasDatas.Add(savedCamera);
             }
          
 
             // The camera is cleared before scale, orientation and translation are written back.
             view.Camera = null;                         // restore transformation and scale
-            view.Scale2 = newScale;
+            view.Scale2 = viewScale;
             view.Orientation3 = viewTransform;
             view.Translation3 = viewTranslation;
 
@@ -87,10 +87,10 @@ namespace SolidWorksExport2
         /// <summary>
         /// Fills cameras
         /// </summary>
-        /// <param name="glftScene"></param>
+        /// <param name="gltfScene"></param>
         /// <param name="cameras"></param>
         /// <returns></returns>
-        public bool GetCameras(GltfScene glftScene, out GltfCameras cameras)
+        public bool GetCameras(GltfScene gltfScene, out GltfCameras cameras)
         {
             cameras = new GltfCameras();
 
@@ -101,7 +101,7 @@ namespace SolidWorksExport2
 
                 // Each camera gets its own scene node; its pose comes from the node's translation
                 // and rotation.
-                var gltfNode = glftScene.CreateNode("", data.Name);
+                var gltfNode = gltfScene.CreateNode("", data.Name);
                 gltfNode.SetCamera(gltfCamera);
                 gltfNode.SetTranslation(data.Translation);
                 gltfNode.SetRotation(data.Rotation);
