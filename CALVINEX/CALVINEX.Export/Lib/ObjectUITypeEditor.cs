@@ -19,16 +19,16 @@ namespace CALVINEX.Export.Lib
             {
                 // The dialog edits a clone, so cancelling leaves the grid's value untouched;
                 // values that aren't ICloneable skip the dialog.
-                ICloneable v = value as ICloneable;
+                ICloneable cloneable = value as ICloneable;
 
-                if (v != null)
+                if (cloneable != null)
                 {
-                    using (Form form = new ObjectEditorForm(v.Clone()))
+                    using (ObjectEditorForm form = new ObjectEditorForm(cloneable.Clone()))
                     {
                         form.Text = context.PropertyDescriptor.DisplayName;
 
                         if (edSvc.ShowDialog(form) == DialogResult.OK)
-                            return ((dynamic)form).Result;
+                            return form.Result;
                     }
                 }
             }

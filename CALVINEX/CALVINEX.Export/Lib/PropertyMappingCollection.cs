@@ -21,8 +21,7 @@ namespace CALVINEX.Export.Lib
             {
                 return null;
             }
-            PropertyMapping propertyMapping = null;
-            propertyMapping = new PropertyMapping();
+            PropertyMapping propertyMapping = new PropertyMapping();
             propertyMapping.PropertyNameSource = propertyNameSource;
             // Null target and value are stored as empty strings, so later reads never see null for
             // them.

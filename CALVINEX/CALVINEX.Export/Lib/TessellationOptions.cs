@@ -143,7 +143,7 @@ namespace CALVINEX.Export.Lib
                 _splitMeshes = value;
             }
         }
-        bool _useCustomTessellatrion = false;
+        bool _useCustomTessellation = false;
         [LocalizedCategory("TessellationOptions_CustomTesselation")]
         [LocalizedDescription("TessellationOptions_UseCustomTessellation")]
         [DefaultValue(false)]
@@ -151,13 +151,13 @@ namespace CALVINEX.Export.Lib
         [LocalizedDisplayName("TessellationOptions_UseCustomTessellation")]
         public bool UseCustomTessellation
         {
-            get => _useCustomTessellatrion;
+            get => _useCustomTessellation;
             set
             {
-                _useCustomTessellatrion = value;
+                _useCustomTessellation = value;
             }
         }
-        bool _userPreviousTessellation = false;
+        bool _usePreviouslyCollectedGeometry = false;
         [LocalizedCategory("TessellationOptions_General")]
         [DefaultValue(false)]
         [TypeConverter(typeof(LocalizedBooleanConverter))]
@@ -165,10 +165,10 @@ namespace CALVINEX.Export.Lib
         [LocalizedDisplayName("TessellationOptions_UsePreviouslyCollectedGeometry")]
         public bool UsePreviouslyCollectedGeometry
         {
-            get => _userPreviousTessellation;
+            get => _usePreviouslyCollectedGeometry;
             set
             {
-                _userPreviousTessellation = value;
+                _usePreviouslyCollectedGeometry = value;
             }
         }
         public object Clone()
@@ -176,7 +176,7 @@ namespace CALVINEX.Export.Lib
             // MemberwiseClone copies every field, and that is a full copy because all fields are
             // doubles, ints and bools. A reference-typed field added later would be shared between
             // the clone and the original.
-            return (TessellationOptions)this.MemberwiseClone();
+            return this.MemberwiseClone();
         }
     }
 }

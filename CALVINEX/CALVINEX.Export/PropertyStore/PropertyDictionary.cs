@@ -19,12 +19,12 @@ using CALVINEX.Export.TypeLib;
         public PropertyDictionary()
         {
             // Keys ignore case, so "Name" and "NAME" are the same entry.
-            _entries = new((IEqualityComparer<string>)StringComparer.OrdinalIgnoreCase);
+            _entries = new(StringComparer.OrdinalIgnoreCase);
         }
 
         public PropertyDictionary(Dictionary<string, string> properties)
         {
-            _entries = new((IEqualityComparer<string>)StringComparer.OrdinalIgnoreCase);
+            _entries = new(StringComparer.OrdinalIgnoreCase);
             // Copies through Add, so source keys that differ only by case keep the first value.
             // Null keys throw.
             foreach (KeyValuePair<string, string> item in properties)
@@ -37,9 +37,8 @@ using CALVINEX.Export.TypeLib;
         [return: MarshalAs(UnmanagedType.VariantBool)]
         public bool Add(string name, string value)
         {
-            bool flag1 = _entries.ContainsKey(name);
             // A duplicate leaves the existing value in place and returns false.
-            if (flag1)
+            if (_entries.ContainsKey(name))
                 return false;
             _entries.Add(name, value);
             return true;
@@ -54,8 +53,7 @@ using CALVINEX.Export.TypeLib;
         [return: MarshalAs(UnmanagedType.VariantBool)]
         public bool Remove(string name)
         {
-            bool flag1 = _entries.ContainsKey(name);
-            if (!flag1)
+            if (!_entries.ContainsKey(name))
                 return true;
             _entries.Remove(name);
             return true;

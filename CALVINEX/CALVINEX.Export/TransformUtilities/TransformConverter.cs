@@ -24,10 +24,10 @@ namespace TransformUtilities
             // translation row M41-M43, and 13-15 go to the fourth column, while element 12 lands
             // in M44. Each entry narrows from double to float, so precision is lost.
             return new Matrix4x4(
-                            (float)(double)((double[])transformation)[0], (float)(double)((double[])transformation)[1], (float)(double)((double[])transformation)[2], (float)(double)((double[])transformation)[13],
-                            (float)(double)((double[])transformation)[3], (float)(double)((double[])transformation)[4], (float)(double)((double[])transformation)[5], (float)(double)((double[])transformation)[14],
-                            (float)(double)((double[])transformation)[6], (float)(double)((double[])transformation)[7], (float)(double)((double[])transformation)[8], (float)(double)((double[])transformation)[15],
-                            (float)(double)((double[])transformation)[9], (float)(double)((double[])transformation)[10], (float)(double)((double[])transformation)[11], (float)(double)((double[])transformation)[12]
+                            (float)((double[])transformation)[0], (float)((double[])transformation)[1], (float)((double[])transformation)[2], (float)((double[])transformation)[13],
+                            (float)((double[])transformation)[3], (float)((double[])transformation)[4], (float)((double[])transformation)[5], (float)((double[])transformation)[14],
+                            (float)((double[])transformation)[6], (float)((double[])transformation)[7], (float)((double[])transformation)[8], (float)((double[])transformation)[15],
+                            (float)((double[])transformation)[9], (float)((double[])transformation)[10], (float)((double[])transformation)[11], (float)((double[])transformation)[12]
             );
         }
 
@@ -46,7 +46,7 @@ namespace TransformUtilities
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static float[] GtlfScale(object transformation, double gscaling )
+        public static float[] GltfScale(object transformation, double gscaling )
         {
             // The scaling factor applies to the first three elements only; a factor of exactly 1.0
             // skips the multiplication. For example, [2, 3, 4] with 0.5 gives [1, 1.5, 2].
@@ -100,7 +100,7 @@ namespace TransformUtilities
             if (((Array)tf1).Length != ((Array)tf2).Length) return false;
             for (int i = 0; i < ((Array)tf1).Length; i++)
             {
-                if ((double)((double[])tf1)[i] != (double)((double[])tf2)[i])
+                if (((double[])tf1)[i] != ((double[])tf2)[i])
                     return false;
             }
             return true;
