@@ -209,7 +209,7 @@ namespace CALVINEX.Export.Lib
 
                                 // Motion studies are collected only after the components have
                                 // loaded.
-                                if (!motionStudies.TryCollectComponents(_modelDoc, options))
+                                if (!motionStudies.TryCollectMotionStudies(_modelDoc, options))
                                 {
                                     log.Error("Unable to collect the motion studies.");
                                     return false;
@@ -377,14 +377,14 @@ namespace CALVINEX.Export.Lib
 
             var parameters = new Dictionary<string, string>();
             string pId;
-            string pName;
+            string configurationName;
             string pathName;
             ModelDocExtension extension;
 
             if (component == null)
             {
                 pId = GetPId(modelDoc);
-                pName = modelDoc.ConfigurationManager.ActiveConfiguration.Name;
+                configurationName = modelDoc.ConfigurationManager.ActiveConfiguration.Name;
                 pathName = modelDoc.GetPathName();
                 extension = modelDoc.Extension;
             }
@@ -397,14 +397,14 @@ namespace CALVINEX.Export.Lib
                 // references for them.
                 if (parentComponentData == null)
                 {
-                    pName = referencedModel.ConfigurationManager.ActiveConfiguration.Name;
+                    configurationName = referencedModel.ConfigurationManager.ActiveConfiguration.Name;
                 }
                 else
                 {
-                    pName = component.ReferencedConfiguration;
+                    configurationName = component.ReferencedConfiguration;
                 }
 
-                pId = GetPId(component, pName);
+                pId = GetPId(component, configurationName);
                 pathName = component.GetPathName();
                 extension = referencedModel.Extension;
             }
@@ -419,7 +419,7 @@ namespace CALVINEX.Export.Lib
             var customPropertyManager = extension.get_CustomPropertyManager("");
             ReadCustomProperties(customPropertyManager, propertyNames, propertyValues);
 
-            customPropertyManager = extension.get_CustomPropertyManager(pName);
+            customPropertyManager = extension.get_CustomPropertyManager(configurationName);
             ReadCustomProperties(customPropertyManager, configurationOptionsNames, configurationOptionsValues);
 
             // Configuration values override document values with the same name. Example: document
@@ -446,7 +446,7 @@ namespace CALVINEX.Export.Lib
             {
                 var processComponentEventArgs = new ProcessComponentEventArgs(
                     pathName,
-                    pName,
+                    configurationName,
                     propertyNames.ToArray(),
                     propertyValues.ToArray(),
                     configurationOptionsNames.ToArray(),
@@ -467,7 +467,7 @@ namespace CALVINEX.Export.Lib
             {
                 var processComponent2EventArgs = new ProcessComponent2EventArgs(
                     pathName,
-                    pName,
+                    configurationName,
                     modelDoc,
                     component,
                     propertyNames.ToArray(),
@@ -504,7 +504,7 @@ namespace CALVINEX.Export.Lib
                 parentComponentData.Children.Add(data);
             }
 
-            if (!data.GetData(swApp, modelDoc, component, pName, parentComponentData, options, materialResolver,
+            if (!data.GetData(swApp, modelDoc, component, configurationName, parentComponentData, options, materialResolver,
                            _componentDataCache, exportedProperties, allProperties, ref _nodeNameIndex))
             {
                 return false;

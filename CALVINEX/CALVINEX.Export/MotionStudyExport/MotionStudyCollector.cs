@@ -37,7 +37,7 @@ namespace MotionStudyExport
         /// Returns false when the manager, a study, activation or loading fails, and true
         /// otherwise, including for a non-assembly document or one with no studies.
         /// </summary>
-        public bool TryCollectComponents(IModelDoc2 modelDoc, Options options)
+        public bool TryCollectMotionStudies(IModelDoc2 modelDoc, Options options)
         {
             if (modelDoc.GetType() != (int)swDocumentTypes_e.swDocASSEMBLY)
             {
