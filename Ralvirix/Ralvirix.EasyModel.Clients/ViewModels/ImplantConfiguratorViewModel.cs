@@ -70,9 +70,8 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 			ConfiguredImplant.StopValidation();
 
 			var result = new DialogResult( ButtonResult.OK );
-			// The key "implant" equals PARAMETER_IMPLANT. The caller reads the confirmed implant
-			// back from the result under this key.
-			result.Parameters.Add( "implant", ConfiguredImplant );
+			// The caller reads the confirmed implant back from the result under this key.
+			result.Parameters.Add( PARAMETER_IMPLANT, ConfiguredImplant );
 			RequestClose?.Invoke( result );
 		}
 
