@@ -83,7 +83,7 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 
 		private DelegateCommand _CmdCancel;
 
-		// Closing with Cancel is the user's refusal to log in, on which UserUiService shuts the program down.
+		// Closing with Cancel is the user's refusal to log in: UserUiService announces UnauthorizedAccess, and the main window shuts the program down.
 		public DelegateCommand CmdCancel =>
 			_CmdCancel ?? (_CmdCancel =
 							  new DelegateCommand( () => RequestClose?.Invoke( new DialogResult( _ButtonResult = ButtonResult.Cancel ) ) ) );

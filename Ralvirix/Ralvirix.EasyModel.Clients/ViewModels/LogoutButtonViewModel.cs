@@ -9,7 +9,7 @@ using Ralvirix.Environment.Mvvm;
 namespace Ralvirix.EasyModel.Clients.ViewModels
 {
 	/// <summary>
-	/// Interaction logic for LogoutButtonView.xaml
+	/// Interaction logic for LogoutButton.xaml
 	/// </summary>
 	public class LogoutButtonViewModel : ViewModelBase
 	{

@@ -23,7 +23,7 @@ using Ralvirix.UiShared;
 namespace Ralvirix.EasyModel.Clients.ViewModels
 {
 	/// <summary>
-	/// Interaction logic for OrderConfigurationView.xaml
+	/// Interaction logic for OrderConfiguratorView.xaml
 	/// </summary>
 	public class OrderConfiguratorViewModel
 : OrderSenderViewModelBase<OrderConfigurable>

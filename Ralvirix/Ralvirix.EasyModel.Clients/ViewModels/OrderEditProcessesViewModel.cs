@@ -81,7 +81,7 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
         readonly IPushyInteractionsService _PushyInteractionsService;
 
         /// <summary>
-        /// Subscribes with a second argument of true, which the handler pattern suggests raises an
+        /// Subscribes with a second argument of true, which raises an
         /// initial notification, so the regions are set up for any process already active at
         /// construction.
         /// </summary>
@@ -214,7 +214,7 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 
                 OrderBase lvOrder = _ObservedProcess.Order;
 
-                // OrderConfigurable is tested first, because the filter treats it as a kind of
+                // OrderConfigurable is tested first, because it derives from
                 // OrderMinimum and the minimum branch would otherwise take it.
                 if (lvOrder is OrderConfigurable)
                     _RegionManager.RequestNavigate("EditRegion", nameof(OrderConfiguratorView), pars);
