@@ -325,9 +325,8 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 			try
 			{
 				IsPreviewLoading = true;
-				var mesh = await PolyhedronExchange.ImportAsync( scan,
+				PreviewedMesh = await PolyhedronExchange.ImportAsync( scan,
 					_PreviewCancellation.Token );
-				PreviewedMesh = mesh;
 				IsPreviewLoading = false;
 			}
 			catch (OperationCanceledException)

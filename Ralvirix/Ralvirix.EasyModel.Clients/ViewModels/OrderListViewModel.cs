@@ -189,14 +189,12 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 
         private void ExecCmdAddOrderConfigurator()
         {
-            OrderPrintCreatable newOrder = new OrderPrintCreatable();
-            AddOrderPost(newOrder);
+            AddOrderPost(new OrderPrintCreatable());
         }
 
         private void ExecCmdAddOrderMinimum()
         {
-            OrderMinimum newOrder = new OrderMinimum();
-            AddOrderPost(newOrder);
+            AddOrderPost(new OrderMinimum());
         }
 
         #endregion
