@@ -17,10 +17,8 @@ namespace Ralvirix.Services
       // Blocks until the whole response body has been read, so the returned text always contains
       // the complete server answer.
       string body = response.Content.ReadAsStringAsync().Result;
-      string detailText = string.Format("Statuscode: {0}\n\nHeader des Servers:\n{1}\n\nAntwort des Servers:\n{2}",
+      return string.Format("Statuscode: {0}\n\nHeader des Servers:\n{1}\n\nAntwort des Servers:\n{2}",
         response.StatusCode, response.Headers, body);
-
-      return detailText;
     }
 
     /// <summary>

@@ -57,9 +57,7 @@ namespace Ralvirix.UiShared
         {
           foreach(var file in dialog.FileNames)
           {
-            var value = new T() { Path = file };
-
-            retval.Add(value);
+            retval.Add(new T() { Path = file });
           }
         }
       }
