@@ -23,7 +23,7 @@ using Ralvirix.UiShared;
 namespace Ralvirix.EasyModel.Clients.ViewModels
 {
 	/// <summary>
-	/// Interaction logic for OrderConfigurationView.xaml
+	/// Interaction logic for OrderConfiguratorView.xaml
 	/// </summary>
 	public class OrderConfiguratorViewModel
 : OrderSenderViewModelBase<OrderConfigurable>
@@ -325,9 +325,8 @@ namespace Ralvirix.EasyModel.Clients.ViewModels
 			try
 			{
 				IsPreviewLoading = true;
-				var mesh = await PolyhedronExchange.ImportAsync( scan,
+				PreviewedMesh = await PolyhedronExchange.ImportAsync( scan,
 					_PreviewCancellation.Token );
-				PreviewedMesh = mesh;
 				IsPreviewLoading = false;
 			}
 			catch (OperationCanceledException)
