@@ -12,7 +12,6 @@ using System.Runtime.Serialization;
 using System.Collections.Specialized;
 using System.Collections.Generic;
 using System.ComponentModel;
-using geometry3Sharp;
 using System.Runtime.CompilerServices;
 
 namespace Ralvirix.EasyModel.Models
