@@ -67,7 +67,7 @@ namespace Ralvirix.EasyModel.Models
             }
 
             // Small extra overlap so the union meets the bone instead of just touching it.
-            return l + 0.0078125f;
+            return l + Constants.ERROR_TOLERANCE_GAP;
         }
 
         public double ParamA

@@ -130,7 +130,7 @@ namespace Ralvirix.EasyModel.Models
                 Constants.IDENTITY_ARRAY,
                 holder.Physical.At2Mesh,
                 (InJawBone.BasePose + holder.PoseTotal()).ToMatrix().ToArray(),
-                0.0078125f));
+                Constants.ERROR_TOLERANCE_GAP));
         }
 
         public override void AttachPost(ref At2MeshDllWrapper.MeshHandle to)
@@ -143,7 +143,7 @@ namespace Ralvirix.EasyModel.Models
                 Constants.IDENTITY_ARRAY,
                 pin.Physical.At2Mesh,
                 (InJawBone.BasePose + pin.PoseTotal()).ToMatrix().ToArray(),
-                0.0078125f));
+                Constants.ERROR_TOLERANCE_GAP));
 
 
             pin = Pins[JawBoneTypeId + 2];
@@ -152,7 +152,7 @@ namespace Ralvirix.EasyModel.Models
                 Constants.IDENTITY_ARRAY,
                 pin.Physical.At2Mesh,
                 (InJawBone.BasePose + pin.PoseTotal()).ToMatrix().ToArray(),
-                0.0078125f));
+                Constants.ERROR_TOLERANCE_GAP));
         }
 
         protected override PhysicalGeometry GeneratePhysical()

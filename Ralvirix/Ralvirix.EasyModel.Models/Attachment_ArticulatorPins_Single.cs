@@ -89,13 +89,13 @@ namespace Ralvirix.EasyModel.Models
 			// Holders are merged before other attachments and pins after, so the pin stays intact
 			// on the finished surface.
 			var pin = Holders[JawBoneTypeId];
-			to = BooleanOperations.TriangleMeshBooleanUnion(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, pin.Physical.At2Mesh, (InJawBone.BasePose + pin.PoseTotal()).ToMatrix().ToArray(), 0.0078125f));
+			to = BooleanOperations.TriangleMeshBooleanUnion(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, pin.Physical.At2Mesh, (InJawBone.BasePose + pin.PoseTotal()).ToMatrix().ToArray(), Constants.ERROR_TOLERANCE_GAP));
 		}
 		public override void AttachPost(ref MeshHandle to)
 		{
 			base.AttachPost(ref to);
 			var pin = Pins[JawBoneTypeId];
-			to = BooleanOperations.TriangleMeshBooleanUnion(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, pin.Physical.At2Mesh, (InJawBone.BasePose + pin.PoseTotal()).ToMatrix().ToArray(), 0.0078125f));
+			to = BooleanOperations.TriangleMeshBooleanUnion(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, pin.Physical.At2Mesh, (InJawBone.BasePose + pin.PoseTotal()).ToMatrix().ToArray(), Constants.ERROR_TOLERANCE_GAP));
 		}
 
 		protected override PhysicalGeometry GeneratePhysical()

@@ -129,12 +129,12 @@ namespace Ralvirix.EasyModel.Models
 					if (t is Implant implant)
 					{
 						ExceptionErrorHandling.Require(implant.Analogue, "Analogue");
-						plate = BooleanOperations.TriangleMeshBooleanDifference(new BooleanOperations.Parameters(plate, Constants.IDENTITY_ARRAY, implant.Analogue, (PoseTotal().Inverse + implant.PoseTotal()).ToMatrix().ToArray(), 0.0625f));
+						plate = BooleanOperations.TriangleMeshBooleanDifference(new BooleanOperations.Parameters(plate, Constants.IDENTITY_ARRAY, implant.Analogue, (PoseTotal().Inverse + implant.PoseTotal()).ToMatrix().ToArray(), Constants.ERROR_TOLERANCE_HOLE));
 					}
 					if (t is RemovableBase removable)
 					{
 						ExceptionErrorHandling.Require(removable.Analogue, "Analogue");
-						plate = BooleanOperations.TriangleMeshBooleanDifference(new BooleanOperations.Parameters(plate, Constants.IDENTITY_ARRAY, removable.Analogue, (PoseTotal().Inverse + removable.PoseTotal()).ToMatrix().ToArray(), 0.0625f));
+						plate = BooleanOperations.TriangleMeshBooleanDifference(new BooleanOperations.Parameters(plate, Constants.IDENTITY_ARRAY, removable.Analogue, (PoseTotal().Inverse + removable.PoseTotal()).ToMatrix().ToArray(), Constants.ERROR_TOLERANCE_HOLE));
 					}
 				}
 				catch (Exception ex)
@@ -143,7 +143,7 @@ namespace Ralvirix.EasyModel.Models
 				}
 			}
 
-			to = BooleanOperations.TriangleMeshBooleanUnion(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, plate, (InJawBone.BasePose + this.PoseTotal()).ToMatrix().ToArray(), 0.0625f));
+			to = BooleanOperations.TriangleMeshBooleanUnion(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, plate, (InJawBone.BasePose + this.PoseTotal()).ToMatrix().ToArray(), Constants.ERROR_TOLERANCE_HOLE));
 		}
 	}
 }

@@ -305,8 +305,8 @@ namespace Ralvirix.EasyModel.Models
                             // Protections are placed by the jaw base pose plus the implant's total
                             // pose. The gum meshes themselves are used with identity.
                             var transfo = (p.BasePose + impl.PoseTotal()).ToMatrix().ToArray();
-                            result1 = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(result1, Constants.IDENTITY_ARRAY, impl.SocketProtectionAnalogue, transfo, 0.0078125f));
-                            result2 = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(result2, Constants.IDENTITY_ARRAY, impl.SocketProtectionPotentialAnalogue, transfo, 0.0078125f));
+                            result1 = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(result1, Constants.IDENTITY_ARRAY, impl.SocketProtectionAnalogue, transfo, Constants.ERROR_TOLERANCE_GAP));
+                            result2 = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(result2, Constants.IDENTITY_ARRAY, impl.SocketProtectionPotentialAnalogue, transfo, Constants.ERROR_TOLERANCE_GAP));
                         }
                         catch (At2MeshDllWrapper.BooleanOperations.Failed ex)
                         {
@@ -326,7 +326,7 @@ namespace Ralvirix.EasyModel.Models
 
             // Kept is the part of the current jaw lying inside the keep shape. It must be computed
             // before currentResult is replaced below.
-            var subt = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(currentResult, Constants.IDENTITY_ARRAY, result2, Constants.IDENTITY_ARRAY, 0.0078125f));
+            var subt = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(currentResult, Constants.IDENTITY_ARRAY, result2, Constants.IDENTITY_ARRAY, Constants.ERROR_TOLERANCE_GAP));
 
             var numvert = At2MeshDllWrapper.Mesh.ReadTriangleMeshVertexPosition(((UnmanagedWrapper<IntPtr>)subt).Value).item_count;
             // item_count counts floats, so numvert / 3 is the vertex count handed to artifact
@@ -335,7 +335,7 @@ namespace Ralvirix.EasyModel.Models
 
             this.Kept = new PhysicalGeometry(subt);
 
-            currentResult = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(currentResult, Constants.IDENTITY_ARRAY, result1, Constants.IDENTITY_ARRAY, 0.0078125f));
+            currentResult = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(currentResult, Constants.IDENTITY_ARRAY, result1, Constants.IDENTITY_ARRAY, Constants.ERROR_TOLERANCE_GAP));
         }
 
     }

@@ -111,7 +111,7 @@ namespace Ralvirix.EasyModel.Models
             var geometry = new PhysicalGeometry(builder.ToMeshGeometry3D());
             // Merges the duplicate vertices that the quads create at shared corners, then syncs
             // the geometry from the merged mesh.
-            Editing.Merge.DeleteTriangleMeshEpsilonDuplicateVertices(geometry.At2Mesh, 1e-05f);
+            Editing.Merge.DeleteTriangleMeshEpsilonDuplicateVertices(geometry.At2Mesh, Constants.DUPLICATE_EPSILON);
             geometry.SyncFromSource_PositionsAndTriangles();
 
             return geometry;

@@ -102,8 +102,8 @@ namespace Ralvirix.EasyModel.Models
                     skinFunction.Tickness = tickness;
                     var innerMesh = G3At2Mesh.ToAt2(skinFunction.Render(skinBounds, tickness), true);
                     {
-                        stampInner = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(stampInner, Constants.IDENTITY_ARRAY, innerMesh, Constants.IDENTITY_ARRAY, 0.0078125f));
-                        touch = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(touch, Constants.IDENTITY_ARRAY, skinMesh, Constants.IDENTITY_ARRAY, 0.0078125f));
+                        stampInner = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(stampInner, Constants.IDENTITY_ARRAY, innerMesh, Constants.IDENTITY_ARRAY, Constants.ERROR_TOLERANCE_GAP));
+                        touch = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(touch, Constants.IDENTITY_ARRAY, skinMesh, Constants.IDENTITY_ARRAY, Constants.ERROR_TOLERANCE_GAP));
                         Analogue = stampInner;
                         return new PhysicalGeometry(touch);
 

@@ -494,7 +494,7 @@ namespace Ralvirix.EasyModel.Models
 					ExceptionErrorHandling.Require(SocketProtectionAnalogue, nameof(SocketProtectionAnalogue));
 
 					currentResult = BooleanOperations.TriangleMeshBooleanUnion(
-						new Parameters(currentResult, Constants.IDENTITY_ARRAY, SocketProtectionCylinder!, imPlantTransform, 0.0078125f));
+						new Parameters(currentResult, Constants.IDENTITY_ARRAY, SocketProtectionCylinder!, imPlantTransform, Constants.ERROR_TOLERANCE_GAP));
 				}
 				catch (Failed failed)
 				{
@@ -508,7 +508,7 @@ namespace Ralvirix.EasyModel.Models
 
 			// Always runs, even when the union failed or no protection was chosen.
 			currentResult = BooleanOperations.TriangleMeshBooleanDifference(
-				new Parameters(currentResult, Constants.IDENTITY_ARRAY, Analogue!, imPlantTransform, 0.0078125f));
+				new Parameters(currentResult, Constants.IDENTITY_ARRAY, Analogue!, imPlantTransform, Constants.ERROR_TOLERANCE_GAP));
 		}
 
 		#endregion ICombinationalManipulation

@@ -97,7 +97,7 @@ namespace Ralvirix.EasyModel.Models
 
     public const int STAGE_OVERVIEW = 0;
     public const int STAGE_PRINT_CREATION = 1;
-    private int _Stage = 0;
+    private int _Stage = STAGE_OVERVIEW;
     public int Stage
     {
       get { return _Stage; }

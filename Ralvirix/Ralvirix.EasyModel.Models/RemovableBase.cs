@@ -504,7 +504,7 @@ namespace Ralvirix.EasyModel.Models
 			// The analogue is placed with the bone's base pose plus this object's total pose,
 			// while the target stays at identity.
 			var m1 = (p.BasePose + PoseTotal()).ToMatrix();
-			var param = new k.Parameters(currentResult, Operations.Constants.IDENTITY_ARRAY, Analogue, m1.ToArray(), 0.0078125f);
+			var param = new k.Parameters(currentResult, Operations.Constants.IDENTITY_ARRAY, Analogue, m1.ToArray(), Operations.Constants.ERROR_TOLERANCE_GAP);
 			currentResult = k.TriangleMeshBooleanDifference(param);
 		}
 
