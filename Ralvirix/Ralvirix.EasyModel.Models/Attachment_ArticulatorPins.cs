@@ -49,7 +49,7 @@ namespace Ralvirix.EasyModel.Models
                 return 0f;
             }
 
-            var l = 0f;
+            var length = 0f;
             for (int i = 0; i < 3; i++)
             {
                 var pose = p.PoseTotal();
@@ -63,11 +63,11 @@ namespace Ralvirix.EasyModel.Models
                 var hl = new List<HitTestResult>();
                 if (testGeometry.HitTest(new HitTestContext(null, ref ray), test.BasePose.ToMatrix(), ref hl, this))
                     foreach (var result in hl)
-                        l = Math.Max(l, (float)result.Distance);
+                        length = Math.Max(length, (float)result.Distance);
             }
 
             // Small extra overlap so the union meets the bone instead of just touching it.
-            return l + Constants.ERROR_TOLERANCE_GAP;
+            return length + Constants.ERROR_TOLERANCE_GAP;
         }
 
         public double ParamA

@@ -51,12 +51,12 @@ namespace Ralvirix.EasyModel.Models
 
 			// Moving the attachment or changing the base width changes the combined geometry, so
 			// the cached mesh is dropped and rebuilt on next access.
-			var fallback = false;
+			var invalid = false;
 			if (args.From(nameof(PoseLocal)))
-				fallback = true;
+				invalid = true;
 			if (args.From(nameof(ParamA)))
-				fallback = true;
-			if (fallback)
+				invalid = true;
+			if (invalid)
 				Physical = null;
 		}
 
@@ -88,8 +88,8 @@ namespace Ralvirix.EasyModel.Models
 			base.AttachPre(ref to);
 			// Holders are merged before other attachments and pins after, so the pin stays intact
 			// on the finished surface.
-			var pin = Holders[JawBoneTypeId];
-			to = BooleanOperations.TriangleMeshBooleanUnion(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, pin.Physical.At2Mesh, (InJawBone.BasePose + pin.PoseTotal()).ToMatrix().ToArray(), Constants.ERROR_TOLERANCE_GAP));
+			var holder = Holders[JawBoneTypeId];
+			to = BooleanOperations.TriangleMeshBooleanUnion(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, holder.Physical.At2Mesh, (InJawBone.BasePose + holder.PoseTotal()).ToMatrix().ToArray(), Constants.ERROR_TOLERANCE_GAP));
 		}
 		public override void AttachPost(ref MeshHandle to)
 		{

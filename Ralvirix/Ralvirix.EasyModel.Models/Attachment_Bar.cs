@@ -57,16 +57,16 @@ namespace Ralvirix.EasyModel.Models
 		{
 			base.OnPropertyChanged(args);
 
-			var fallback = false;
+			var invalid = false;
 			if (args.From(nameof(PoseLocal)))
-				fallback = true;
+				invalid = true;
 			if (args.From(nameof(ParamA)))
-				fallback = true;
+				invalid = true;
 			// Pin spacing also reshapes the geometry, so it invalidates the cache like pose and
 			// width do.
 			if (args.From(nameof(ParamB)))
-				fallback = true;
-			if (fallback)
+				invalid = true;
+			if (invalid)
 				Physical = null;
 		}
 		protected override void InvalidateCaches()
@@ -81,8 +81,8 @@ namespace Ralvirix.EasyModel.Models
 		public override void AttachPre(ref MeshHandle to)
 		{
 			base.AttachPre(ref to);
-			var pin = Holders[JawBoneTypeId];
-			to = BooleanOperations.TriangleMeshBooleanUnion(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, pin.Physical.At2Mesh, (InJawBone.BasePose + pin.PoseTotal()).ToMatrix().ToArray(), Constants.ERROR_TOLERANCE_GAP));
+			var holder = Holders[JawBoneTypeId];
+			to = BooleanOperations.TriangleMeshBooleanUnion(new BooleanOperations.Parameters(to, Constants.IDENTITY_ARRAY, holder.Physical.At2Mesh, (InJawBone.BasePose + holder.PoseTotal()).ToMatrix().ToArray(), Constants.ERROR_TOLERANCE_GAP));
 		}
 		public override void AttachPost(ref MeshHandle to)
 		{

@@ -284,8 +284,8 @@ namespace Ralvirix.EasyModel.Models
             ExceptionErrorHandling.Require(Analogue, nameof(Analogue));
             ExceptionErrorHandling.Require(KeepShape, nameof(KeepShape));
 
-            At2MeshDllWrapper.MeshHandle result1 = Analogue;
-            At2MeshDllWrapper.MeshHandle result2 = KeepShape.At2Mesh;
+            At2MeshDllWrapper.MeshHandle analogue = Analogue;
+            At2MeshDllWrapper.MeshHandle keepShape = KeepShape.At2Mesh;
 
 
             foreach (ToothSpotModifierBase mdf in modifiers)
@@ -305,8 +305,8 @@ namespace Ralvirix.EasyModel.Models
                             // Protections are placed by the jaw base pose plus the implant's total
                             // pose. The gum meshes themselves are used with identity.
                             var transfo = (p.BasePose + impl.PoseTotal()).ToMatrix().ToArray();
-                            result1 = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(result1, Constants.IDENTITY_ARRAY, impl.SocketProtectionAnalogue, transfo, Constants.ERROR_TOLERANCE_GAP));
-                            result2 = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(result2, Constants.IDENTITY_ARRAY, impl.SocketProtectionPotentialAnalogue, transfo, Constants.ERROR_TOLERANCE_GAP));
+                            analogue = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(analogue, Constants.IDENTITY_ARRAY, impl.SocketProtectionAnalogue, transfo, Constants.ERROR_TOLERANCE_GAP));
+                            keepShape = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(keepShape, Constants.IDENTITY_ARRAY, impl.SocketProtectionPotentialAnalogue, transfo, Constants.ERROR_TOLERANCE_GAP));
                         }
                         catch (At2MeshDllWrapper.BooleanOperations.Failed ex)
                         {
@@ -326,16 +326,16 @@ namespace Ralvirix.EasyModel.Models
 
             // Kept is the part of the current jaw lying inside the keep shape. It must be computed
             // before currentResult is replaced below.
-            var subt = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(currentResult, Constants.IDENTITY_ARRAY, result2, Constants.IDENTITY_ARRAY, Constants.ERROR_TOLERANCE_GAP));
+            var kept = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(currentResult, Constants.IDENTITY_ARRAY, keepShape, Constants.IDENTITY_ARRAY, Constants.ERROR_TOLERANCE_GAP));
 
-            var numvert = At2MeshDllWrapper.Mesh.ReadTriangleMeshVertexPosition(((UnmanagedWrapper<IntPtr>)subt).Value).item_count;
+            var numvert = At2MeshDllWrapper.Mesh.ReadTriangleMeshVertexPosition(((UnmanagedWrapper<IntPtr>)kept).Value).item_count;
             // item_count counts floats, so numvert / 3 is the vertex count handed to artifact
             // removal.
-            Editing.Delete.DeleteTriangleMeshArtifacts(subt, numvert / 3);
+            Editing.Delete.DeleteTriangleMeshArtifacts(kept, numvert / 3);
 
-            this.Kept = new PhysicalGeometry(subt);
+            this.Kept = new PhysicalGeometry(kept);
 
-            currentResult = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(currentResult, Constants.IDENTITY_ARRAY, result1, Constants.IDENTITY_ARRAY, Constants.ERROR_TOLERANCE_GAP));
+            currentResult = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanDifference(new At2MeshDllWrapper.BooleanOperations.Parameters(currentResult, Constants.IDENTITY_ARRAY, analogue, Constants.IDENTITY_ARRAY, Constants.ERROR_TOLERANCE_GAP));
         }
 
     }

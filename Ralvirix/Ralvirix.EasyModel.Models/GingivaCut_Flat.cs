@@ -167,10 +167,10 @@ namespace Ralvirix.EasyModel.Models
         {
             base.UpdateName();
             // Jaw id 0 is the maxilla. Any other id counts as the mandible.
-            string res1 = this.JawBoneTypeId == 0 ? Strings.Catalogue_ScanType_Maxilla : Strings.Catalogue_ScanType_Mandible;
+            string jawName = this.JawBoneTypeId == 0 ? Strings.Catalogue_ScanType_Maxilla : Strings.Catalogue_ScanType_Mandible;
             // Start and End are shown multiplied by 100 with one decimal. For example, 0.25
             // becomes 25.0.
-            Name = String.Format("{0} {1:f1} - {2:f1}", res1, Start * 100, End * 100);
+            Name = String.Format("{0} {1:f1} - {2:f1}", jawName, Start * 100, End * 100);
 
 
         }

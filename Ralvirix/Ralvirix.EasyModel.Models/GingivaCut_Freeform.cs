@@ -192,9 +192,9 @@ namespace Ralvirix.EasyModel.Models
         protected override void UpdateName()
         {
             base.UpdateName();
-            string res1 = this.JawBoneTypeId == 0 ? Strings.Catalogue_ScanType_Maxilla : Strings.Catalogue_ScanType_Mandible;
+            string jawName = this.JawBoneTypeId == 0 ? Strings.Catalogue_ScanType_Maxilla : Strings.Catalogue_ScanType_Mandible;
 
-            this.Name = res1 + " Freiform";
+            this.Name = jawName + " Freiform";
         }
 
         #endregion

@@ -256,15 +256,15 @@ namespace Ralvirix.EasyModel.Models
 			{
 				var offset = 250e-3;
 
-				var g3 = ManufacturerAbutment.At2Mesh.ToG3();
+				var abutment = ManufacturerAbutment.At2Mesh.ToG3();
 
-				var implicit1 = g3.ToImplicit(offset, MeshSignedDistanceGrid.InsideModes.CrossingCount, MeshSignedDistanceGrid.ComputeModes.NarrowBandOnly, null);
+				var implicit1 = abutment.ToImplicit(offset, MeshSignedDistanceGrid.InsideModes.CrossingCount, MeshSignedDistanceGrid.ComputeModes.NarrowBandOnly, null);
 
-				var implicitUnion = new ImplicitOffset3d { A = implicit1, Offset = offset };
+				var implicitOffset = new ImplicitOffset3d { A = implicit1, Offset = offset };
 
 				// The offset also serves as grid cell size, so a smaller offset gives a much finer
 				// and slower mesh.
-				var g3Mesh = implicitUnion.Render(ManufacturerAbutment.Geometry.Bound.ToG3(), offset);
+				var g3Mesh = implicitOffset.Render(ManufacturerAbutment.Geometry.Bound.ToG3(), offset);
 
 				var at2 = g3Mesh.ToAt2(true);
 
@@ -481,7 +481,7 @@ namespace Ralvirix.EasyModel.Models
 		public override void CombineWith(ref MeshHandle currentResult, JawBone p, OrderPrintCreatable order)
 		{
 			// World placement of this implant; the current result stays in identity space.
-			var imPlantTransform = (p.BasePose + this.PoseTotal()).ToMatrix().ToArray();
+			var implantTransform = (p.BasePose + this.PoseTotal()).ToMatrix().ToArray();
 
 			// Joins the protection cylinder first, so the subtraction below also cuts the analogue
 			// hole through it.
@@ -494,7 +494,7 @@ namespace Ralvirix.EasyModel.Models
 					ExceptionErrorHandling.Require(SocketProtectionAnalogue, nameof(SocketProtectionAnalogue));
 
 					currentResult = BooleanOperations.TriangleMeshBooleanUnion(
-						new Parameters(currentResult, Constants.IDENTITY_ARRAY, SocketProtectionCylinder!, imPlantTransform, Constants.ERROR_TOLERANCE_GAP));
+						new Parameters(currentResult, Constants.IDENTITY_ARRAY, SocketProtectionCylinder!, implantTransform, Constants.ERROR_TOLERANCE_GAP));
 				}
 				catch (Failed failed)
 				{
@@ -508,7 +508,7 @@ namespace Ralvirix.EasyModel.Models
 
 			// Always runs, even when the union failed or no protection was chosen.
 			currentResult = BooleanOperations.TriangleMeshBooleanDifference(
-				new Parameters(currentResult, Constants.IDENTITY_ARRAY, Analogue!, imPlantTransform, Constants.ERROR_TOLERANCE_GAP));
+				new Parameters(currentResult, Constants.IDENTITY_ARRAY, Analogue!, implantTransform, Constants.ERROR_TOLERANCE_GAP));
 		}
 
 		#endregion ICombinationalManipulation

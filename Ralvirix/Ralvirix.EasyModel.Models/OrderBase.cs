@@ -54,19 +54,17 @@ namespace Ralvirix.EasyModel.Models
 		public static string GenerateRandomId(int length)
 		{
 			var sb = new StringBuilder(length);
-			char[] allowedNumbers = AllowedInId;
-			char[] allowed= AllowedNumbersInId;
+			char[] allowed = AllowedInId;
+			char[] allowedNumbers = AllowedNumbersInId;
 			for (int i = 0; i < length; i++)
 			{
-				// The local names are swapped: allowed holds digits only, allowedNumbers holds
-				// letters and digits.
 				if (((i % 3) == 2))
 				{
-					sb.Append(allowed[SingletonBase<Random>.Instance.Next(allowed.Length)]);
+					sb.Append(allowedNumbers[SingletonBase<Random>.Instance.Next(allowedNumbers.Length)]);
 				}
 				else
 				{
-					sb.Append(allowedNumbers[SingletonBase<Random>.Instance.Next(allowedNumbers.Length)]);
+					sb.Append(allowed[SingletonBase<Random>.Instance.Next(allowed.Length)]);
 				}
 			}
 
@@ -95,11 +93,11 @@ namespace Ralvirix.EasyModel.Models
 		/// </summary>
 		private string ExchangeIdGet(bool pWithCreator = true)
 		{
-			string m = ExchangeIdGet_AdditionalInformation();
-			if (!string.IsNullOrWhiteSpace(m))
-				m += "_";
+			string additionalInformation = ExchangeIdGet_AdditionalInformation();
+			if (!string.IsNullOrWhiteSpace(additionalInformation))
+				additionalInformation += "_";
 			var creator = pWithCreator ? (Creator?.Name + "_" + Creator?.Number + "_") : "";
-			return DateTimeToString_Day(CreationTime) + "_" + creator+ m + SerialNumber;
+			return DateTimeToString_Day(CreationTime) + "_" + creator+ additionalInformation + SerialNumber;
 		}
 		protected virtual string ExchangeIdGet_AdditionalInformation()
 		{

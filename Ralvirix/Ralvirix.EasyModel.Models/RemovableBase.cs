@@ -18,7 +18,6 @@ using System.Threading.Tasks;
 using At2MeshDllWrapper;
 using HelixToolkit.SharpDX.Core;
 using At2MeshDllWrapper.Editing;
-using k = At2MeshDllWrapper.BooleanOperations;
 using Ralvirix.Models;
 
 namespace Ralvirix.EasyModel.Models
@@ -503,9 +502,8 @@ namespace Ralvirix.EasyModel.Models
 			ExceptionErrorHandling.Require(p.Scan, "Scan");
 			// The analogue is placed with the bone's base pose plus this object's total pose,
 			// while the target stays at identity.
-			var m1 = (p.BasePose + PoseTotal()).ToMatrix();
-			var param = new k.Parameters(currentResult, Operations.Constants.IDENTITY_ARRAY, Analogue, m1.ToArray(), Operations.Constants.ERROR_TOLERANCE_GAP);
-			currentResult = k.TriangleMeshBooleanDifference(param);
+			var analogueTransform = (p.BasePose + PoseTotal()).ToMatrix();
+			currentResult = BooleanOperations.TriangleMeshBooleanDifference(new BooleanOperations.Parameters(currentResult, Operations.Constants.IDENTITY_ARRAY, Analogue, analogueTransform.ToArray(), Operations.Constants.ERROR_TOLERANCE_GAP));
 		}
 
 		/// <summary>
@@ -574,9 +572,9 @@ namespace Ralvirix.EasyModel.Models
 			// are known.
 			if (null != Materials?.MaterialStump && null != Materials?.MaterialModel)
 			{
-				int modeId = Materials.MaterialModel.KnownId;
+				int modelId = Materials.MaterialModel.KnownId;
 				int stumpId = Materials.MaterialStump.KnownId;
-				if (modeId == stumpId)
+				if (modelId == stumpId)
 				{
 					// Modell und Stumpf sind gleich, Abstand einheitlich
 					switch (stumpId)
@@ -594,26 +592,26 @@ namespace Ralvirix.EasyModel.Models
 							break;
 					}
 				}
-				else if (modeId == StumpMaterialCatalogue.ID_HS_KERA && stumpId == StumpMaterialCatalogue.ID_GIPS)
+				else if (modelId == StumpMaterialCatalogue.ID_HS_KERA && stumpId == StumpMaterialCatalogue.ID_GIPS)
 				{
 					SpacingConeSide = 0.045;
 				}
-				else if (modeId == StumpMaterialCatalogue.ID_KERA_ONLY && stumpId == StumpMaterialCatalogue.ID_GIPS)
+				else if (modelId == StumpMaterialCatalogue.ID_KERA_ONLY && stumpId == StumpMaterialCatalogue.ID_GIPS)
 				{
 					SpacingConeSide = 0.045;
 				}
 
-				else if (modeId == StumpMaterialCatalogue.ID_GIPS && stumpId == StumpMaterialCatalogue.ID_KERA_ONLY)
+				else if (modelId == StumpMaterialCatalogue.ID_GIPS && stumpId == StumpMaterialCatalogue.ID_KERA_ONLY)
 				{
 					SpacingConeSide = 0.035;
 				}
-				else if (modeId == StumpMaterialCatalogue.ID_KERA_ONLY && stumpId == StumpMaterialCatalogue.ID_HS_KERA)
+				else if (modelId == StumpMaterialCatalogue.ID_KERA_ONLY && stumpId == StumpMaterialCatalogue.ID_HS_KERA)
 				{
 					SpacingConeSide = 0.030;
 				}
 				// This check stands alone rather than in the else-if chain; its pair never matches
 				// any earlier branch.
-				if (modeId == StumpMaterialCatalogue.ID_HS_KERA && stumpId == StumpMaterialCatalogue.ID_KERA_ONLY)
+				if (modelId == StumpMaterialCatalogue.ID_HS_KERA && stumpId == StumpMaterialCatalogue.ID_KERA_ONLY)
 				{
 					SpacingConeSide = 0.035;
 				}
