@@ -192,9 +192,7 @@ namespace Ralvirix.EasyModel.Models
                 var matrix = pin.PoseLocal.ToMatrix();
                 mb.Append(pin.Physical.Geometry.Positions.Transform(v => SharpDX.Vector3.Transform(v, matrix)).ToList(), pin.Physical.Geometry.Indices);
             }
-            var m = mb.ToMeshGeometry3D();
-                        
-            return new PhysicalGeometry(m);
+            return new PhysicalGeometry(mb.ToMeshGeometry3D());
         }
     }
 }

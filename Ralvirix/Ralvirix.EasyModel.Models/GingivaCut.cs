@@ -328,7 +328,7 @@ namespace Ralvirix.EasyModel.Models
             // before currentResult is replaced below.
             var kept = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(currentResult, Constants.IDENTITY_ARRAY, keepShape, Constants.IDENTITY_ARRAY, Constants.ERROR_TOLERANCE_GAP));
 
-            var numvert = At2MeshDllWrapper.Mesh.ReadTriangleMeshVertexPosition(((UnmanagedWrapper<IntPtr>)kept).Value).item_count;
+            var numvert = At2MeshDllWrapper.Mesh.ReadTriangleMeshVertexPosition(kept.Value).item_count;
             // item_count counts floats, so numvert / 3 is the vertex count handed to artifact
             // removal.
             Editing.Delete.DeleteTriangleMeshArtifacts(kept, numvert / 3);

@@ -132,9 +132,7 @@ namespace Ralvirix.EasyModel.Models
             // Analogue is the full-size block. KeepShape is the same block shrunk by Spacing.
             this.Analogue = this.PrepareGingivaStep(InJawBone.Ridge).At2Mesh;
 
-            var res2 = PrepareGingivaStep(InJawBone.Ridge, (float)Spacing);
-
-            return res2;
+            return PrepareGingivaStep(InJawBone.Ridge, (float)Spacing);
         }
 
         protected override PhysicalGeometry GenerateKept()

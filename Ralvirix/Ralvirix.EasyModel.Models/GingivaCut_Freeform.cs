@@ -136,11 +136,8 @@ namespace Ralvirix.EasyModel.Models
 
             try
             {
-                PhysicalGeometry res2 = null;
-                res2 = this.InJawBone.Scan;
-
                 // A failed seam cut is reported, and the lid ends up null.
-                return GeometryOperationHelpers.CutAndExtractAlongSeam(TheSurfaceSeam, res2);
+                return GeometryOperationHelpers.CutAndExtractAlongSeam(TheSurfaceSeam, this.InJawBone.Scan);
             }
             catch (Exception ex)
             {

@@ -266,9 +266,7 @@ namespace Ralvirix.EasyModel.Models
 				// and slower mesh.
 				var g3Mesh = implicitOffset.Render(ManufacturerAbutment.Geometry.Bound.ToG3(), offset);
 
-				var at2 = g3Mesh.ToAt2(true);
-
-				return at2;
+				return g3Mesh.ToAt2(true);
 			}
 			catch (Exception ex) { ex.DealMessageError(); }
 

@@ -78,7 +78,7 @@ namespace Ralvirix.EasyModel.Models
       {
         // Raising MaterialStump on every toggle lets its validator, which depends on this flag,
         // re-run.
-        this.SetProperty(ref _IsMaterialStumpConfigurable, value, new System.Action(OnIsMaterialStumpConfigurableChanged));
+        this.SetProperty(ref _IsMaterialStumpConfigurable, value, OnIsMaterialStumpConfigurableChanged);
 
       }
     }
@@ -171,7 +171,7 @@ namespace Ralvirix.EasyModel.Models
       {
         // The two-argument callback receives old and new value; derived orders react in
         // HasGeometriesChanged.
-        this.SetProperty(ref _HasGeometries, value, new System.Action<bool, bool>(HasGeometriesChanged));
+        this.SetProperty(ref _HasGeometries, value, HasGeometriesChanged);
       }
     }
 
@@ -432,8 +432,7 @@ namespace Ralvirix.EasyModel.Models
       if (e.From(nameof(Patient.FullName)))
       {
         // An empty patient name falls back to the localized default display name.
-        string tNewName = string.IsNullOrEmpty(ForPatient.FullName) ? Strings.Shared_OrderConfigurableDisplayNameDefault : ForPatient.FullName;
-        Name = tNewName;
+        Name = string.IsNullOrEmpty(ForPatient.FullName) ? Strings.Shared_OrderConfigurableDisplayNameDefault : ForPatient.FullName;
 
         // The exchange id includes the patient full name, so it changes with it.
         RaisePropertyChanged(nameof(ExchangeId));

@@ -115,7 +115,7 @@ namespace Ralvirix.EasyModel.Models
       get { return _HasGeometries; }
       set
       {
-        this.SetProperty(ref _HasGeometries, value, new System.Action<bool, bool>(OnHasGeometriesChanged));
+        this.SetProperty(ref _HasGeometries, value, OnHasGeometriesChanged);
       }
     }
 

@@ -69,8 +69,7 @@ namespace Ralvirix.EasyModel.Models
 		{
 			foreach (var file in pFor.Files)
 			{
-				Job scantype = ((file as Scan)?.Type as ManufacturableScanType)?.JobPrint;
-				pJobs.Add(scantype);
+				pJobs.Add(((file as Scan)?.Type as ManufacturableScanType)?.JobPrint);
 			}
 
 			if (pFor is OrderConfigurable c)

@@ -524,7 +524,7 @@ namespace Ralvirix.EasyModel.Models
 								(float)StopperRadiusUpper,		// 9
 								(float)StopperRadiusLower,		// 10
 								(float)EyeletPositionVertical,	// 11
-								(float)0.5f,				// 12
+								0.5f,							// 12
 								(float)EyeletRadius				// 13
 			};
 		}

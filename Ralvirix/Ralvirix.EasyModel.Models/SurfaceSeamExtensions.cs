@@ -200,9 +200,7 @@ namespace Ralvirix.EasyModel.Models
                 lastPos2 = v2;
             }
 
-            var result = builder.ToLineGeometry3D(false);
-
-            return result;
+            return builder.ToLineGeometry3D(false);
         }
     }
 }

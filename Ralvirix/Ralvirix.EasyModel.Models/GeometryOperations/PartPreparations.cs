@@ -108,8 +108,7 @@ namespace Ralvirix.EasyModel.Models.GeometryOperations
 
                 try
                 {
-                    MeshHandle analogue = At2MeshDllWrapper.Special.Stumps.CreateStump(result, parameters);
-                    p.Analogue = analogue;
+                    p.Analogue = At2MeshDllWrapper.Special.Stumps.CreateStump(result, parameters);
                 }
                 catch (Exception)
                 {

@@ -28,8 +28,7 @@ namespace Ralvirix.EasyModel.Models.Operations
         /// </summary>
         static Constants()
         {
-            var m = SharpDX.Matrix.Identity;
-            IDENTITY_ARRAY = m.ToArray();
+            IDENTITY_ARRAY = SharpDX.Matrix.Identity.ToArray();
         }
     }
 }
