@@ -81,18 +81,18 @@ namespace Ralvirix.EasyModel.Models
                     var longRunEps = 10f;
                     const float STAMP_DEPTH_FACTOR = 0.5f;
                     stampInner = Gingivas.CreateGingivaStamp(stamp, longRunEps, (float)(Spacing), (float)fullSpacing, STAMP_DEPTH_FACTOR);
-                    var res21prev = Holes.TriangleMeshDetectHoles(touch);
+                    var touchHoles = Holes.TriangleMeshDetectHoles(touch);
                     try
                     {
                         // Index 1 of the detected holes is filled. Failures are reported and
                         // building continues.
-                        Holes.RepairTriangleMeshFillHole(touch, res21prev[1]);
+                        Holes.RepairTriangleMeshFillHole(touch, touchHoles[1]);
                     }
                     catch (Exception ex) { ExceptionErrorHandling.DealMessageError(ex); }
-                    var res211 = Holes.TriangleMeshDetectHoles(stampInner);
+                    var stampInnerHoles = Holes.TriangleMeshDetectHoles(stampInner);
                     try
                     {
-                        Holes.RepairTriangleMeshFillHole(stampInner, res211[1]);
+                        Holes.RepairTriangleMeshFillHole(stampInner, stampInnerHoles[1]);
                     }
                     catch (Exception ex) { ExceptionErrorHandling.DealMessageError(ex); }
                     // The outer shell is thinner by Spacing and trims the kept shape. The
