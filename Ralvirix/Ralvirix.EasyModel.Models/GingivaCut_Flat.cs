@@ -111,7 +111,7 @@ namespace Ralvirix.EasyModel.Models
             var geometry = new PhysicalGeometry(builder.ToMeshGeometry3D());
             // Merges the duplicate vertices that the quads create at shared corners, then syncs
             // the geometry from the merged mesh.
-            Editing.Merge.DeleteTriangleMeshEpsilonDuplicateVertices(geometry.At2Mesh, 1e-05f);
+            Editing.Merge.DeleteTriangleMeshEpsilonDuplicateVertices(geometry.At2Mesh, Constants.DUPLICATE_EPSILON);
             geometry.SyncFromSource_PositionsAndTriangles();
 
             return geometry;
@@ -132,9 +132,7 @@ namespace Ralvirix.EasyModel.Models
             // Analogue is the full-size block. KeepShape is the same block shrunk by Spacing.
             this.Analogue = this.PrepareGingivaStep(InJawBone.Ridge).At2Mesh;
 
-            var res2 = PrepareGingivaStep(InJawBone.Ridge, (float)Spacing);
-
-            return res2;
+            return PrepareGingivaStep(InJawBone.Ridge, (float)Spacing);
         }
 
         protected override PhysicalGeometry GenerateKept()
@@ -167,10 +165,10 @@ namespace Ralvirix.EasyModel.Models
         {
             base.UpdateName();
             // Jaw id 0 is the maxilla. Any other id counts as the mandible.
-            string res1 = this.JawBoneTypeId == 0 ? Strings.Catalogue_ScanType_Maxilla : Strings.Catalogue_ScanType_Mandible;
+            string jawName = this.JawBoneTypeId == 0 ? Strings.Catalogue_ScanType_Maxilla : Strings.Catalogue_ScanType_Mandible;
             // Start and End are shown multiplied by 100 with one decimal. For example, 0.25
             // becomes 25.0.
-            Name = String.Format("{0} {1:f1} - {2:f1}", res1, Start * 100, End * 100);
+            Name = String.Format("{0} {1:f1} - {2:f1}", jawName, Start * 100, End * 100);
 
 
         }

@@ -81,18 +81,18 @@ namespace Ralvirix.EasyModel.Models
                     var longRunEps = 10f;
                     const float STAMP_DEPTH_FACTOR = 0.5f;
                     stampInner = Gingivas.CreateGingivaStamp(stamp, longRunEps, (float)(Spacing), (float)fullSpacing, STAMP_DEPTH_FACTOR);
-                    var res21prev = Holes.TriangleMeshDetectHoles(touch);
+                    var touchHoles = Holes.TriangleMeshDetectHoles(touch);
                     try
                     {
                         // Index 1 of the detected holes is filled. Failures are reported and
                         // building continues.
-                        Holes.RepairTriangleMeshFillHole(touch, res21prev[1]);
+                        Holes.RepairTriangleMeshFillHole(touch, touchHoles[1]);
                     }
                     catch (Exception ex) { ExceptionErrorHandling.DealMessageError(ex); }
-                    var res211 = Holes.TriangleMeshDetectHoles(stampInner);
+                    var stampInnerHoles = Holes.TriangleMeshDetectHoles(stampInner);
                     try
                     {
-                        Holes.RepairTriangleMeshFillHole(stampInner, res211[1]);
+                        Holes.RepairTriangleMeshFillHole(stampInner, stampInnerHoles[1]);
                     }
                     catch (Exception ex) { ExceptionErrorHandling.DealMessageError(ex); }
                     // The outer shell is thinner by Spacing and trims the kept shape. The
@@ -102,8 +102,8 @@ namespace Ralvirix.EasyModel.Models
                     skinFunction.Tickness = tickness;
                     var innerMesh = G3At2Mesh.ToAt2(skinFunction.Render(skinBounds, tickness), true);
                     {
-                        stampInner = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(stampInner, Constants.IDENTITY_ARRAY, innerMesh, Constants.IDENTITY_ARRAY, 0.0078125f));
-                        touch = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(touch, Constants.IDENTITY_ARRAY, skinMesh, Constants.IDENTITY_ARRAY, 0.0078125f));
+                        stampInner = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(stampInner, Constants.IDENTITY_ARRAY, innerMesh, Constants.IDENTITY_ARRAY, Constants.ERROR_TOLERANCE_GAP));
+                        touch = At2MeshDllWrapper.BooleanOperations.TriangleMeshBooleanIntersection(new At2MeshDllWrapper.BooleanOperations.Parameters(touch, Constants.IDENTITY_ARRAY, skinMesh, Constants.IDENTITY_ARRAY, Constants.ERROR_TOLERANCE_GAP));
                         Analogue = stampInner;
                         return new PhysicalGeometry(touch);
 
@@ -136,11 +136,8 @@ namespace Ralvirix.EasyModel.Models
 
             try
             {
-                PhysicalGeometry res2 = null;
-                res2 = this.InJawBone.Scan;
-
                 // A failed seam cut is reported, and the lid ends up null.
-                return GeometryOperationHelpers.CutAndExtractAlongSeam(TheSurfaceSeam, res2);
+                return GeometryOperationHelpers.CutAndExtractAlongSeam(TheSurfaceSeam, this.InJawBone.Scan);
             }
             catch (Exception ex)
             {
@@ -192,9 +189,9 @@ namespace Ralvirix.EasyModel.Models
         protected override void UpdateName()
         {
             base.UpdateName();
-            string res1 = this.JawBoneTypeId == 0 ? Strings.Catalogue_ScanType_Maxilla : Strings.Catalogue_ScanType_Mandible;
+            string jawName = this.JawBoneTypeId == 0 ? Strings.Catalogue_ScanType_Maxilla : Strings.Catalogue_ScanType_Mandible;
 
-            this.Name = res1 + " Freiform";
+            this.Name = jawName + " Freiform";
         }
 
         #endregion
